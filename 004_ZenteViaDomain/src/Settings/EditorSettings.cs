@@ -1,0 +1,16 @@
+namespace ZenteVia.Domain.Settings;
+
+/// <summary>
+/// Gobal (App-wide) settings for the editor.
+/// </summary>
+public static class EditorSettings
+{
+    /// <summary>
+    /// These are settable statics shared app-wide, so changing one alters every hit test and
+    /// selection at once.
+    /// </summary>
+    public static float TraceHitRadius { get; set; } = 0.5f;
+    public static float PinHitRadius { get; set; } = 1.5f;
+    public static float HandleHitRadius { get; set; } = 1.2f;
+    public static float SelectionTolerance { get; set; } = 5f;
+}

@@ -1,0 +1,215 @@
+using ZenteVia.Domain.Models;
+using SkiaSharp;
+
+namespace ZenteVia.MAUI.Helpers;
+
+/// <summary>
+/// Helper class for rendering pins with proper colors and sizes
+/// </summary>
+public static class PinRenderingHelper
+{
+    /// <summary>
+    /// Default drill hole diameter in world units
+    /// </summary>
+    public const float DefaultHoleRadius = 2.5f;
+
+    /// <summary>
+    /// Default pad diameter in world units
+    /// </summary>
+    public const float DefaultPadRadius = 8f;
+
+    /// <summary>
+    /// Calculates pad and hole dimensions from pin and footprint data
+    /// </summary>
+    public static (float holeRadius, float padRadius, bool isSMD) CalculatePinDimensions(Pin pin, ComponentDefinition? footprint = null)
+    {
+        // A pin's own mount type wins over the footprint's. When both are null the pin counts as
+        // through-hole.
+        var mountType = pin.MountType ?? footprint?.MountType ?? MountType.ThroughHole;
+        var isSMD = mountType == MountType.SMD;
+
+        // Calculate hole radius from specific hole data, falling back to component data
+        var holeDiameter = pin.HoleDiameter > 0 ? (float)pin.HoleDiameter : 
+                          footprint?.HoleDiameter > 0 ? (float)footprint.HoleDiameter : 1.0f;
+        // The hole radius is never below DefaultHoleRadius. Diameter 3 gives 1.5, raised to 2.5;
+        // diameter 8 gives 4. The 1.0 fallback therefore always ends at 2.5.
+        var holeRadius = Math.Max((float)(holeDiameter / 2.0), DefaultHoleRadius);
+
+        // Calculate pad radius from specific pad data
+        float padRadius;
+        // An explicit pad keeps at least a 1.5 ring around the hole: pad 4 with hole radius 2.5
+        // gives max(2, 4) = 4. Without one, hole radius 7 gives max(8, 9) = 9.
+        if (pin.PadDiameter > 0)
+            padRadius = (float)Math.Max(pin.PadDiameter / 2.0, holeRadius + 1.5f);
+        else
+            padRadius = (float)Math.Max(DefaultPadRadius, holeRadius + 2.0f);
+
+        // isSMD does not change the sizes computed above.
+        return (holeRadius, padRadius, isSMD);
+    }
+
+    /// <summary>
+    /// Resolves component color from hex string with fallback
+    /// </summary>
+    public static SKColor ResolveComponentColor(string? componentColor, SKColor? defaultColor = null)
+    {
+        // The fallback is used for null, blank or unparsable input, and a caller's default
+        // overrides the theme colour.
+        var fallback = defaultColor ?? SKColor.Parse(ThemeConstants.PrimaryColor);
+        
+        if (!string.IsNullOrWhiteSpace(componentColor))
+        {
+            // A missing '#' is added so bare hex such as "FF0000" still parses.
+            if (SKColor.TryParse(componentColor.Trim().StartsWith("#") ? componentColor.Trim() : "#" + componentColor.Trim(), out var color))
+            {
+                return color;
+            }
+        }
+        
+        return fallback;
+    }
+
+    /// <summary>
+    /// Resolves pin color with alpha transparency for pad fill
+    /// </summary>
+    public static (SKColor padColor, SKColor outlineColor, bool hasPinColor) ResolvePinColors(Pin pin, SKColor defaultPadColor, SKColor defaultOutlineColor)
+    {
+        if (!string.IsNullOrWhiteSpace(pin.Color))
+        {
+            if (SKColor.TryParse(pin.Color.Trim().StartsWith("#") ? pin.Color.Trim() : "#" + pin.Color.Trim(), out var pinColor))
+            {
+                // Alpha 180 of 255 keeps the pad fill partly see-through, while the outline keeps
+                // the parsed alpha.
+                var semiTransparentColor = pinColor.WithAlpha(180);
+                return (semiTransparentColor, pinColor, true);
+            }
+        }
+        
+        // hasPinColor false tells the caller that the defaults were returned.
+        return (defaultPadColor, defaultOutlineColor, false);
+    }
+
+    /// <summary>
+    /// Calculates the body bounds of a component footprint (for highlight overlay)
+    /// Priority: 1) First rectangle/circle shape in shapes array, 2) Estimated from size
+    /// </summary>
+    public static SKRect CalculateBodyBounds(ComponentDefinition footprint, float compWidth, float compHeight)
+    {
+        // Default to size-based bounds
+        var halfWidth = compWidth > 0 ? compWidth / 2.0f : (float)footprint.Size.Width / 2.0f;
+        // A positive comp size overrides the footprint size. These halves are only used when no
+        // body shape is found.
+        var halfHeight = compHeight > 0 ? compHeight / 2.0f : (float)footprint.Size.Height / 2.0f;
+
+        // Check for first rectangle or circle shape in shapes array
+        var shapes = footprint.Symbol?.Shapes;
+        if (shapes != null && shapes.Count > 0)
+        {
+            // Find first rectangle or circle shape
+            var bodyShape = shapes.FirstOrDefault(s => 
+                s.Type == DrawingShapeType.Rect || 
+                s.Type == DrawingShapeType.Ellipse || 
+                s.Type == DrawingShapeType.NotchedRect);
+            
+            // The first matching shape in list order wins. Its coordinates are returned as drawn,
+            // not centred, and comp size is ignored.
+            if (bodyShape != null)
+            {
+                switch (bodyShape.Type)
+                {
+                    case DrawingShapeType.Rect:
+                    case DrawingShapeType.NotchedRect:
+                        // Rectangle: use x, y, w, h
+                        return new SKRect(
+                            bodyShape.X, 
+                            bodyShape.Y,
+                            bodyShape.X + bodyShape.W,
+                            bodyShape.Y + bodyShape.H);
+                    
+                    // A single radius R makes the ellipse bounds square.
+                    case DrawingShapeType.Ellipse:
+                        // Circle: center cx, cy with radius r
+                        return new SKRect(
+                            bodyShape.Cx - bodyShape.R,
+                            bodyShape.Cy - bodyShape.R,
+                            bodyShape.Cx + bodyShape.R,
+                            bodyShape.Cy + bodyShape.R);
+                }
+            }
+        }
+
+        // Fallback: estimate from size (centered at origin)
+        // Bounds: left, top, right, bottom
+        // SKRect constructor: (left, top, right, bottom)
+        return new SKRect(-halfWidth, -halfHeight, halfWidth, halfHeight);
+    }
+
+    /// <summary>
+    /// Calculates the visual footprint bounds (body + pads) for preview scaling.
+    /// This is different from selection body bounds, which should stay stable for drag math.
+    /// </summary>
+    public static SKRect CalculateFootprintBounds(ComponentDefinition footprint, float compWidth, float compHeight)
+    {
+        // Starting from the body bounds keeps them inside the result, including the size-based
+        // fallback.
+        var bounds = CalculateBodyBounds(footprint, compWidth, compHeight);
+        var left = bounds.Left;
+        var right = bounds.Right;
+        var top = bounds.Top;
+        var bottom = bounds.Bottom;
+
+        var shapes = footprint.Symbol?.Shapes;
+        if (shapes != null && shapes.Count > 0)
+        {
+            foreach (var shape in shapes)
+            {
+                switch (shape.Type)
+                {
+                    case DrawingShapeType.Rect:
+                    case DrawingShapeType.NotchedRect:
+                        left = System.Math.Min(left, shape.X);
+                        right = System.Math.Max(right, shape.X + shape.W);
+                        top = System.Math.Min(top, shape.Y);
+                        bottom = System.Math.Max(bottom, shape.Y + shape.H);
+                        break;
+                    case DrawingShapeType.Ellipse:
+                        left = System.Math.Min(left, shape.Cx - shape.R);
+                        right = System.Math.Max(right, shape.Cx + shape.R);
+                        top = System.Math.Min(top, shape.Cy - shape.R);
+                        bottom = System.Math.Max(bottom, shape.Cy + shape.R);
+                        break;
+                    case DrawingShapeType.Line:
+                        left = System.Math.Min(left, System.Math.Min(shape.X1, shape.X2));
+                        right = System.Math.Max(right, System.Math.Max(shape.X1, shape.X2));
+                        top = System.Math.Min(top, System.Math.Min(shape.Y1, shape.Y2));
+                        bottom = System.Math.Max(bottom, System.Math.Max(shape.Y1, shape.Y2));
+                        break;
+                    // A path adds only its X/Y point, not its full outline.
+                    case DrawingShapeType.Path:
+                        left = System.Math.Min(left, shape.X);
+                        right = System.Math.Max(right, shape.X);
+                        top = System.Math.Min(top, shape.Y);
+                        bottom = System.Math.Max(bottom, shape.Y);
+                        break;
+                }
+            }
+        }
+
+        var pins = footprint.Pins;
+        if (pins != null && pins.Count > 0)
+        {
+            foreach (var pin in pins)
+            {
+                // Each pad counts as a square whose half-side is at least 3: PadWidth 6 and
+                // PadHeight 10 give 5.
+                var padRadius = (float)System.Math.Max(3.0, System.Math.Max(pin.PadDiameter / 2.0, System.Math.Max(pin.PadWidth / 2.0, pin.PadHeight / 2.0)));
+                left = System.Math.Min(left, pin.LocalPos.X - padRadius);
+                right = System.Math.Max(right, pin.LocalPos.X + padRadius);
+                top = System.Math.Min(top, pin.LocalPos.Y - padRadius);
+                bottom = System.Math.Max(bottom, pin.LocalPos.Y + padRadius);
+            }
+        }
+
+        return new SKRect(left, top, right, bottom);
+    }
+}

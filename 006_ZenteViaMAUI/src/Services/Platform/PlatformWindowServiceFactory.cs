@@ -1,0 +1,18 @@
+namespace ZenteVia.MAUI.Services.Platform;
+
+public static class PlatformWindowServiceFactory
+{
+    private static IPlatformWindowService? _instance;
+
+    /// <summary>
+    /// Created on first access unless SetInstance ran earlier; not synchronized.
+    /// </summary>
+    public static IPlatformWindowService Instance => _instance ??= CreateInstance();
+
+    /// <summary>
+    /// Replaces the instance that later Instance reads return.
+    /// </summary>
+    public static void SetInstance(IPlatformWindowService instance) => _instance = instance;
+
+    private static IPlatformWindowService CreateInstance() => new WindowsPlatformWindowService();
+}

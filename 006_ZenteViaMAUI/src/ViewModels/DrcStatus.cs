@@ -1,0 +1,13 @@
+namespace ZenteVia.MAUI.ViewModels;
+
+/// <summary>
+/// Idle and Running come before the three result states.
+/// </summary>
+public enum DrcStatus
+{
+    Idle,
+    Running,
+    Pass,
+    Fail,
+    Error
+}

@@ -1,0 +1,13 @@
+namespace ZenteVia.MAUI.ViewModels;
+
+/// <summary>
+/// Member values follow declaration order, so reordering changes the numbers.
+/// </summary>
+public enum InteractionMode
+{
+    Select,
+    Place,
+    Route,
+    Pan,
+    Zoom
+}

@@ -1,0 +1,7 @@
+using Microsoft.Maui.Controls;
+
+namespace ZenteVia.MAUI.Views;
+
+public partial class InspectorView : ContentView
+{
+}

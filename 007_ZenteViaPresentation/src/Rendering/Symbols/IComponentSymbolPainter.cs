@@ -1,0 +1,35 @@
+using ZenteVia.Domain.Models;
+using SkiaSharp;
+using System;
+
+namespace ZenteVia.Presentation.Rendering.Symbols;
+
+/// <summary>
+/// Represents the geometric context when rendering a component symbol.
+/// </summary>
+public readonly record struct ComponentSymbolRenderContext(
+    float HalfWidth,
+    float HalfHeight,
+    float WidthPixels,
+    float HeightPixels,
+    SKPaint BasePaint,
+    string Designator,
+    ComponentModel? Model,
+    PinDefinition? ActiveFootprint,
+    int PinCount);
+
+/// <summary>
+/// Interface for painting specific schematic component electrical symbols.
+/// </summary>
+public interface IComponentSymbolPainter : IDisposable
+{
+    /// <summary>
+    /// Gets the component kind this painter renders.
+    /// </summary>
+    ComponentKind Kind { get; }
+
+    /// <summary>
+    /// Draws the geometric schematic symbol onto the provided SKCanvas.
+    /// </summary>
+    void Paint(SKCanvas canvas, in ComponentSymbolRenderContext context);
+}
