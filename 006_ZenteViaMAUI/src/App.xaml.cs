@@ -10,7 +10,7 @@ using Microsoft.Maui.Graphics;
 
 namespace ZenteVia.MAUI;
 
-public partial class App : Application
+public partial class App : Microsoft.Maui.Controls.Application
 {
     /// <summary>
     /// Container that resolves the main view model and its children when the shell is built in

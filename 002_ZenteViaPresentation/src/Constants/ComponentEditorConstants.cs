@@ -5,6 +5,9 @@ namespace ZenteVia.Presentation.Constants;
 /// <summary>Centralized constants for Component Editor — no magic numbers</summary>
 public static class ComponentEditorConstants
 {
+    /// <summary>Colour of drawn shapes (lines, notches, name placeholders).</summary>
+    public const string DefaultShapeColor = Colors.BodyStroke;
+
     /// <summary>SkiaSharp colors (parsed once, no runtime parsing)</summary>
     public static class SkiaColors
     {

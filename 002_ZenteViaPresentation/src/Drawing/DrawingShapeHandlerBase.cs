@@ -13,7 +13,7 @@ public abstract class DrawingShapeHandlerBase : IDrawingShapeHandler
 {
     public abstract DrawingShapeType Type { get; }
 
-    public abstract (float minX, float maxX, float minY, float maxY) GetBounds(DrawingShape shape);
+    public abstract (float MinX, float MaxX, float MinY, float MaxY) GetBounds(DrawingShape shape);
 
     public abstract void Draw(
         SkiaSharp.SKCanvas canvas,
@@ -29,7 +29,7 @@ public abstract class DrawingShapeHandlerBase : IDrawingShapeHandler
         string componentName,
         List<ComponentEditorShape> targetList);
 
-    public virtual (float x, float y) GetCenter(DrawingShape shape) => (shape.X, shape.Y);
+    public virtual (float X, float Y) GetCenter(DrawingShape shape) => (shape.X, shape.Y);
 
     /// <summary>
     /// A null, empty or whitespace-only colour falls back to gray.

@@ -13,7 +13,7 @@ public interface IDrawingShapeHandler
 {
     DrawingShapeType Type { get; }
     (float X, float Y) GetCenter(DrawingShape shape);
-    (float MinX, float MinY, float MaxX, float MaxY) GetBounds(DrawingShape shape);
+    (float MinX, float MaxX, float MinY, float MaxY) GetBounds(DrawingShape shape);
     void Draw(SKCanvas canvas, DrawingShape shape, SKPaint strokePaint, SKPaint fillPaint, SKPaint textPaint, SKFont textFont);
     /// <summary>
     /// Appends to targetList instead of returning a list, so one call can add several editor shapes

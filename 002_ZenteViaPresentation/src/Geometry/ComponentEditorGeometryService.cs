@@ -390,8 +390,7 @@ namespace ZenteVia.Presentation.Geometry
             foreach (var shape in shapesList)
             {
                 bool isLine = shape.Kind == ComponentEditorShapeKind.Line ||
-                              shape.Kind == ComponentEditorShapeKind.Curve ||
-                              shape.Kind == ComponentEditorShapeKind.PlateLine;
+                              shape.Kind == ComponentEditorShapeKind.Curve;
 
                 // Tests full containment first, because a shape that is fully contained also
                 // passes the intersection test.

@@ -18,8 +18,8 @@ public interface IComponentEditorGeometryService
     /// reach.
     /// </summary>
     ComponentEditorShape? HitTest(IReadOnlyList<ComponentEditorShape> shapes, Vector2 world, float hitSlop = 0.6f);
-    (ComponentEditorShape Curve, CurveHandle Handle)? HitTestCurveHandle(IReadOnlyList<ComponentEditorShape> shapes, Vector2 world, float hitRadius = 1.5f);
-    (Vector2 P1, Vector2 P2) GetBezierControlPoints(Vector2 start, Vector2 end, ComponentEditorShape curve);
+    (ComponentEditorShape Shape, CurveHandle Handle)? HitTestCurveHandle(IReadOnlyList<ComponentEditorShape> shapes, Vector2 world, float hitRadius = 1.5f);
+    (Vector2 C1, Vector2 C2) GetBezierControlPoints(Vector2 start, Vector2 end, ComponentEditorShape curve);
     float DistanceToSegment(Vector2 point, float x1, float y1, float x2, float y2);
     /// <summary>
     /// Approximates the curve with steps straight segments, so a higher count is more exact and

@@ -125,7 +125,7 @@ namespace ZenteVia.Presentation.Rendering
 
             switch (badgeType)
             {
-                case CanvasCursorBadgeType.MouseCrosshair:
+                case CanvasCursorBadgeType.Hand:
                     // _borderPaint is shared and its colour is set before every ring, so each case
                     // must set the colour before drawing the border.
                     _borderPaint.Color = new SKColor(168, 85, 247, 240); // Purple-500
@@ -133,13 +133,13 @@ namespace ZenteVia.Presentation.Rendering
                     DrawMouseIcon(canvas, baseX, baseY);
                     break;
 
-                case CanvasCursorBadgeType.AddComponentCrosshair:
+                case CanvasCursorBadgeType.Plus:
                     _borderPaint.Color = new SKColor(16, 185, 129, 240); // Emerald-500
                     canvas.DrawCircle(baseX, baseY, size, _borderPaint);
                     DrawPlusIcon(canvas, baseX, baseY);
                     break;
 
-                case CanvasCursorBadgeType.KeyboardNavCrosshair:
+                case CanvasCursorBadgeType.Junction:
                     _borderPaint.Color = new SKColor(245, 158, 11, 240); // Amber-500
                     canvas.DrawCircle(baseX, baseY, size, _borderPaint);
                     DrawKeyboardIcon(canvas, baseX, baseY);

@@ -4,6 +4,7 @@ using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Geometry;
 using ZenteVia.Presentation.Interaction;
+using ZenteVia.Presentation.Localization;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.Shapes;
 using ZenteVia.Presentation.ViewModels;
@@ -11,6 +12,7 @@ using ZenteVia.Presentation.Viewport;
 using SkiaSharp;
 using System;
 using System.Linq;
+using SkiaColors = ZenteVia.Presentation.Constants.ComponentEditorConstants.SkiaColors;
 
 namespace ZenteVia.Presentation.Rendering;
 
@@ -55,11 +57,45 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
     private bool _isDisposed;
     private readonly CanvasCursorBadgeRenderer _cursorBadgeRenderer = new();
 
+    public ComponentEditorRenderer(IComponentEditorGeometryService geometryService, IComponentEditorShapeRegistry shapeRegistry)
+    {
+        _geometryService = geometryService;
+        _shapeRegistry = shapeRegistry;
+        // Widths are in world units (mm) because the canvas is scaled before drawing; the grid,
+        // axis, guide and hover-ring widths are set again per frame.
+        _gridPaint = Stroke(SkiaColors.GridDot, 0.24f);
+        _axisPaint = Stroke(SkiaColors.GridOrigin, 0.025f);
+        _strokePaint = Stroke(SkiaColors.BodyStroke, ComponentEditorConstants.Metrics.DefaultStrokeWidth);
+        _fillPaint = Fill(SkiaColors.BodyFill);
+        _padPaint = Fill(SkiaColors.Pad);
+        _pinPaint = Fill(SkiaColors.PinHole);
+        _textPaint = Fill(SkiaColors.TextPrimary);
+        _textFont = new SKFont { Size = ComponentEditorConstants.Metrics.DefaultTextSize };
+        _selectedPaint = Stroke(SkiaColors.Selection, ComponentEditorConstants.Metrics.SelectionStrokeWidth);
+        _ghostPaint = Stroke(SkiaColors.GhostStroke, ComponentEditorConstants.Metrics.DefaultStrokeWidth);
+        _ghostFillPaint = Fill(SkiaColors.GhostFill);
+        _ghostPadPaint = Fill(SkiaColors.GhostPad);
+        _boxSelectPaint = Fill(SkiaColors.MarqueeFill);
+        _boxSelectBorderPaint = Stroke(SkiaColors.MarqueeStroke, ComponentEditorConstants.Metrics.GuideStrokeWidth);
+        _tracePaint = Fill(SkiaColors.TraceHandle);
+        _handleGuidePaint = Stroke(SkiaColors.TraceHandleGuide, ComponentEditorConstants.Metrics.GuideStrokeWidth);
+        _dotPaint = Fill(SkiaColors.TraceHandle);
+        _crosshairDotPaint = Fill(SkiaColors.BodyStroke);
+        _handleHoverHaloPaint = Fill(SkiaColors.HandleHoverHalo);
+        _handleHoverRingPaint = Stroke(SkiaColors.HandleHoverRing, ComponentEditorConstants.Metrics.HandleHoverRingStrokeWidth);
+        _handleHoverFillPaint = Fill(SkiaColors.HandleHoverFill);
+        _shapeStrokePaint = Stroke(SkiaColors.BodyStroke, ComponentEditorConstants.Metrics.DefaultStrokeWidth);
+        _shapeFillPaint = Fill(SkiaColors.BodyFill);
+    }
+
+    private static SKPaint Stroke(SKColor color, float width) => new() { Color = color, Style = SKPaintStyle.Stroke, StrokeWidth = width, IsAntialias = true };
+
+    private static SKPaint Fill(SKColor color) => new() { Color = color, Style = SKPaintStyle.Fill, IsAntialias = true };
+
     public void Render(SKCanvas canvas, SKImageInfo info, IComponentEditorViewport viewport, ComponentEditorViewModel viewModel, ComponentEditorToolState toolState)
     {
         // Clear background
-        var skiaColors = ComponentEditorConstants.SkiaColors;
-        canvas.Clear(skiaColors.CanvasBackground);
+        canvas.Clear(SkiaColors.CanvasBackground);
 
         // Apply transform
         canvas.Save();
@@ -90,7 +126,7 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
         }
 
         // Draw ghosting preview for next shape
-        if (!toolState.IsCreatingShape && !StringComparer.OrdinalIgnoreCase.Equals(viewModel.SelectedTool, nameof(SelectTool)))
+        if (!toolState.IsCreatingShape && !StringComparer.OrdinalIgnoreCase.Equals(viewModel.SelectedTool, LibraryConstants.ToolNameSelect))
         {
             DrawToolGhost(canvas, toolState.HoverWorld, viewModel, controlPointZoomScale);
         }
@@ -223,8 +259,7 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
     private void DrawShape(SKCanvas canvas, ComponentEditorShape shape, bool isSelected, ComponentEditorToolState toolState, float controlPointZoomScale = 1f)
     {
         // Resolve shape colors
-        var skiaColors = ComponentEditorConstants.SkiaColors;
-        SKColor strokeColor = ShapeRenderContext.ParseColorOrDefault(shape.Color, skiaColors.BodyStroke);
+        SKColor strokeColor = ShapeRenderContext.ParseColorOrDefault(shape.Color, SkiaColors.BodyStroke);
         // The fill is the stroke colour at alpha 24 out of 255, which is roughly 9% opacity.
         SKColor fillColor = strokeColor.WithAlpha(24);
 
@@ -237,7 +272,7 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
 
         // Trace handles take the shape's own colour when it parses, and otherwise the theme
         // colour.
-        SKColor traceDetailBase = ShapeRenderContext.ParseColorOrDefault(shape.Color, skiaColors.TraceHandle);
+        SKColor traceDetailBase = ShapeRenderContext.ParseColorOrDefault(shape.Color, SkiaColors.TraceHandle);
         _tracePaint.Color = traceDetailBase;
         _handleGuidePaint.Color = traceDetailBase.WithAlpha(153);
         _handleGuidePaint.StrokeWidth = 0.0375f * controlPointZoomScale;

@@ -173,7 +173,7 @@ namespace ZenteVia.Presentation.Services
                     // A diameter of 2.4 gives 1.2, and a diameter of 1.0 gives 0.8.
                     var padH = (float)(pin.PadHeight > 0 ? pin.PadHeight : pin.PadDiameter > 0 ? Math.Max(0.8, pin.PadDiameter * 0.5) : 0.8);
                     var padColor = !string.IsNullOrWhiteSpace(pin.Color) ? pin.Color : DashboardResources.DefaultPinPadColor();
-                    shapes.Add(ComponentEditorShape.SmdPad(pin.LocalPos.X, pin.LocalPos.Y, padW, padH, pin.Name, pin.Rotation, padColor, 0f));
+                    shapes.Add(ComponentEditorShape.SmdPad(pin.LocalPos.X, pin.LocalPos.Y, padW, padH, pin.Name, pin.Rotation, padColor, 0f) with { PadShape = pin.Shape, PadCornerRadius = (float)pin.PadCornerRadius });
                     continue;
                 }
 
@@ -189,7 +189,7 @@ namespace ZenteVia.Presentation.Services
                             && !string.Equals(pin.Color.Trim(), DashboardResources.PresetBlack(), StringComparison.OrdinalIgnoreCase)
                     ? pin.Color
                     : DashboardResources.DefaultPinPadColor();
-                shapes.Add(ComponentEditorShape.ThroughHolePin(pin.LocalPos.X, pin.LocalPos.Y, pad, pin.Name, pin.Rotation, color, 0.2f, hole));
+                shapes.Add(ComponentEditorShape.ThroughHolePin(pin.LocalPos.X, pin.LocalPos.Y, pad, pin.Name, pin.Rotation, color, 0.2f, hole) with { PadShape = pin.Shape, PadCornerRadius = (float)pin.PadCornerRadius });
             }
 
             var drawingShapes = definition.Symbol?.Shapes;
@@ -197,13 +197,7 @@ namespace ZenteVia.Presentation.Services
             {
                 foreach (var ds in drawingShapes)
                 {
-                    // Pin and CustomSvgPath drawing shapes are skipped here. The outline step
-                    // already used the first one of them as its reference for centre, size and
-                    // colour.
-                    if (ds.Type != DrawingShapeType.Pin && ds.Type != DrawingShapeType.CustomSvgPath)
-                    {
-                        AddDrawingShapeToEditorShapes(ds, definition.EffectiveOutline, name, shapes);
-                    }
+                    AddDrawingShapeToEditorShapes(ds, definition.EffectiveOutline, name, shapes);
                 }
             }
 
@@ -236,8 +230,7 @@ namespace ZenteVia.Presentation.Services
             var outline = definition.EffectiveOutline;
             var width = (float) defaultWidth;
             var height = (float) defaultHeight;
-            var outlineDrawingShape = definition.Symbol?.Shapes.FirstOrDefault(x =>
-                x.Type == DrawingShapeType.Pin || x.Type == DrawingShapeType.CustomSvgPath);
+            var outlineDrawingShape = definition.Symbol?.Shapes.FirstOrDefault(x => x.Type == DrawingShapeType.Path);
 
             var color = !string.IsNullOrWhiteSpace(outlineDrawingShape?.Color)
                 ? outlineDrawingShape.Color
@@ -316,17 +309,17 @@ namespace ZenteVia.Presentation.Services
             // Names of four characters or fewer are matched by their leading designator letter.
             // "r10" is treated as Passive, but "rectifier" only matches if it contains a keyword.
             // The checks run in order, so the first match decides the category.
-            if (lower.Contains(DashboardResources.KeywordResistor()) || (lower.StartsWith('r') && lower.Length <= 4)) return ComponentCategory.Passive;
-            if (lower.Contains(DashboardResources.KeywordCapacitor()) || (lower.StartsWith('c') && lower.Length <= 4)) return ComponentCategory.Passive;
-            if (lower.Contains(DashboardResources.KeywordInductor()) || (lower.StartsWith('l') && lower.Length <= 4)) return ComponentCategory.Passive;
-            if (lower.Contains(DashboardResources.KeywordDiode()) || lower.Contains(DashboardResources.KeywordLed()) || (lower.StartsWith('d') && lower.Length <= 4)) return ComponentCategory.Diode;
-            if (lower.Contains(DashboardResources.KeywordTransistor()) || (lower.StartsWith('q') && lower.Length <= 4)) return ComponentCategory.Transistor;
+            if (lower.Contains(DashboardResources.KeywordResistor()) || (lower.StartsWith('r') && lower.Length <= 4)) return ComponentCategory.Passives;
+            if (lower.Contains(DashboardResources.KeywordCapacitor()) || (lower.StartsWith('c') && lower.Length <= 4)) return ComponentCategory.Passives;
+            if (lower.Contains(DashboardResources.KeywordInductor()) || (lower.StartsWith('l') && lower.Length <= 4)) return ComponentCategory.Passives;
+            if (lower.Contains(DashboardResources.KeywordDiode()) || lower.Contains(DashboardResources.KeywordLed()) || (lower.StartsWith('d') && lower.Length <= 4)) return ComponentCategory.Diodes;
+            if (lower.Contains(DashboardResources.KeywordTransistor()) || (lower.StartsWith('q') && lower.Length <= 4)) return ComponentCategory.Transistors;
             if (lower.Contains(DashboardResources.KeywordIc())
                 || lower.Contains(DashboardResources.KeywordSoic())
                 || lower.Contains(DashboardResources.KeywordSop())
                 || lower.Contains(DashboardResources.KeywordQfn())
-                || (lower.StartsWith('u') && lower.Length <= 4)) return ComponentCategory.Generic;
-            if (lower.Contains(DashboardResources.KeywordConnector()) || lower.Contains(DashboardResources.KeywordHeader()) || lower.Contains(DashboardResources.KeywordJack()) || (lower.StartsWith('j') && lower.Length <= 4)) return ComponentCategory.Connector;
+                || (lower.StartsWith('u') && lower.Length <= 4)) return ComponentCategory.ICs;
+            if (lower.Contains(DashboardResources.KeywordConnector()) || lower.Contains(DashboardResources.KeywordHeader()) || lower.Contains(DashboardResources.KeywordJack()) || (lower.StartsWith('j') && lower.Length <= 4)) return ComponentCategory.Connectors;
             return ComponentCategory.Other;
         }
 

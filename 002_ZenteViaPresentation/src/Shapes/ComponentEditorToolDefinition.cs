@@ -5,12 +5,12 @@ namespace ZenteVia.Presentation.Shapes;
 /// </summary>
 /// <param name="ToolName">The unique tool name.</param>
 /// <param name="Section">The toolbox section name.</param>
-/// <param name="Icon">The icon text.</param>
 /// <param name="ToolTip">The tool description.</param>
+/// <param name="Icon">The icon text.</param>
 /// <param name="Order">The sort order within the toolbox.</param>
 public sealed record ComponentEditorToolDefinition(
     string ToolName,
     string Section,
-    string Icon,
     string ToolTip,
+    string Icon,
     int Order = 0);

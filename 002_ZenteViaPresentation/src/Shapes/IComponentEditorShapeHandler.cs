@@ -15,7 +15,7 @@ namespace ZenteVia.Presentation.Shapes;
 public interface IComponentEditorShapeHandler
 {
     ComponentEditorShapeKind Kind { get; }
-    ComponentEditorToolDefinition ToolDefinition { get; }
+    ComponentEditorToolDefinition? ToolDefinition { get; }
 
     /// <summary>
     /// Three name forms: a short one for lists, a full one for details, and the label drawn on the

@@ -24,7 +24,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
-using ZenteVia.Presentation.Extensions;
 using SkiaSharp;
 
 namespace ZenteVia.Presentation.ViewModels;
@@ -92,7 +91,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
         LibraryConstants.ToolNameBodyCutSquare,
         LibraryConstants.ToolNameCustomSvg
     };
-    private readonly List<PinShape> _availablePadShapes = new() { PinShape.Rectangle, PinShape.Round, PinShape.RoundRect };
+    private readonly List<PinShape> _availablePadShapes = new() { PinShape.Rect, PinShape.Circle, PinShape.RoundRect };
     private FastObservableCollection<ComponentEditorShape> _selectedShapes = new();
     private string? _selectedTool = string.Empty;
     private IReadOnlyList<ComponentEditorToolSection> _toolSections = Array.Empty<ComponentEditorToolSection>();
@@ -1090,7 +1089,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
         }
     }
 
-    private PinShape _selectedShapePadShape = PinShape.Rectangle;
+    private PinShape _selectedShapePadShape = PinShape.Rect;
     public PinShape SelectedShapePadShape
     {
         get => _selectedShapePadShape;
@@ -1253,7 +1252,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
                 SelectedShapeHoleDiameter = 1;
                 SelectedShapePadDiameter = 1;
                 SelectedShapeCornerRadius = 0;
-                SelectedShapePadShape = PinShape.Rectangle;
+                SelectedShapePadShape = PinShape.Rect;
                 SelectedShapeWidth = 0;
                 SelectedShapeHeight = 0;
                 IsSelectedShapeResizable = false;
@@ -1346,7 +1345,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
                 SelectedShapeHoleDiameter = 1;
                 SelectedShapePadDiameter = 1;
                 SelectedShapeCornerRadius = 0;
-                SelectedShapePadShape = PinShape.Rectangle;
+                SelectedShapePadShape = PinShape.Rect;
                 SelectedShapeWidth = 0;
                 SelectedShapeHeight = 0;
                 IsSelectedShapeResizable = false;

@@ -121,8 +121,6 @@ public class ComponentEditorViewport : IComponentEditorViewport
 
     public void ResetZoom()
     {
-        _panX = 0.0f;
-        _panY = 0.0f;
         _zoomLevel = 40.0f;
         ViewportChanged?.Invoke(this, EventArgs.Empty);
     }

@@ -14,7 +14,7 @@ public static partial class TypeDiscovery
     /// <param name="provided">Optional list of instances</param>
     /// <param name="assembly">Optional assembly to search</param>
     /// <returns>List of instances</returns>
-    public static IEnumerable<T> ResolveOrDiscover<T>(IEnumerable<T>? provided, Assembly? assembly = null)
+    public static IEnumerable<T> ResolveOrDiscover<T>(this IEnumerable<T>? provided, Assembly? assembly = null)
     {
         if (provided is not null)
         {

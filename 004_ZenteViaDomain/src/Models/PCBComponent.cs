@@ -1,5 +1,4 @@
 using ZenteVia.Domain.Abstractions;
-using ZenteVia.Domain.Exceptions;
 using ZenteVia.Domain.ValueObjects;
 
 namespace ZenteVia.Domain.Models;

@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using ZenteVia.Domain.Abstractions;
-using ZenteVia.Domain.Exceptions;
 using ZenteVia.Domain.ValueObjects;
 
 namespace ZenteVia.Domain.Models;

@@ -1,12 +1,12 @@
 namespace ZenteVia.Domain.Models;
 
 /// <summary>
-/// Board defaults to 100 by 100; the setters take any value, including zero or negative sizes.
+/// Board defaults to 50.8 by 50.8 (PcbDefaults); the setters take any value, including zero or negative sizes.
 /// </summary>
 public sealed class ProjectData
 {
-    private float boardWidth = 100f;
-    private float boardHeight = 100f;
+    private float boardWidth = Constants.PcbDefaults.DefaultBoardWidthMm;
+    private float boardHeight = Constants.PcbDefaults.DefaultBoardHeightMm;
     /// <summary>
     /// Null means the board has no outline file.
     /// </summary>

@@ -10,8 +10,11 @@ using ModalType = ZenteVia.Presentation.Messages.ModalType;
 
 namespace ZenteVia.MAUI.Services
 {
+    using Application = Microsoft.Maui.Controls.Application;
+
     public sealed class PopupWindowService : IPopupWindowService, IMauiPopupWindowService
     {
+        private const string CloseText = "Close";
         private readonly IServiceProvider _serviceProvider;
         private readonly IPopupPageRegistry _popupPageRegistry;
 
@@ -100,11 +103,28 @@ namespace ZenteVia.MAUI.Services
             await navigation.PushModalAsync(new NavigationPage(page));
         }
 
+        /// <summary>
+        /// Closes a popup page: pops it when shown modally; otherwise the page has its own window.
+        /// </summary>
+        internal static async Task ClosePageAsync(Page page)
+        {
+            if (page.Navigation?.ModalStack?.Count > 0)
+                await page.Navigation.PopModalAsync();
+            else
+            {
+                var window = page.Window ?? page.Parent as Window;
+                // Closes only while another window remains, so the last app window is never shut; with
+                // one window the click does nothing.
+                if (window != null && Application.Current != null && Application.Current.Windows.Count > 1)
+                    Application.Current.CloseWindow(window);
+            }
+        }
+
         private static void EnsureCloseToolbarItem(Page page)
         {
-            // The close item is found by its AutomationId, which uses the localized text, so
-            // calling this again on the same page adds no second item.
-            var existingCloseItem = page.ToolbarItems.Any(ti => ti.AutomationId == CM.Common.Application.Localizer.AppCommon.Close);
+            // The close item is found by its AutomationId, so calling this again on the same page
+            // adds no second item.
+            var existingCloseItem = page.ToolbarItems.Any(ti => ti.AutomationId == CloseText);
             if (existingCloseItem)
             {
                 return;
@@ -112,8 +132,8 @@ namespace ZenteVia.MAUI.Services
 
             var closeItem = new ToolbarItem
             {
-                Text = CM.Common.Application.Localizer.AppCommon.Close,
-                AutomationId = CM.Common.Application.Localizer.AppCommon.Close,
+                Text = CloseText,
+                AutomationId = CloseText,
                 Order = ToolbarItemOrder.Primary,
                 Priority = 0
             };

@@ -22,16 +22,16 @@ public partial class ComponentEditorPage : ContentPage, IDisposable
             HorizontalTextAlignment = TextAlignment.Center,
             Margin = new Thickness(0, 0, 0, 6),
         };
-        title.SetBinding(Label.TextProperty, nameof(ComponentEditorToolSection.ToolLabel));
+        title.SetBinding(Label.TextProperty, nameof(ComponentEditorToolSection.Title));
 
         var buttons = new VerticalStackLayout
         {
             Spacing = 0,
             HorizontalOptions = LayoutOptions.Center,
         };
-        buttons.SetBinding(BindableLayout.ItemsSourceProperty, nameof(ComponentEditorToolSection.ToolButtons));
+        buttons.SetBinding(BindableLayout.ItemsSourceProperty, nameof(ComponentEditorToolSection.Buttons));
         // Each tool button is built by CreateEditorButton per item, so adding or removing items in
-        // ToolButtons adds or removes buttons here.
+        // Buttons adds or removes buttons here.
         BindableLayout.SetItemTemplate(buttons, new DataTemplate(CreateEditorButton));
 
         // Order matters: title, then buttons, then the separator line underneath.

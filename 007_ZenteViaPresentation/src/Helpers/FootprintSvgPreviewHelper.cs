@@ -183,7 +183,7 @@ namespace ZenteVia.Presentation.Helpers
                                 sb.Append(string.Create(CultureInfo.InvariantCulture, $"<path d=\"{pathData}\" fill=\"none\" stroke=\"{color}\" stroke-width=\"{strokeWidth:F2}\" />"));
                                 break;
                             }
-                        case DrawingShapeType.Polygon:
+                        case DrawingShapeType.Path:
                             if (!string.IsNullOrEmpty(s.Points))
                             {
                                 // Points starting with "M" are taken as SVG path data. Anything
@@ -247,7 +247,7 @@ namespace ZenteVia.Presentation.Helpers
                         sb.Append(string.Create(CultureInfo.InvariantCulture, $"<circle cx=\"{x:F2}\" cy=\"{y:F2}\" r=\"{diamVal:F2}\" fill=\"#0F1713\" />"));
                     }
 
-                    if (pin.Decoration == Decoration.Pin1)
+                    if (pin.Decoration == Decoration.Plus)
                     {
                         // The pin-one mark is a small plus placed 0.35 above the pad's top edge.
                         // Because SVG y grows downward, this sits visually above the pad.

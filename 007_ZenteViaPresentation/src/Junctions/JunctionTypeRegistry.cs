@@ -13,7 +13,7 @@ public sealed class JunctionTypeRegistry : IJunctionTypeRegistry
     /// Keys are matched without regard to case.
     /// </summary>
     private readonly System.Collections.Concurrent.ConcurrentDictionary<string, IJunctionTypeDefinition> _definitions = new(StringComparer.OrdinalIgnoreCase);
-    private readonly IJunctionTypeDefinition _defaultDefinition = new EnumJunctionTypeDefinition(JunctionType.Hole);
+    private readonly IJunctionTypeDefinition _defaultDefinition = new EnumJunctionTypeDefinition(JunctionType.Smooth);
 
     public JunctionTypeRegistry()
     {
@@ -31,7 +31,7 @@ public sealed class JunctionTypeRegistry : IJunctionTypeRegistry
 
     public IJunctionTypeDefinition Get(string key)
     {
-        // Null, empty and unknown keys all fall back to the Hole definition and never throw.
+        // Null, empty and unknown keys all fall back to the Smooth definition and never throw.
         if (string.IsNullOrEmpty(key))
             return _defaultDefinition;
         return _definitions.TryGetValue(key, out var def) ? def : _defaultDefinition;

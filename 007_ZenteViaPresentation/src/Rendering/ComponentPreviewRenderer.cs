@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using ZenteVia.ComponentEditor.Services;
 using ZenteVia.Domain.Models;
 using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Drawing;
@@ -266,7 +265,7 @@ public sealed partial class ComponentPreviewRenderer : IComponentPreviewRenderer
             {
                 // Through-hole pad
                 // First pin indicator
-                if ((pin.Name == "1" || pin.Name == "A" || pin.Id == "1" || pin.Decoration == Decoration.Anode) && pin.Shape != PinShape.Round)
+                if ((pin.Name == "1" || pin.Name == "A" || pin.Id == "1" || pin.Decoration == Decoration.Plus) && pin.Shape != PinShape.Circle)
                 {
                     var squareRect = new SKRect(-padHeight, -padHeight, padHeight, padHeight);
                     canvas.DrawRoundRect(squareRect, 0.15f, 0.15f, _padFillPaint);
@@ -291,7 +290,7 @@ public sealed partial class ComponentPreviewRenderer : IComponentPreviewRenderer
                 // size is given.
                 float padH = pin.PadHeight > 0 ? (float)pin.PadHeight : pin.PadDiameter > 0 ? (float)Math.Max(0.8f, pin.PadDiameter * 0.5) : 0.8f;
 
-                if (pin.Shape == PinShape.Round)
+                if (pin.Shape == PinShape.Circle)
                 {
                     // The value is really a radius: half the larger pad side.
                     float diameter = Math.Max(padW, padH) / 2f;

@@ -488,8 +488,8 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
 
             var (drillRadius, radius) = ZenteVia.Presentation.Helpers.PinRenderingHelper.CalculatePinDimensions(pin, footprint);
 
-            // Construct pin ID (ComponentId.PinName) for hover check
-            string pinId = componentId + "." + pin.Name;
+            // Construct pin ID (ComponentId.PinId, as the main view model composes it) for hover check
+            string pinId = componentId + "." + pin.Id;
             bool isHovered = string.Equals(viewModel.HoveredPinId, pinId, StringComparison.OrdinalIgnoreCase);
 
             bool isRouting = viewModel.IsRouting;
@@ -559,7 +559,7 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
             }
             else
             {
-                if (pin.Shape == PinShape.Rectangle)
+                if (pin.Shape == PinShape.Rect)
                 {
                     // Through-hole pads without explicit sizes fall back to the diameter, then to
                     // twice the radius from CalculatePinDimensions.
@@ -568,7 +568,7 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
                     var padRect = new SKRect(-rw / 2f, -rh / 2f, rw / 2f, rh / 2f);
                     canvas.DrawRect(padRect, fillP);
                 }
-                else if (pin.Shape == PinShape.Rounded)
+                else if (pin.Shape == PinShape.RoundRect)
                 {
                     float cr = (float)(pin.PadCornerRadius > 0 ? pin.PadCornerRadius : 0.2f);
                     float rw = pin.PadWidth > 0 ? (float)pin.PadWidth : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : radius * 2f);
@@ -585,7 +585,7 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
             }
 
             // Polarity decoration
-            if (pin.Decoration == Decoration.PlusPolarity)
+            if (pin.Decoration == Decoration.Plus)
             {
                 // The cross is 0.6 wide and centred 0.4 beyond the pad edge on local −y, in the
                 // pin's rotated frame.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Linq;
 using ZenteVia.Application.Services.Interfaces;
 using ZenteVia.Components;
@@ -31,34 +30,12 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
 {
     #region Observable Collections
 
-    private ObservableCollection<PCBComponent> _components = new();
-    private ObservableCollection<Trace> _traces = new();
-    private ObservableCollection<Pin> _allPins = new();
-
     // Fast pin lookup cache - O(1) instead of O(Pins) per lookup. Use this for repeated pin lookups (e.g., collision detection)
     private readonly Dictionary<string, Pin> _pinLookup = new(StringComparer.OrdinalIgnoreCase);
 
     // Fast component lookup cache - O(1) instead of O(Components) per lookup. Use this for repeated component lookups by ID.
     private readonly Dictionary<string, PCBComponent> _componentLookup = new(StringComparer.OrdinalIgnoreCase);
 
-    private ObservableHashSet<string> _selectedComponentIds = ObservableHashSet.Create<string>();
-    /// <summary>
-    /// Uses case-insensitive comparison, matching the lookup caches.
-    /// </summary>
-    private HashSet<string> _componentIdSet = new(StringComparer.OrdinalIgnoreCase);
-    private ObservableCollection<Vector2> _floorplanVertices = new();
-    private float _floorplanRotation = 1f;
-    private ObservableCollection<string> _drcViolations = new();
-    /// <summary>
-    /// Scale 10 means 1 mm is 10 px, so the 50.8 mm canvas is 508 px wide at the initial zoom.
-    /// </summary>
-    private ViewportState _viewportState = new() { X = 0, Y = 0, Scale = 10 };  // conversion factor 1mm = 10 pixels
-    /// <summary>
-    /// 50.8 mm is 2 inches.
-    /// </summary>
-    private float _canvasWidthMm = 50.8f;
-    private float _canvasHeightMm = 50.8f;
-    private float _boardThicknessMm = 0.2f;
     [ObservableProperty]
     private string _statusMessage = "Ready";
 
@@ -78,7 +55,7 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
     /// <summary>
     /// At most 50 undo states are kept. Each state is stored as a string.
     /// </summary>
-    private readonly IUndoRedoManager<string> _history = new UndoRedoManager<string>(maxHistorySize: 50);
+    private readonly IUndoRedoManager<string> _history = new UndoRedoManager<string>(maxCapacity: 50);
     /// <summary>
     /// Guards access to the delayed design-rule check state from more than one thread.
     /// </summary>

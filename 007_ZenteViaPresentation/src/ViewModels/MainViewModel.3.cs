@@ -1,25 +1,12 @@
 using System.Windows.Input;
-using ZenteVia.ComponentEditor.Features.ComponentEditor.Models;
-using ZenteVia.ComponentEditor.Features.ComponentEditor.Services;
-using ZenteVia.ComponentEditor.Features.ComponentEditor.ViewModels;
-using ZenteVia.ComponentEditor.Features.OutputPanel.ViewModels;
 using ZenteVia.ComponentEditor.Interfaces;
 using ZenteVia.Domain.Models;
-using ZenteVia.Domain.Models.ComponentEditor;
-using ZenteVia.Infrastructure.Abstractions;
-using ZenteVia.Presentation.Chrome.ViewModels;
-using ZenteVia.Presentation.Commands;
-using ZenteVia.Presentation.Mapping;
 using ZenteVia.Presentation.Messages;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.Services;
-using ZenteVia.Presentation.Strategies.Export;
-using ZenteVia.Presentation.Strategies.Zoom;
-using ZenteVia.Presentation.Workspace.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using CommunityToolkit.Mvvm.DependencyInjection;
 
 namespace ZenteVia.Presentation.ViewModels;
 

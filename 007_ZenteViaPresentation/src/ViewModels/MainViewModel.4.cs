@@ -10,15 +10,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ZenteVia.Application.Services.Interfaces;
-using ZenteVia.ComponentEditor;
 using ZenteVia.ComponentEditor.Interfaces;
-using ZenteVia.ComponentEditor.Models;
-using ZenteVia.Components.Footprints;
 using ZenteVia.Domain.Abstractions;
 using ZenteVia.Domain.Models;
-using ZenteVia.Domain.Services;
 using ZenteVia.Domain.ValueObjects;
-using ZenteVia.Infrastructure.Services;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -87,19 +82,19 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
     /// Runs an action on the main thread if a dispatcher is available,
     /// otherwise runs it directly (for tests/headless scenarios).
     /// </summary>
-    private void RunOnMainThread(Action action) => ZenteVia.Presentation.Services.Dispatcher.RunOnMainThread(action);
+    private void RunOnMainThread(Action action) => Dispatcher.RunOnMainThread(action);
 
     /// <summary>
     /// Runs an async action on the main thread if a dispatcher is available,
     /// otherwise runs it directly (for tests/headless scenarios).
     /// </summary>
-    private Task RunOnMainThreadAsync(Action action) => ZenteVia.Presentation.Services.Dispatcher.RunOnMainThreadAsync(action);
+    private Task RunOnMainThreadAsync(Action action) => Dispatcher.RunOnMainThreadAsync(action);
 
     /// <summary>
     /// Runs an async function on the main thread if a dispatcher is available,
     /// otherwise runs it directly (for tests/headless scenarios).
     /// </summary>
-    private Task<T> RunOnMainThreadAsync<T>(Func<T> func) => ZenteVia.Presentation.Services.Dispatcher.RunOnMainThreadAsync(func);
+    private Task<T> RunOnMainThreadAsync<T>(Func<T> func) => Dispatcher.RunOnMainThreadAsync(func);
 
     #endregion
 

@@ -11,7 +11,6 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZenteVia.ComponentEditor.Interfaces;
-using ZenteVia.Application.Coordinators;
 using ZenteVia.Domain.Abstractions;
 using ZenteVia.Application.Services;
 using ZenteVia.Domain.Models;
@@ -20,7 +19,6 @@ using ZenteVia.Presentation.Collections;
 using ZenteVia.Presentation.History;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Application.Services.Interfaces;
-using ZenteVia.ComponentEditor.ViewModels;
 using SkiaSharp;
 
 namespace ZenteVia.Presentation.ViewModels;
@@ -236,24 +234,24 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
         foreach (var part in new[] { arduino, header1, header2, led, resUp, resDown, resSense, capCeramic, capBulk })
             Components.Add(part);
 
-        Traces.Add(new Trace { FromPinId = "U1.D13", ToPinId = "J1.1", Width = 0.2f, Color = "#10B981", NetName = "STATUS" });
-        Traces.Add(new Trace { FromPinId = "U1.3V3", ToPinId = "J1.2", Width = 0.2f, Color = "#EF4444", NetName = "+3V3" });
+        Traces.Add(Trace("U1.D13", "J1.1", "STATUS", "#10B981", 0.2f));
+        Traces.Add(Trace("U1.3V3", "J1.2", "+3V3", "#EF4444", 0.2f));
         // From here on traces are 2.0 wide, ten times the first two.
-        Traces.Add(new Trace { FromPinId = "U1.AREF", ToPinId = "J1.3", Width = 2.0f, Color = "#FCD34D", NetName = "ANALOG_REF" });
-        Traces.Add(new Trace { FromPinId = "U1.A0", ToPinId = "J1.4", Width = 2.0f, Color = "#A78BFA", NetName = "SENSOR_0" });
-        Traces.Add(new Trace { FromPinId = "U1.A1", ToPinId = "J2.1", Width = 2.0f, Color = "#22D3EE", NetName = "SENSOR_1" });
-        Traces.Add(new Trace { FromPinId = "U1.A2", ToPinId = "J2.2", Width = 2.0f, Color = "#F97316", NetName = "SENSOR_2" });
-        Traces.Add(new Trace { FromPinId = "U1.A3", ToPinId = "J2.3", Width = 2.0f, Color = "#10B981", NetName = "SENSOR_3" });
-        Traces.Add(new Trace { FromPinId = "U1.A4", ToPinId = "J2.4", Width = 2.0f, Color = "#FCD34D", NetName = "I2C_SDA" });
-        Traces.Add(new Trace { FromPinId = "U1.A5", ToPinId = "R1.1", Width = 2.0f, Color = "#A78BFA", NetName = "I2C_SCL" });
-        Traces.Add(new Trace { FromPinId = "U1.A6", ToPinId = "R1.2", Width = 2.0f, Color = "#22D3EE", NetName = "ANALOG_6" });
-        Traces.Add(new Trace { FromPinId = "U1.A7", ToPinId = "R2.1", Width = 2.0f, Color = "#F97316", NetName = "ANALOG_7" });
-        Traces.Add(new Trace { FromPinId = "U1.5V", ToPinId = "R2.2", Width = 2.0f, Color = "#EF4444", NetName = "+5V" });
-        Traces.Add(new Trace { FromPinId = "U1.D3", ToPinId = "C1.1", Width = 2.0f, Color = "#10B981", NetName = "PWM_3" });
-        Traces.Add(new Trace { FromPinId = "U1.D5", ToPinId = "C1.2", Width = 2.0f, Color = "#22D3EE", NetName = "PWM_5" });
-        Traces.Add(new Trace { FromPinId = "U1.D7", ToPinId = "C2.1", Width = 2.0f, Color = "#FCD34D", NetName = "DIGITAL_7" });
-        Traces.Add(new Trace { FromPinId = "U1.D9", ToPinId = "C2.2", Width = 2.0f, Color = "#A78BFA", NetName = "DIGITAL_9" });
-        Traces.Add(new Trace { FromPinId = "U1.D6", ToPinId = "D1.A", Width = 2.0f, Color = "#10B981", NetName = "LED_DRIVE" });
+        Traces.Add(Trace("U1.AREF", "J1.3", "ANALOG_REF", "#FCD34D", 2.0f));
+        Traces.Add(Trace("U1.A0", "J1.4", "SENSOR_0", "#A78BFA", 2.0f));
+        Traces.Add(Trace("U1.A1", "J2.1", "SENSOR_1", "#22D3EE", 2.0f));
+        Traces.Add(Trace("U1.A2", "J2.2", "SENSOR_2", "#F97316", 2.0f));
+        Traces.Add(Trace("U1.A3", "J2.3", "SENSOR_3", "#10B981", 2.0f));
+        Traces.Add(Trace("U1.A4", "J2.4", "I2C_SDA", "#FCD34D", 2.0f));
+        Traces.Add(Trace("U1.A5", "R1.1", "I2C_SCL", "#A78BFA", 2.0f));
+        Traces.Add(Trace("U1.A6", "R1.2", "ANALOG_6", "#22D3EE", 2.0f));
+        Traces.Add(Trace("U1.A7", "R2.1", "ANALOG_7", "#F97316", 2.0f));
+        Traces.Add(Trace("U1.5V", "R2.2", "+5V", "#EF4444", 2.0f));
+        Traces.Add(Trace("U1.D3", "C1.1", "PWM_3", "#10B981", 2.0f));
+        Traces.Add(Trace("U1.D5", "C1.2", "PWM_5", "#22D3EE", 2.0f));
+        Traces.Add(Trace("U1.D7", "C2.1", "DIGITAL_7", "#FCD34D", 2.0f));
+        Traces.Add(Trace("U1.D9", "C2.2", "DIGITAL_9", "#A78BFA", 2.0f));
+        Traces.Add(Trace("U1.D6", "D1.A", "LED_DRIVE", "#10B981", 2.0f));
 
         UpdateAllPins();
         // As in DeserializeProject, the history is cleared and the snapshot retaken so the example

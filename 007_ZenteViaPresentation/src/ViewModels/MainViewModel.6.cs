@@ -1,17 +1,9 @@
 using ZenteVia.ComponentEditor.Interfaces;
 using ZenteVia.Domain.Abstractions;
-using ZenteVia.Domain.Enums;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
-using ZenteVia.Domain.Services;
 using ZenteVia.Presentation.Collections;
-using ZenteVia.Infrastructure.Factories;
-using ZenteVia.Infrastructure.Services;
-using ZenteVia.Infrastructure.Services.DRC;
-using ZenteVia.Infrastructure.Utils;
-using ZenteVia.Infrastructure.Validation;
 using ZenteVia.Presentation.Services;
-using ZenteVia.Presentation.Services.DRC.Records;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.IO;
@@ -21,7 +13,7 @@ namespace ZenteVia.Presentation.ViewModels
 {
     public partial class MainViewModel : ViewModelBase, IComponentEditorHost
     {
-        public string SplitTraceAtPoint(string traceId, Vector2 worldPoint)
+        public string? SplitTraceAtPoint(string traceId, Vector2 worldPoint)
         {
             var trace = Traces.FirstOrDefault(t => string.Equals(t.Id, traceId, StringComparison.OrdinalIgnoreCase));
             if (trace == null) return null;
@@ -150,7 +142,6 @@ namespace ZenteVia.Presentation.ViewModels
             SelectedIds = allIds;
         }
 
-        [RelayCommand]
         private void DeleteSelected()
         {
             var targetComponents = Components.Where(c => SelectedIds.Contains(c.Id)).ToList();
@@ -341,7 +332,6 @@ namespace ZenteVia.Presentation.ViewModels
             return pinId.Substring(0, dotIndex);
         }
 
-        [RelayCommand]
         private void DuplicateSelected()
         {
             // Junctions are never duplicated. They only exist as split points on traces.
@@ -444,7 +434,6 @@ namespace ZenteVia.Presentation.ViewModels
             TriggerDelayedDrc(DefaultDrcDebounceDelayMs);
         }
 
-        [RelayCommand]
         private void RotateSelected(object parameter)
         {
             if (!_angleParameterParser.TryGetAngle(parameter, out float angle))

@@ -2,21 +2,10 @@ using System;
 using System.Linq;
 using System.Runtime.Versioning;
 using System.Threading.Tasks;
-using ZenteVia.Application.Interfaces;
-using ZenteVia.Application.UseCases.ComponentBuilder;
-using ZenteVia.Application.UseCases.DRC;
-using ZenteVia.Application.UseCases.Layout;
 using ZenteVia.Domain.Constants;
 using ZenteVia.Domain.Models;
-using ZenteVia.Domain.Services;
-using ZenteVia.Domain.Services.DRC;
 using ZenteVia.Domain.ValueObjects;
-using ZenteVia.Domain.ValueObjects.Layer;
-using ZenteVia.Infrastructure.Services;
-using ZenteVia.ComponentEditor;
 using ZenteVia.ComponentEditor.Interfaces;
-using ZenteVia.ComponentEditor.Services;
-using ZenteVia.ComponentEditor.ViewModels;
 using ZenteVia.Presentation.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -35,11 +24,16 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
             if (!token.IsCancellationRequested)
             {
                 // The check updates view state, so it is marshalled to the UI thread.
-                RunOnMainThread(() => ExecuteRecheckTraceDrc(traceId));
+                RunOnMainThread(() => RecheckTraceDrc(traceId));
             }
         }
         catch (TaskCanceledException) { }
     }
+
+    /// <summary>
+    /// Centres the view on the violation at the index and bounces its marker.
+    /// </summary>
+    private Task FocusDrcViolationAsync(int index) => AnimateViolationBounceAsync(index);
 
     private async Task AnimateViolationBounceAsync(int index)
     {

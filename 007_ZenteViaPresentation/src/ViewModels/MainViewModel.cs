@@ -10,7 +10,6 @@ using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Collections.ObjectModel;
-using System.Diagnostics.CodeAnalysis;
 
 namespace ZenteVia.Presentation.ViewModels
 {
@@ -123,17 +122,23 @@ namespace ZenteVia.Presentation.ViewModels
         /// <summary>
         /// Each instance gets its own viewport, so state is never shared between windows.
         /// </summary>
+        /// <summary>
+        /// Scale 10 means 1 mm is 10 px, so the 50.8 mm board is 508 px wide at the initial zoom.
+        /// </summary>
         [ObservableProperty]
-        public partial ViewportState Viewport { get; set; } = new();
+        public partial ViewportState Viewport { get; set; } = new() { X = 0, Y = 0, Scale = 10 };
 
         [ObservableProperty]
         public partial MarqueeSelection? Marquee { get; set; }
 
+        /// <summary>
+        /// A new board is 50.8 mm (2 inches) square.
+        /// </summary>
         [ObservableProperty]
-        public partial float BoardWidth { get; set; }
+        public partial float BoardWidth { get; set; } = 50.8f;
 
         [ObservableProperty]
-        public partial float BoardHeight { get; set; }
+        public partial float BoardHeight { get; set; } = 50.8f;
 
         [ObservableProperty]
         public partial string? BoardOutlinePath { get; set; }
@@ -145,9 +150,6 @@ namespace ZenteVia.Presentation.ViewModels
 
         #region State Fields
 
-        private DrcStatus drcStatus;
-        private DrcCheckResult lastCheckResult;
-        private InteractionMode mode;
         private CancellationTokenSource? _drcThrottleCts;
         private CancellationTokenSource? _delayedDrcCts;
 
@@ -166,58 +168,20 @@ namespace ZenteVia.Presentation.ViewModels
         [ObservableProperty]
         public partial DrcCheckResult LastCheckResult { get; set; }
 
+        [ObservableProperty]
+        public partial InteractionMode InteractionMode { get; set; }
+
+        [ObservableProperty]
+        public partial int ComponentCount { get; set; }
+
+        [ObservableProperty]
+        public partial int TraceCount { get; set; }
+
+        [ObservableProperty]
+        public partial bool IsDragging { get; set; }
+
         #endregion
 
         private string? _lastSavedSnapshot;
-
-        #region Constructor
-
-        /// <summary>
-        /// The container builds this view model through this constructor. The attribute tells the
-        /// compiler that it sets every required member, so callers need no object initializer, but
-        /// the compiler does not check that the body actually does so.
-        /// </summary>
-        [SetsRequiredMembers]
-        public MainViewModel(
-            IDesignRuleCheckService drcService,
-            IBezierCurveService bezierService,
-            ICollisionDetectionService collisionDetectionService,
-            ISvgExportService svgExportService,
-            IGerberExportService gerberExportService,
-            IGrblExportService grblExportService,
-            IFootprintFactory footprintFactory,
-            IFileStorageService fileStorageService,
-            SidebarViewModel sidebarViewModel,
-            InspectorViewModel inspectorViewModel,
-            PCBCanvasViewModel canvasViewModel,
-            ToolbarViewModel toolbarViewModel,
-            ModalViewModel modalViewModel,
-            IExportActionRegistry exportActionRegistry,
-            IZoomActionRegistry zoomActionRegistry,
-            IAngleParameterParser angleParameterParser,
-            IConfirmationDialogService confirmationDialogService)
-        {
-            this._drcService = drcService;
-            this._bezierService = bezierService;
-            this._collisionService = collisionDetectionService;
-            this._svgExportService = svgExportService;
-            this._gerberExportService = gerberExportService;
-            this._grblExportService = grblExportService;
-            this._footprintFactory = footprintFactory;
-            this._fileStorageService = fileStorageService;
-            // Assigning through the generated properties rather than fields raises change
-            // notifications here, though nothing has subscribed yet during construction.
-            this.SidebarViewModel = sidebarViewModel;
-            this.InspectorViewModel = inspectorViewModel;
-            this.CanvasViewModel = canvasViewModel;
-            this.ToolbarViewModel = toolbarViewModel;
-            this.ModalViewModel = modalViewModel;
-            this._exportActionRegistry = exportActionRegistry;
-            this._zoomActionRegistry = zoomActionRegistry;
-            this._angleParameterParser = angleParameterParser;
-            this._confirmationDialogService = confirmationDialogService;
-        }
-
-        #endregion
     }
 }

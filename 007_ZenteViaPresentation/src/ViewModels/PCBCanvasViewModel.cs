@@ -288,7 +288,7 @@ public partial class PCBCanvasViewModel : ObservableObject
     {
         // Min and Abs normalise the rectangle, so a marquee dragged up or to the left still has a
         // positive width and height.
-        var marqueeRect = new Models.RectF(
+        var marqueeRect = new System.Drawing.RectangleF(
             Math.Min(marquee.Start.X, marquee.End.X),
             Math.Min(marquee.Start.Y, marquee.End.Y),
             Math.Abs(marquee.End.X - marquee.Start.X),
@@ -353,7 +353,7 @@ public partial class PCBCanvasViewModel : ObservableObject
 
             // Width and height are clamped to at least 0.1, so a zero-size footprint can still
             // intersect the marquee.
-            var rect = new Models.RectF(left, top, Math.Max(0.1f, right - left), Math.Max(0.1f, bottom - top));
+            var rect = new System.Drawing.RectangleF(left, top, Math.Max(0.1f, right - left), Math.Max(0.1f, bottom - top));
 
             // The test is intersection, not containment, so a part only partly inside the
             // rectangle is still selected.
@@ -1078,8 +1078,8 @@ public partial class PCBCanvasViewModel : ObservableObject
 
         if (_mainViewModel.IsPlacingComponent)
         {
-            CursorType = CanvasCursorType.Crosshair;
-            CursorBadgeType = CanvasCursorBadgeType.Route;
+            CursorType = CanvasCursorType.Cross;
+            CursorBadgeType = CanvasCursorBadgeType.Plus;
             
             // Calculate snapped placement position for preview (same logic as actual placement)
             var footprint = GetFootprint(_mainViewModel.PendingFootprintId ?? "");
@@ -1094,17 +1094,17 @@ public partial class PCBCanvasViewModel : ObservableObject
             // Set cursor and badge based on drag kind
             if (_dragState.Kind == CanvasDragKind.Route)
             {
-                CursorType = CanvasCursorType.Crosshair; // looks like cross/plus for routing
+                CursorType = CanvasCursorType.Cross; // looks like cross/plus for routing
                 CursorBadgeType = CanvasCursorBadgeType.None;
             }
             else if (_dragState.Kind == CanvasDragKind.Move)
             {
-                CursorType = CanvasCursorType.Grab;
-                CursorBadgeType = CanvasCursorBadgeType.Move;
+                CursorType = CanvasCursorType.SizeAll;
+                CursorBadgeType = CanvasCursorBadgeType.Hand;
             }
             else if (_dragState.Kind == CanvasDragKind.Handle || _dragState.Kind == CanvasDragKind.BoardHandle)
             {
-                CursorType = CanvasCursorType.Pointer;
+                CursorType = CanvasCursorType.Hand;
                 CursorBadgeType = CanvasCursorBadgeType.None;
             }
 
@@ -1142,28 +1142,28 @@ public partial class PCBCanvasViewModel : ObservableObject
 
             if (_mainViewModel.IsRouting)
             {
-                CursorType = CanvasCursorType.Crosshair;
+                CursorType = CanvasCursorType.Cross;
                 CursorBadgeType = CanvasCursorBadgeType.None;
             }
             else if (handleHit.HasValue || isBoardHandleHit)
             {
-                CursorType = CanvasCursorType.Pointer;
+                CursorType = CanvasCursorType.Hand;
                 CursorBadgeType = CanvasCursorBadgeType.None;
             }
             else if (hitPin != null && !IsJunctionPin(hitPin))
             {
-                CursorType = CanvasCursorType.Crosshair;
-                CursorBadgeType = CanvasCursorBadgeType.Route;
+                CursorType = CanvasCursorType.Cross;
+                CursorBadgeType = CanvasCursorBadgeType.Plus;
             }
             else if (hitTrace != null)
             {
-                CursorType = CanvasCursorType.Grab;
-                CursorBadgeType = CanvasCursorBadgeType.Split;
+                CursorType = CanvasCursorType.SizeAll;
+                CursorBadgeType = CanvasCursorBadgeType.Junction;
             }
             else if (hitComponent != null || (hitPin != null && IsJunctionPin(hitPin)))
             {
-                CursorType = CanvasCursorType.Grab;
-                CursorBadgeType = CanvasCursorBadgeType.Move;
+                CursorType = CanvasCursorType.SizeAll;
+                CursorBadgeType = CanvasCursorBadgeType.Hand;
             }
             else
             {
@@ -1534,12 +1534,12 @@ public partial class PCBCanvasViewModel : ObservableObject
     {
         string junctionPinId = handleIndex == 1 ? trace.FromPinId : trace.ToPinId;
 
-        // Corner junctions keep their handles independent
+        // Independent junctions keep their handles free
         var junctionPin = _mainViewModel.GetPin(junctionPinId);
         var junctionComp = _mainViewModel.GetComponent(junctionPin?.ComponentId);
-        // Only non-corner junctions mirror their handles. Pins that are not junctions, and corner
+        // Only non-independent junctions mirror their handles. Pins that are not junctions, and independent
         // junctions, leave the neighbour untouched.
-        if (junctionComp == null || !junctionComp.IsJunction() || junctionComp.JunctionType == JunctionType.Corner)
+        if (junctionComp == null || !junctionComp.IsJunction() || junctionComp.JunctionType == JunctionType.Independent)
             return (null, null);
 
         // Only the first other trace on the junction pin is aligned. Any further traces there keep

@@ -142,7 +142,7 @@ namespace ZenteVia.Presentation.Viewport
         /// <param name="pixelHeight">Canvas height in pixels</param>
         /// <param name="dpiScale">DPI scale factor</param>
         /// <returns>Min X, Min Y, Max X, Max Y of visible area in world space</returns>
-        public (float MinX, float MinY, float MaxX, float MaxY) CalculateVisibleBounds(
+        public (float worldMinX, float worldMinY, float worldMaxX, float worldMaxY) CalculateVisibleBounds(
             ViewportState viewport,
             float pixelWidth,
             float pixelHeight,

@@ -18,10 +18,10 @@ public sealed class ArcDrawingShapeHandler : DrawingShapeHandlerBase
     /// X, Y, W and H describe the arc's bounding ellipse, so its center is the middle of that
     /// rectangle.
     /// </summary>
-    public override (float x, float y) GetCenter(DrawingShape shape)
+    public override (float X, float Y) GetCenter(DrawingShape shape)
         => (shape.X + shape.W / 2f, shape.Y + shape.H / 2f);
 
-    public override (float minX, float maxX, float minY, float maxY) GetBounds(DrawingShape shape)
+    public override (float MinX, float MaxX, float MinY, float MaxY) GetBounds(DrawingShape shape)
         => (shape.X, shape.X + shape.W, shape.Y, shape.Y + shape.H);
 
     public override void Draw(SKCanvas canvas, DrawingShape shape, SKPaint strokePaint, SKPaint fillPaint, SKPaint textPaint, SKFont textFont)

@@ -20,7 +20,7 @@ public sealed class RectOutlineStrategy : IFootprintOutlineStrategy
         var symbol = definition.Symbol;
         // With no symbol, the rectangle is always added. With a symbol, it is added only when the
         // symbol has no polygon body to draw instead.
-        if (symbol is null || !symbol.Shapes.Any(s => s.Type == DrawingShapeType.Polygon))
+        if (symbol is null || !symbol.Shapes.Any(s => s.Type == DrawingShapeType.Rect))
         {
             targetList.Add(ComponentEditorShape.BodyRect(bx, by, w, h, 0f, bodyColor, 0.2f));
         }

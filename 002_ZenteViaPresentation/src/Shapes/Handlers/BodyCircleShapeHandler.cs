@@ -1,5 +1,7 @@
+using ZenteVia.Domain.Constants;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.ViewModels;
 using SkiaSharp;
@@ -11,6 +13,10 @@ namespace ZenteVia.Presentation.Shapes.Handlers;
 /// </summary>
 public sealed class BodyCircleShapeHandler : ComponentEditorShapeHandlerBase
 {
+    private const string DefaultColor = ComponentEditorConstants.Colors.BodyStroke;
+    private const string BodyCircleOutline = OutlineConstants.CanonicalKeys.Circle;
+    private const string CirclePlacedStatus = "Circle placed.";
+
     /// <inheritdoc />
     public override ComponentEditorShapeKind Kind => ComponentEditorShapeKind.BodyCircle;
 
@@ -113,7 +119,7 @@ public sealed class BodyCircleShapeHandler : ComponentEditorShapeHandlerBase
     public override void PlaceShape(ComponentEditorViewModel viewModel, Vector2 snappedPoint)
     {
         // Enforce singleton: any existing body is removed first.
-        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.Body or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
+        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
         // The placed diameter is the larger of the view model's width and height, so the circle
         // covers both sizes. For example, 5 by 8 gives a diameter of 8.
         var diameter = (float)System.Math.Max(viewModel.Width, viewModel.Height);
@@ -135,7 +141,7 @@ public sealed class BodyCircleShapeHandler : ComponentEditorShapeHandlerBase
         float dist)
     {
         // Enforce singleton: any existing body is removed first.
-        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.Body or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
+        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
         // A dragged circle gets 0 as its last argument, while a placed circle gets its diameter
         // there.
         viewModel.Shapes.Add(ComponentEditorShape.BodyCircle(start.X, start.Y, dist * 2f, 0f, DefaultColor, 0.2f, 0f));

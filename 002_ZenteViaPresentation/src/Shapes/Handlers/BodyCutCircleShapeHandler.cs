@@ -1,5 +1,7 @@
+using ZenteVia.Domain.Constants;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.ViewModels;
 using SkiaSharp;
@@ -11,6 +13,10 @@ namespace ZenteVia.Presentation.Shapes.Handlers;
 /// </summary>
 public sealed class BodyCutCircleShapeHandler : ComponentEditorShapeHandlerBase
 {
+    private const string DefaultColor = ComponentEditorConstants.Colors.BodyStroke;
+    private const string BodyCutCircleOutline = OutlineConstants.CanonicalKeys.CutCircle;
+    private const string CirclePlacedStatus = "Cut circle placed.";
+
     /// <inheritdoc />
     public override ComponentEditorShapeKind Kind => ComponentEditorShapeKind.BodyCutCircle;
 
@@ -120,7 +126,7 @@ public sealed class BodyCutCircleShapeHandler : ComponentEditorShapeHandlerBase
     public override void PlaceShape(ComponentEditorViewModel viewModel, Vector2 snappedPoint)
     {
         // Enforce singleton: any existing body is removed first.
-        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.Body or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
+        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
         // The diameter is the larger of the view model's width and height. For example, 6 by 4
         // gives 6, which is also passed as the last factory argument.
         var diameter = (float)System.Math.Max(viewModel.Width, viewModel.Height);
@@ -142,7 +148,7 @@ public sealed class BodyCutCircleShapeHandler : ComponentEditorShapeHandlerBase
         float dist)
     {
         // Enforce singleton: any existing body is removed first.
-        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.Body or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
+        viewModel.Shapes.RemoveWhere(b => b.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
         viewModel.Shapes.Add(
             ComponentEditorShape.BodyCutCircle(start.X, start.Y, dist * 2f, 0f, DefaultColor, 0.2f, 0f));
         viewModel.Outline = BodyCutCircleOutline;

@@ -10,8 +10,7 @@ using SkiaSharp;
 namespace ZenteVia.Presentation.Shapes.Handlers;
 
 /// <summary>
-/// Handler for the single component body rectangle; placing one replaces any existing body, plain
-/// rectangle or text shape.
+/// Handler for the single component body rectangle; placing one replaces any existing body.
 /// </summary>
 public sealed class BodyRectShapeHandler : ComponentEditorShapeHandlerBase
 {
@@ -71,9 +70,8 @@ public sealed class BodyRectShapeHandler : ComponentEditorShapeHandlerBase
 
     public override void PlaceShape(ComponentEditorViewModel viewModel, Vector2 snappedPoint)
     {
-        // Only one body may exist, so any body, plain rectangle or text shape is removed before
-        // the new one is added.
-        viewModel.Shapes.RemoveWhere(s => s.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.Rect or ComponentEditorShapeKind.Text);
+        // Only one body may exist, so any body is removed before the new one is added.
+        viewModel.Shapes.RemoveWhere(s => s.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
         // A click uses the size already held in the view model, centred on the snapped point.
         viewModel.Shapes.Add(ComponentEditorShape.BodyRect(snappedPoint.X, snappedPoint.Y, (float)viewModel.Width, (float)viewModel.Height));
         viewModel.Outline = ComponentEditorStrings.TypeBodyRect;
@@ -84,7 +82,7 @@ public sealed class BodyRectShapeHandler : ComponentEditorShapeHandlerBase
 
     public override void CreateFromDrag(ComponentEditorViewModel viewModel, Vector2 start, Vector2 end, Vector2 mid, float dx, float dy, float dist)
     {
-        viewModel.Shapes.RemoveWhere(s => s.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.Rect or ComponentEditorShapeKind.Text);
+        viewModel.Shapes.RemoveWhere(s => s.Kind is ComponentEditorShapeKind.BodyRect or ComponentEditorShapeKind.BodyCircle or ComponentEditorShapeKind.BodyCutCircle);
         // A drag with no width or height still yields a visible 4 by 4 body instead of a
         // degenerate one.
         float w = dx > 0 ? dx : 4f;

@@ -135,7 +135,7 @@ public sealed class CurveShapeHandler : ComponentEditorShapeHandlerBase
         var c2Offset = shape.C2Offset ?? (c2 - end);
         // Endpoints are stored as absolute coordinates while control points are relative, so
         // moving an endpoint carries its control point along.
-        targetList.Add(new DrawingShape { Type = DrawingShapeType.Curve, X1 = shape.X, Y1 = shape.Y, X2 = shape.LineEndX, Y2 = shape.LineEndY, C1X = c1Offset.X, C1Y = c1Offset.Y, C2X = c2Offset.X, C2Y = c2Offset.Y, Rotation = shape.Rotation, Color = shape.Color, StrokeWidth = shape.StrokeWidth });
+        targetList.Add(new DrawingShape { Type = DrawingShapeType.Bezier, X1 = shape.X, Y1 = shape.Y, X2 = shape.LineEndX, Y2 = shape.LineEndY, C1X = c1Offset.X, C1Y = c1Offset.Y, C2X = c2Offset.X, C2Y = c2Offset.Y, Rotation = shape.Rotation, Color = shape.Color, StrokeWidth = shape.StrokeWidth });
     }
 
     public override void AutoCenterBounds(ComponentEditorShape shape, IComponentEditorGeometryService geometryService, ref float minX, ref float maxX, ref float minY, ref float maxY)

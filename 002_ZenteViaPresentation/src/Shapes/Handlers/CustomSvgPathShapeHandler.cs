@@ -50,6 +50,6 @@ public sealed class CustomSvgPathShapeHandler : ComponentEditorShapeHandlerBase
     {
         // The raw SVG text is stored unshifted, with no position, so the centring offset applied
         // when drawing is not saved.
-        targetList.Add(new DrawingShape { Type = DrawingShapeType.Svg, Points = shape.Label, Fill = false, Rotation = shape.Rotation, Color = shape.Color, StrokeWidth = shape.StrokeWidth });
+        targetList.Add(new DrawingShape { Type = DrawingShapeType.Path, Points = shape.Label, Fill = false, Rotation = shape.Rotation, Color = shape.Color, StrokeWidth = shape.StrokeWidth });
     }
 }

@@ -14,10 +14,10 @@ namespace ZenteVia.Presentation.Shapes.Handlers;
 public sealed class IcNotchShapeHandler : ComponentEditorShapeHandlerBase
 {
     private readonly ComponentEditorToolDefinition _toolDefinition = new(
-        DisplayName: I18nFacade.IcNotch,
-        ShortcutCategory: I18nFacade.ShortcutToolsPlace,
-        Tooltip: I18nFacade.ToolIcNotchTooltip,
-        DefaultLabel: I18nFacade.IcNotch,
+        I18nFacade.IcNotch,
+        I18nFacade.ShortcutToolsPlace,
+        I18nFacade.ToolIcNotchTooltip,
+        I18nFacade.IcNotch,
         3);
 
     public override ComponentEditorShapeKind Kind => ComponentEditorShapeKind.IcNotch;

@@ -14,10 +14,10 @@ namespace ZenteVia.Presentation.Shapes.Handlers;
 public sealed class LineShapeHandler : ComponentEditorShapeHandlerBase
 {
     private readonly ComponentEditorToolDefinition _toolDefinition = new(
-        DisplayName: I18nFacade.ShapeLine,
-        ShortcutCategory: I18nFacade.ShortcutToolsPlace,
-        Tooltip: I18nFacade.ToolLineTooltip,
-        DefaultLabel: I18nFacade.ShapeLine,
+        I18nFacade.ShapeLine,
+        I18nFacade.ShortcutToolsPlace,
+        I18nFacade.ToolLineTooltip,
+        I18nFacade.ShapeLine,
         1);
 
     public override ComponentEditorShapeKind Kind => ComponentEditorShapeKind.Line;
@@ -81,10 +81,10 @@ public sealed class LineShapeHandler : ComponentEditorShapeHandlerBase
         context.Canvas.DrawLine(shape.X, shape.Y, shape.LineEndX, shape.LineEndY, paint);
 
         // Control handles
-        bool startHover = context.HoveredHandle?.shape == shape
-            && context.HoveredHandle?.handle == CurveHandle.StartPoint;
-        bool endHover = context.HoveredHandle?.shape == shape
-            && context.HoveredHandle?.handle == CurveHandle.EndPoint;
+        bool startHover = context.HoveredHandle?.Shape == shape
+            && context.HoveredHandle?.Handle == CurveHandle.StartPoint;
+        bool endHover = context.HoveredHandle?.Shape == shape
+            && context.HoveredHandle?.Handle == CurveHandle.EndPoint;
 
         context.DrawControlPoint(new Vector2(shape.X, shape.Y), startHover);
         context.DrawControlPoint(new Vector2(shape.LineEndX, shape.LineEndY), endHover);

@@ -14,10 +14,10 @@ namespace ZenteVia.Presentation.Shapes.Handlers;
 public sealed class NamePlaceholderShapeHandler : ComponentEditorShapeHandlerBase
 {
     private readonly ComponentEditorToolDefinition _toolDefinition = new(
-        DisplayName: I18nFacade.ShapeNamePlaceholder,
-        ShortcutCategory: I18nFacade.ShortcutToolsPlace,
-        Tooltip: I18nFacade.ToolNamePlaceholderTooltip,
-        DefaultLabel: I18nFacade.ShapeNamePlaceholder,
+        I18nFacade.ShapeNamePlaceholder,
+        I18nFacade.ShortcutToolsPlace,
+        I18nFacade.ToolNamePlaceholderTooltip,
+        I18nFacade.ShapeNamePlaceholder,
         4);
 
     public override ComponentEditorShapeKind Kind => ComponentEditorShapeKind.NamePlaceholder;

@@ -115,7 +115,7 @@ public sealed class SmdPadShapeHandler : ComponentEditorShapeHandlerBase
             // Calculate corner radius for rounded rect
             // Square: corner radius = 0
             // Otherwise: use PadCornerRadius, or a size-based default if not set or 0
-            var cornerRadius = shape.PadShape == PinShape.Square
+            var cornerRadius = shape.PadShape == PinShape.Rect
                 ? 0f
                 : shape.PadCornerRadius > 0
                     ? shape.PadCornerRadius
@@ -287,7 +287,7 @@ public sealed class SmdPadShapeHandler : ComponentEditorShapeHandlerBase
             Id = string.IsNullOrWhiteSpace(shape.Label) ? $"{index + 1}" : shape.Label,
             Name = string.IsNullOrWhiteSpace(shape.Label) ? $"{index + 1}" : shape.Label,
             LocalPos = new Vector2(shape.X, shape.Y),
-            Type = PinType.ThroughHole,
+            Type = PinType.IO,
             HoleDiameter = null, // SMD pads have no hole
             // Default pad diameter for SMD pads: max dimension of width/height
             PadDiameter = shape.PadDiameter > 0 ? shape.PadDiameter : Math.Max(shape.Width, shape.Height),

@@ -18,7 +18,7 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
         Strings.ComponentEditor_ShapeKind_ThroughHolePin,
         Strings.ComponentEditor_Property_Shape,
         Strings.ComponentEditor_ToolDepth_Pin_Hint,
-        Strings.ComponentEditor_Status_ThroughHolePinReady,
+        Strings.ComponentEditor_ShapeKind_ThroughHolePin,
         2);
 
     // Reusable stroke paint for canvas labels, one per thread
@@ -112,7 +112,7 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
         {
             context.Canvas.DrawCircle(shape.X, shape.Y, padRadius, context.PadPaint);
         }
-        else if (shape.PadShape == PinShape.Square)
+        else if (shape.PadShape == PinShape.Rect)
         {
             var rect = SKRect.Create(shape.X - padRadius, shape.Y - padRadius, padRadius * 2, padRadius * 2);
             context.Canvas.DrawRect(rect, context.PadPaint);
@@ -222,7 +222,7 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
         // label and the next one gets the following value.
         viewModel.PinLabel = viewModel.IncrementPinLabel(viewModel.PinLabel);
         SelectLastPlacedShape(viewModel);  // Select the newly placed shape to show its properties
-        viewModel.StatusMessage = Strings.ComponentEditor_Status_SmdPadReady;
+        viewModel.StatusMessage = Strings.ComponentEditor_Status_ThroughHolePinReady;
     }
 
     public override void CreateFromDrag(
@@ -262,7 +262,7 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
             Id = string.IsNullOrWhiteSpace(shape.Label) ? $"{index + 1}" : shape.Label,
             Name = string.IsNullOrWhiteSpace(shape.Label) ? $"{index + 1}" : shape.Label,
             LocalPos = new Vector2(shape.X, shape.Y),
-            Type = PinType.ThroughHole,
+            Type = PinType.IO,
             HoleDiameter = holeDiameter,
             // Pad diameter for through-hole pins: shape pad diameter, or max of width and hole + clearance
             PadDiameter = shape.PadDiameter > 0 ? shape.PadDiameter : Math.Max(shape.Width, holeDiameter + 0.8),

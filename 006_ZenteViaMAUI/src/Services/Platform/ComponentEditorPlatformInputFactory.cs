@@ -4,7 +4,12 @@ public static class ComponentEditorPlatformInputFactory
 {
     public static IComponentEditorPlatformInput Create()
     {
-        // Always returns the Windows implementation, whatever platform is running.
+#if WINDOWS
         return new WindowsComponentEditorInput();
+#elif MACCATALYST
+        return new MacComponentEditorInput();
+#else
+        return new NullComponentEditorPlatformInput();
+#endif
     }
 }

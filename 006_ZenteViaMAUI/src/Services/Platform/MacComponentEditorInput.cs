@@ -142,7 +142,7 @@ public sealed class MacComponentEditorInput : NullComponentEditorPlatformInput
     {
         // Backspace
         if (macKeyCode == 51 || macKeyCode == 117)
-            return ComponentEditorAction.Backspace;
+            return ComponentEditorAction.DeleteSelected;
 
         // Escape
         if (macKeyCode == 53)
@@ -150,15 +150,15 @@ public sealed class MacComponentEditorInput : NullComponentEditorPlatformInput
 
         // Cmd+S / Ctrl+S.
         if (primary && macKeyCode == 1)
-            return ComponentEditorAction.SaveComponent;
+            return ComponentEditorAction.Save;
 
         // Cmd+D / Ctrl+D.
         if (primary && macKeyCode == 2)
-            return ComponentEditorAction.SaveComponentAs;
+            return ComponentEditorAction.Duplicate;
 
         // Plain R.
         if (!primary && macKeyCode == 15)
-            return ComponentEditorAction.Rotate;
+            return ComponentEditorAction.RotateSelected;
 
         // Plain-key reset zoom shortcuts.
         if (!primary)
@@ -198,15 +198,15 @@ public sealed class MacComponentEditorInput : NullComponentEditorPlatformInput
         {
             switch (macKeyCode)
             {
-                case 18: return ComponentEditorAction.RotateLeft;    // 1
-                case 19: return ComponentEditorAction.RotateRight;   // 2
-                case 20: return ComponentEditorAction.RotateUp;      // 3
-                case 21: return ComponentEditorAction.RotateDown;    // 4
-                case 23: return ComponentEditorAction.FlipHorizontal; // 5
-                case 22: return ComponentEditorAction.FlipVertical;   // 6
-                case 26: return ComponentEditorAction.RotateClockwise;    // 7
-                case 28: return ComponentEditorAction.RotateCounterClockwise; // 8
-                case 25: return ComponentEditorAction.FlipBoth;      // 9
+                case 18: return ComponentEditorAction.SelectTool1;    // 1
+                case 19: return ComponentEditorAction.SelectTool2;   // 2
+                case 20: return ComponentEditorAction.SelectTool3;      // 3
+                case 21: return ComponentEditorAction.SelectTool4;    // 4
+                case 23: return ComponentEditorAction.SelectTool5; // 5
+                case 22: return ComponentEditorAction.SelectTool6;   // 6
+                case 26: return ComponentEditorAction.SelectTool7;    // 7
+                case 28: return ComponentEditorAction.SelectTool8; // 8
+                case 25: return ComponentEditorAction.SelectTool9;      // 9
             }
         }
 

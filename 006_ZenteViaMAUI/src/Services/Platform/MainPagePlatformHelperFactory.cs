@@ -4,7 +4,12 @@ public static class MainPagePlatformHelperFactory
 {
     public static IMainPagePlatformHelper Create()
     {
-        // Always returns the Windows implementation.
+#if WINDOWS
         return new WindowsMainPagePlatformHelper();
+#elif MACCATALYST
+        return new MacMainPagePlatformHelper();
+#else
+        return new DefaultMainPagePlatformHelper();
+#endif
     }
 }

@@ -4,7 +4,12 @@ public static class PCBCanvasPlatformInputFactory
 {
     public static IPCBCanvasPlatformInput Create()
     {
-        // Always returns the Windows implementation.
+#if WINDOWS
         return new WindowsPCBCanvasPlatformInput();
+#elif MACCATALYST
+        return new MacPCBCanvasPlatformInput();
+#else
+        return new NullPCBCanvasPlatformInput();
+#endif
     }
 }

@@ -4,7 +4,12 @@ public static class PlatformAppBootstrapperFactory
 {
     public static IPlatformAppBootstrapper Create()
     {
-        // Always returns the Windows bootstrapper.
+#if WINDOWS
         return new WindowsPlatformAppBootstrapper();
+#elif MACCATALYST
+        return new MacPlatformAppBootstrapper();
+#else
+        return new DefaultPlatformAppBootstrapper();
+#endif
     }
 }

@@ -11,5 +11,11 @@ public static class PlatformFileStorageHelperFactory
     /// Replaces the shared instance, including one already handed out by Instance.
     /// </summary>
     public static void SetInstance(IPlatformFileStorageHelper instance) => _instance = instance;
+#if WINDOWS
     private static IPlatformFileStorageHelper CreateInstance() => new WindowsPlatformFileStorageHelper();
+#elif MACCATALYST
+    private static IPlatformFileStorageHelper CreateInstance() => new MacPlatformFileStorageHelper();
+#else
+    private static IPlatformFileStorageHelper CreateInstance() => new DefaultPlatformFileStorageHelper();
+#endif
 }

@@ -14,5 +14,11 @@ public static class PlatformWindowServiceFactory
     /// </summary>
     public static void SetInstance(IPlatformWindowService instance) => _instance = instance;
 
+#if WINDOWS
     private static IPlatformWindowService CreateInstance() => new WindowsPlatformWindowService();
+#elif MACCATALYST
+    private static IPlatformWindowService CreateInstance() => new MacPlatformWindowService();
+#else
+    private static IPlatformWindowService CreateInstance() => new DefaultPlatformWindowService();
+#endif
 }

@@ -248,21 +248,21 @@ public sealed class WindowsComponentEditorInput : NullComponentEditorPlatformInp
         if (isControl && vKey == 68)
             return ComponentEditorAction.Duplicate;
         if (isControl && vKey == 65)
-            return ComponentEditorAction.Selection;
+            return ComponentEditorAction.SelectAll;
 
         if (vKey == 0xBB || vKey == 0x6B) return ComponentEditorAction.ZoomIn;
         if (vKey == 0xBD || vKey == 0x6D) return ComponentEditorAction.ZoomOut;
         if (vKey == 0x30 || vKey == 0x60 || vKey == 0x46 || vKey == 0x48 || vKey == 0x24)
-            return ComponentEditorAction.ZoomFit;
+            return ComponentEditorAction.ResetView;
         if (vKey == 0x1B)
             return ComponentEditorAction.Escape;
         if (vKey == 0x2E || vKey == 0x08)
-            return ComponentEditorAction.Delete;
+            return ComponentEditorAction.DeleteSelected;
         if (vKey == 0x52)
-            return ComponentEditorAction.Rotate;
+            return ComponentEditorAction.RotateSelected;
 
         if (!isControl && !isShift && vKey >= 0x31 && vKey <= 0x39)
-            return ComponentEditorAction.RotateTo0 + (vKey - 0x31);
+            return ComponentEditorAction.SelectTool1 + (vKey - 0x31);
 
         return null;
     }

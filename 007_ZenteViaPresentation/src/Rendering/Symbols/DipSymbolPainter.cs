@@ -8,7 +8,7 @@ namespace ZenteVia.Presentation.Rendering.Symbols;
 /// </summary>
 public sealed class DipSymbolPainter : ComponentSymbolPainterBase
 {
-    public override ComponentKind Kind => ComponentKind.Dip8;
+    public override ComponentKind Kind => ComponentKind.Dip;
 
     public override void Paint(SKCanvas canvas, in ComponentSymbolRenderContext context)
     {

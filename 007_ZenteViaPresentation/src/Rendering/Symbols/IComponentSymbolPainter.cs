@@ -8,14 +8,9 @@ namespace ZenteVia.Presentation.Rendering.Symbols;
 /// Represents the geometric context when rendering a component symbol.
 /// </summary>
 public readonly record struct ComponentSymbolRenderContext(
+    SKPaint BasePaint,
     float HalfWidth,
     float HalfHeight,
-    float WidthPixels,
-    float HeightPixels,
-    SKPaint BasePaint,
-    string Designator,
-    ComponentModel? Model,
-    PinDefinition? ActiveFootprint,
     int PinCount);
 
 /// <summary>

@@ -447,7 +447,7 @@ public partial class BoardOutlineParser : IBoardOutlineParser
 
         return new BoardOutlineResult(
             Success: true,
-            PathData: relPath.ToString().Trim(),
+            NormalizedSvgPath: relPath.ToString().Trim(),
             WidthMm: widthMm,
             HeightMm: heightMm,
             ErrorMessage: null);

@@ -152,7 +152,7 @@ namespace ZenteVia.Application.Services
                 {
                     violations.Add(new DrcViolation(
                         $"Trace '{trace.Id}' est plus fine que {MinTraceWidthMm:F2} mm",
-                        ToDomainPosition(ResolveTraceMidpoint(trace, pinLookup)),
+                        ResolveTraceMidpoint(trace, pinLookup),
                         [trace.Id]));
                 }
 
@@ -164,7 +164,7 @@ namespace ZenteVia.Application.Services
                     var badPin = !pinLookup.ContainsKey(trace.FromPinId) ? trace.FromPinId : trace.ToPinId;
                     violations.Add(new DrcViolation(
                         $"Trace '{trace.Id}' référence un pin inconnu (pin='{badPin}')",
-                        ToDomainPosition(ResolveTraceMidpoint(trace, pinLookup)),
+                        ResolveTraceMidpoint(trace, pinLookup),
                         [trace.Id]));
                 }
             }

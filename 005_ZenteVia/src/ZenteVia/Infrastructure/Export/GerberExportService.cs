@@ -3,7 +3,6 @@ using ZenteVia.Application.Services;
 using ZenteVia.Application.Services.Interfaces;
 using ZenteVia.Domain.Abstractions;
 using ZenteVia.Domain.Models;
-using ZenteVia.Domain.Routing;
 using ZenteVia.Domain.ValueObjects;
 using StringTables;
 
@@ -55,6 +54,7 @@ public sealed partial class GerberExportService : IGerberExportService
         sb.AppendLine("%TA.AperFunction,Profile*%");
         sb.AppendLine("G75*");
         sb.AppendLine("G01*");
+        sb.AppendLine("%ADD10C,0.0254*%");
         sb.AppendLine("D10*");
         sb.AppendLine("%TD*%");
 
@@ -82,7 +82,6 @@ public sealed partial class GerberExportService : IGerberExportService
         else
         {
             // With no path given, the outline is a rectangle from the origin to (w, h).
-            sb.AppendLine("%ADD10C,0.0254*%");
             sb.AppendLine(FormattableString.Invariant($"X{Coord(w)}Y{Coord(0f)}D01*"));
             sb.AppendLine(FormattableString.Invariant($"X{Coord(w)}Y{Coord(h)}D01*"));
             sb.AppendLine(FormattableString.Invariant($"X{Coord(0f)}Y{Coord(h)}D01*"));
@@ -101,7 +100,7 @@ public sealed partial class GerberExportService : IGerberExportService
         var culture = System.Globalization.CultureInfo.InvariantCulture;
 
         // ── Integrated Circuit (SOIC) — čtvercový pad 1.6mm × 1.2mm ──
-        if (pin.Shape == PinShape.Square)
+        if (pin.Shape == PinShape.Rect)
         {
             float padW = hasHole ? 1.7f : 1.6f;
             // Size priority is the explicit PadWidth/PadHeight, then PadDiameter, then the
@@ -124,7 +123,7 @@ public sealed partial class GerberExportService : IGerberExportService
         }
 
         // ── Obdélníkový pad ──
-        if (pin.Shape == PinShape.Rectangle)
+        if (pin.Shape == PinShape.RoundRect)
         {
             float padW = hasHole ? 1.7f : 1.6f;
             float padW2 = pin.PadWidth > 0 ? (float)pin.PadWidth : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : padW);

@@ -8,8 +8,8 @@ namespace ZenteVia.MAUI.Services.Popups.Definitions;
 
 public sealed class KeyboardShortcutsPopupDefinition : IPopupPageDefinition
 {
-    public ModalType Type => ModalType.Shortcuts;
-    public string Title => ZenteVia.MAUI.Resources.Strings.AppResources.KeyboardShortcuts;
+    public ModalType Type => ModalType.KeyboardShortcuts;
+    public string Title => Type.ToString();
     public double Width => 540;
     public double Height => 620;
 

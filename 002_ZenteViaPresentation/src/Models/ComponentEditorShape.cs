@@ -1,7 +1,8 @@
 using System.Collections.ObjectModel;
+using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
 
-namespace ZenteVia.MAUI.ViewModels;
+namespace ZenteVia.Presentation.Models;
 
 /// <summary>
 /// This is a record, so two shapes with equal values compare equal, which RemoveWhere depends on.
@@ -24,6 +25,14 @@ public sealed record ComponentEditorShape(
     /// </summary>
     public Vector2? C1Offset { get; init; }
     public Vector2? C2Offset { get; init; }
+
+    /// <summary>
+    /// Pad copper of a pin or pad. SMD pads start as rounded rectangles, as their ghost is drawn;
+    /// every other kind starts round.
+    /// </summary>
+    public float PadDiameter { get; init; }
+    public float PadCornerRadius { get; init; }
+    public PinShape PadShape { get; init; } = Kind == ComponentEditorShapeKind.SmdPad ? PinShape.RoundRect : PinShape.Circle;
 
     public string DisplayName
     {
@@ -114,10 +123,10 @@ public sealed record ComponentEditorShape(
         => new(ComponentEditorShapeKind.SmdPad, x, y, width, height, label, rotation, color, strokeWidth, 0f);
 
     /// <summary>
-    /// Width and Height both take the diameter. A hole diameter of zero or less becomes 1.
+    /// Width, Height and PadDiameter all take the diameter. A hole diameter of zero or less becomes 1.
     /// </summary>
     public static ComponentEditorShape ThroughHolePin(float x, float y, float diameter, string label, float rotation = 0, string color = "#10B981", float strokeWidth = 2, float holeDiameter = 1)
-        => new(ComponentEditorShapeKind.ThroughHolePin, x, y, diameter, diameter, label, rotation, color, strokeWidth, holeDiameter > 0 ? holeDiameter : 1);
+        => new(ComponentEditorShapeKind.ThroughHolePin, x, y, diameter, diameter, label, rotation, color, strokeWidth, holeDiameter > 0 ? holeDiameter : 1) { PadDiameter = diameter };
 
     /// <summary>
     /// Width and Height hold the end point minus the start point and may be negative. For example,

@@ -1,7 +1,9 @@
 using ZenteVia.Domain.Models;
+using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Presentation.Constants;
 using SkiaSharp;
 
-namespace ZenteVia.MAUI.Helpers;
+namespace ZenteVia.Presentation.Helpers;
 
 /// <summary>
 /// Helper class for rendering pins with proper colors and sizes
@@ -21,16 +23,10 @@ public static class PinRenderingHelper
     /// <summary>
     /// Calculates pad and hole dimensions from pin and footprint data
     /// </summary>
-    public static (float holeRadius, float padRadius, bool isSMD) CalculatePinDimensions(Pin pin, ComponentDefinition? footprint = null)
+    public static (float holeRadius, float padRadius) CalculatePinDimensions(Pin pin, ComponentDefinition? footprint = null)
     {
-        // A pin's own mount type wins over the footprint's. When both are null the pin counts as
-        // through-hole.
-        var mountType = pin.MountType ?? footprint?.MountType ?? MountType.ThroughHole;
-        var isSMD = mountType == MountType.SMD;
-
-        // Calculate hole radius from specific hole data, falling back to component data
-        var holeDiameter = pin.HoleDiameter > 0 ? (float)pin.HoleDiameter : 
-                          footprint?.HoleDiameter > 0 ? (float)footprint.HoleDiameter : 1.0f;
+        // Calculate hole radius from specific hole data
+        var holeDiameter = pin.HoleDiameter > 0 ? (float)pin.HoleDiameter!.Value : 1.0f;
         // The hole radius is never below DefaultHoleRadius. Diameter 3 gives 1.5, raised to 2.5;
         // diameter 8 gives 4. The 1.0 fallback therefore always ends at 2.5.
         var holeRadius = Math.Max((float)(holeDiameter / 2.0), DefaultHoleRadius);
@@ -44,8 +40,7 @@ public static class PinRenderingHelper
         else
             padRadius = (float)Math.Max(DefaultPadRadius, holeRadius + 2.0f);
 
-        // isSMD does not change the sizes computed above.
-        return (holeRadius, padRadius, isSMD);
+        return (holeRadius, padRadius);
     }
 
     /// <summary>
@@ -55,7 +50,7 @@ public static class PinRenderingHelper
     {
         // The fallback is used for null, blank or unparsable input, and a caller's default
         // overrides the theme colour.
-        var fallback = defaultColor ?? SKColor.Parse(ThemeConstants.PrimaryColor);
+        var fallback = defaultColor ?? SkiaPalette.BrandEmerald;
         
         if (!string.IsNullOrWhiteSpace(componentColor))
         {
@@ -108,8 +103,7 @@ public static class PinRenderingHelper
             // Find first rectangle or circle shape
             var bodyShape = shapes.FirstOrDefault(s => 
                 s.Type == DrawingShapeType.Rect || 
-                s.Type == DrawingShapeType.Ellipse || 
-                s.Type == DrawingShapeType.NotchedRect);
+                s.Type == DrawingShapeType.Circle);
             
             // The first matching shape in list order wins. Its coordinates are returned as drawn,
             // not centred, and comp size is ignored.
@@ -118,7 +112,6 @@ public static class PinRenderingHelper
                 switch (bodyShape.Type)
                 {
                     case DrawingShapeType.Rect:
-                    case DrawingShapeType.NotchedRect:
                         // Rectangle: use x, y, w, h
                         return new SKRect(
                             bodyShape.X, 
@@ -127,7 +120,7 @@ public static class PinRenderingHelper
                             bodyShape.Y + bodyShape.H);
                     
                     // A single radius R makes the ellipse bounds square.
-                    case DrawingShapeType.Ellipse:
+                    case DrawingShapeType.Circle:
                         // Circle: center cx, cy with radius r
                         return new SKRect(
                             bodyShape.Cx - bodyShape.R,
@@ -166,13 +159,12 @@ public static class PinRenderingHelper
                 switch (shape.Type)
                 {
                     case DrawingShapeType.Rect:
-                    case DrawingShapeType.NotchedRect:
                         left = System.Math.Min(left, shape.X);
                         right = System.Math.Max(right, shape.X + shape.W);
                         top = System.Math.Min(top, shape.Y);
                         bottom = System.Math.Max(bottom, shape.Y + shape.H);
                         break;
-                    case DrawingShapeType.Ellipse:
+                    case DrawingShapeType.Circle:
                         left = System.Math.Min(left, shape.Cx - shape.R);
                         right = System.Math.Max(right, shape.Cx + shape.R);
                         top = System.Math.Min(top, shape.Cy - shape.R);
@@ -212,4 +204,51 @@ public static class PinRenderingHelper
 
         return new SKRect(left, top, right, bottom);
     }
+
+    /// <summary>
+    /// Where a part of this footprint lands when placed at the point (rotation 0): with snapping on,
+    /// its first pin sits on the nearest grid intersection, so its pins line up with the grid; a
+    /// footprint without pins, or an unknown one, snaps its centre.
+    /// </summary>
+    public static Vector2 CalculateSnappedPlacementPosition(ComponentDefinition? footprint, Vector2 point, float gridSize, bool isGridSnapped)
+        => CalculateSnappedMovePosition(footprint, point, 0f, gridSize, isGridSnapped, false);
+
+    /// <summary>
+    /// Where a dragged part lands for the desired centre position: the first pin (rotated with the
+    /// part) is snapped to the grid and the centre follows it. Junctions snap their centre at half
+    /// the grid size. With snapping off or a non-positive grid the position is kept.
+    /// </summary>
+    public static Vector2 CalculateSnappedMovePosition(ComponentDefinition? footprint, Vector2 desiredPosition, float rotation, float gridSize, bool isGridSnapped, bool isJunction)
+    {
+        if (!isGridSnapped || gridSize <= 0) return desiredPosition;
+
+        if (isJunction) return SnapToGrid(desiredPosition, gridSize / 2f);
+
+        if (footprint?.Pins.Count > 0)
+        {
+            var pinOffset = footprint.Pins[0].LocalPos.RotateDegrees(rotation);
+            return SnapToGrid(desiredPosition + pinOffset, gridSize) - pinOffset;
+        }
+
+        return SnapToGrid(desiredPosition, gridSize);
+    }
+
+    /// <summary>
+    /// A new part's name: the footprint's short name (or the first letter of its id, upper case)
+    /// followed by the lowest number not yet used, e.g. R1, then R2.
+    /// </summary>
+    public static string GenerateComponentName(ComponentDefinition? footprint, string footprintId, IEnumerable<string> existingNames)
+    {
+        var prefix = !string.IsNullOrWhiteSpace(footprint?.ShortName)
+            ? footprint.ShortName.Trim()
+            : footprintId.Length > 0 ? char.ToUpperInvariant(footprintId[0]).ToString() : "X";
+        var used = new HashSet<string>(existingNames, StringComparer.OrdinalIgnoreCase);
+
+        var index = 1;
+        while (used.Contains($"{prefix}{index}")) index++;
+        return $"{prefix}{index}";
+    }
+
+    private static Vector2 SnapToGrid(Vector2 point, float gridSize) =>
+        new(MathF.Round(point.X / gridSize) * gridSize, MathF.Round(point.Y / gridSize) * gridSize);
 }

@@ -1,4 +1,4 @@
-namespace ZenteVia.MAUI.ViewModels;
+namespace ZenteVia.Presentation.Models;
 
 /// <summary>
 /// Member values follow declaration order, so reordering changes the numbers.

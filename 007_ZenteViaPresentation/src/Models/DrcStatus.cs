@@ -1,4 +1,4 @@
-namespace ZenteVia.MAUI.ViewModels;
+namespace ZenteVia.Presentation.Models;
 
 /// <summary>
 /// Idle and Running come before the three result states.

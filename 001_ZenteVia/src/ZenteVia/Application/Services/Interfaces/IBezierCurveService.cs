@@ -1,0 +1,13 @@
+using ZenteVia.Domain.Models;
+using ZenteVia.Domain.ValueObjects;
+
+namespace ZenteVia.Application.Services.Interfaces;
+
+public interface IBezierCurveService
+{
+    /// <summary>
+    /// Fills <paramref name="points"/> with points.Length evenly spaced samples (t = i / (n - 1))
+    /// of the trace's cubic curve from <paramref name="start"/> to <paramref name="end"/>.
+    /// </summary>
+    void SampleCurve(Vector2 start, Vector2 end, Trace trace, Span<Vector2> points);
+}

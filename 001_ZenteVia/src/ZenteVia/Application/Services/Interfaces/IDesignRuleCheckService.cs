@@ -1,0 +1,17 @@
+using ZenteVia.Domain.Models;
+
+namespace ZenteVia.Application.Services.Interfaces;
+
+public interface IDesignRuleCheckService
+{
+    Task<DrcResult> RunCheckAsync(
+        IReadOnlyList<PCBComponent> components,
+        IReadOnlyList<Trace> traces,
+        float traceClearance = 0.2f,
+        CancellationToken ct = default);
+
+    DrcResult RunCheck(
+        IReadOnlyList<PCBComponent> components,
+        IReadOnlyList<Trace> traces,
+        float traceClearance = 0.2f);
+}

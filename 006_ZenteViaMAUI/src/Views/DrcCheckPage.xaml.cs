@@ -1,0 +1,15 @@
+using ZenteVia.MAUI.Services;
+using ZenteVia.Presentation.ViewModels;
+
+namespace ZenteVia.MAUI.Views;
+
+public partial class DrcCheckPage : ContentPage
+{
+    public DrcCheckPage(ModalViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+    }
+
+    private async void OnCloseButtonClicked(object? sender, EventArgs e) => await PopupWindowService.ClosePageAsync(this);
+}

@@ -1,0 +1,13 @@
+namespace ZenteVia.Presentation.Services;
+
+/// <summary>
+/// Maps footprint ids to the short icon labels shown in lists.
+/// </summary>
+public interface IComponentIconResolver
+{
+    string ResolveIcon(string footprintId);
+
+    void RegisterExact(string footprintId, string icon);
+
+    void RegisterPrefix(string prefix, string icon);
+}

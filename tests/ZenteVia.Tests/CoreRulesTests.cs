@@ -1,0 +1,147 @@
+using ZenteVia.Application.Services;
+using ZenteVia.Components;
+using ZenteVia.Domain.Models;
+using ZenteVia.Domain.ValueObjects;
+
+namespace ZenteVia.Tests;
+
+public sealed class CoreRulesTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "zv_core_" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, recursive: true);
+    }
+
+    private static DesignRuleCheckService NewDrc() =>
+        new(new CollisionDetectionService(), new BezierCurveService(), new FootprintFactory());
+
+    private static PCBComponent Resistor(string id, float x, float y, float rotation = 0f) =>
+        new() { Id = id, FootprintId = "resistor", Name = id, Position = new Vector2(x, y), Rotation = rotation };
+
+    private static Trace Wire(string id, string from, string to, float width = 0.4f) =>
+        new() { Id = id, FromPinId = from, ToPinId = to, Width = width, C1Offset = Vector2.Zero, C2Offset = Vector2.Zero };
+
+    [Fact]
+    public async Task Drc_reports_thin_trace_and_close_traces_with_positions()
+    {
+        // R1 lies along X and R2 along Y, both centred on (10, 10): their wires cross there.
+        var parts = new[] { Resistor("R1", 10, 10), Resistor("R2", 10, 10, rotation: 90), Resistor("R3", 10, 30) };
+        var traces = new[]
+        {
+            Wire("T1", "R1.1", "R1.2"),
+            Wire("T2", "R2.1", "R2.2"),
+            Wire("T3", "R3.1", "R3.2", width: 0.1f),
+        };
+
+        var result = await NewDrc().RunCheckAsync(parts, traces);
+
+        Assert.False(result.IsValid);
+        var thin = Assert.Single(result.Violations, v => v.InvolvedComponentIds.SequenceEqual(["T3"]));
+        Assert.Equal(new Position(10, 30), thin.Location);
+        var close = Assert.Single(result.Violations, v => v.InvolvedComponentIds.SequenceEqual(["T1", "T2"]));
+        Assert.Equal(10, close.Location.X, 3);
+        Assert.Equal(10, close.Location.Y, 3);
+        Assert.Equal(2, result.Violations.Count);
+    }
+
+    [Fact]
+    public void Drc_passes_a_clean_board()
+    {
+        var parts = new[] { Resistor("R1", 10, 10), Resistor("R2", 10, 20) };
+        var traces = new[] { Wire("T1", "R1.2", "R2.2") };
+
+        var result = NewDrc().RunCheck(parts, traces);
+
+        Assert.True(result.IsValid, string.Join("; ", result.Violations.Select(v => v.Message)));
+    }
+
+    [Fact]
+    public void Footprint_library_lists_built_ins_and_keeps_saved_footprints()
+    {
+        var factory = new FootprintFactory(_dir);
+        var ids = factory.GetAll().Select(d => d.Id).ToList();
+        Assert.Superset(new HashSet<string> { "arduino_nano", "header", "led", "resistor", "capacitor_ceramic",
+            "capacitor_electrolytic", "diode", "transistor", "inductor", "dip" }, ids.ToHashSet());
+        Assert.DoesNotContain("junction", ids);
+        Assert.Equal("J", Assert.Single(factory.GetFootprint("JUNCTION")!.Pins).Id);
+
+        var custom = factory.GetFootprint("resistor")! with { Id = "my_part", Name = "My part" };
+        factory.SaveComponent(custom);
+
+        var reopened = new FootprintFactory(_dir);
+        var found = reopened.GetFootprint("MY_PART");
+        Assert.NotNull(found);
+        Assert.False(found.IsBuiltIn);
+        Assert.Equal(custom.Pins.Select(p => p.LocalPos), found.Pins.Select(p => p.LocalPos));
+    }
+
+    [Fact]
+    public void Footprint_delete_removes_custom_and_refuses_built_in_or_unknown()
+    {
+        var factory = new FootprintFactory(_dir);
+        factory.SaveComponent(factory.GetFootprint("led")! with { Id = "my_led" });
+
+        Assert.False(factory.DeleteComponent("resistor"));
+        Assert.False(factory.DeleteComponent("nothing"));
+        Assert.True(factory.DeleteComponent("my_led"));
+        Assert.Null(factory.GetFootprint("my_led"));
+        Assert.False(File.Exists(Path.Combine(_dir, "my_led.json")));
+        Assert.NotNull(new FootprintFactory(_dir).GetFootprint("resistor"));
+    }
+
+    [Fact]
+    public void Example_board_pins_all_exist_in_the_library()
+    {
+        var data = System.Text.Json.JsonSerializer.Deserialize<ProjectData>(ExampleProjects.LoadExampleJson("arduino.json")!)!;
+        var factory = new FootprintFactory();
+        var pinKeys = data.Components
+            .SelectMany(c => factory.GetFootprint(c.FootprintId)!.Pins.Select(p => $"{c.Id}.{p.Id}"))
+            .ToHashSet();
+
+        Assert.Equal((9, 17), (data.Components.Count, data.Traces.Count));
+        Assert.All(data.Traces, t => Assert.Contains(t.FromPinId, pinKeys));
+        Assert.All(data.Traces, t => Assert.Contains(t.ToPinId, pinKeys));
+    }
+
+    [Fact]
+    public void Outline_parser_sizes_in_mm_and_moves_path_to_origin()
+    {
+        const string svg = """<svg xmlns="http://www.w3.org/2000/svg" width="40mm" height="20mm" viewBox="0 0 80 40"><path d="M10 10 L90 10 L90 50 L10 50 Z"/></svg>""";
+
+        var result = new BoardOutlineParser().Parse(svg);
+
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(40f, result.WidthMm, 3);
+        Assert.Equal(20f, result.HeightMm, 3);
+        Assert.StartsWith("M0", result.NormalizedSvgPath!.Replace(" ", ""));
+    }
+
+    [Fact]
+    public void Outline_parser_fails_without_a_path()
+    {
+        var result = new BoardOutlineParser().Parse("""<svg xmlns="http://www.w3.org/2000/svg" width="10mm" height="10mm"></svg>""");
+
+        Assert.False(result.Success);
+        Assert.Null(result.NormalizedSvgPath);
+        Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
+    }
+
+    [Fact]
+    public void Sampled_bezier_starts_and_ends_on_its_pins_and_bends_like_the_canvas()
+    {
+        var start = new Vector2(0, 0);
+        var end = new Vector2(20, 5);
+        Span<Vector2> points = stackalloc Vector2[31];
+
+        new BezierCurveService().SampleCurve(start, end, new Trace { Id = "T", FromPinId = "a", ToPinId = "b" }, points);
+
+        Assert.Equal(start, points[0]);
+        Assert.Equal(end, points[^1]);
+        // Controls (9,0) and (11,5): the midpoint is (10, 2.5) and the curve leaves the pin horizontally.
+        Assert.Equal(10f, points[15].X, 3);
+        Assert.Equal(2.5f, points[15].Y, 3);
+        Assert.True(points[1].Y < 0.05f);
+    }
+}
