@@ -39,7 +39,9 @@ public class DesktopFileStorageService : IFileStorageService
         
         // If no path returned (e.g., user cancelled or no dialog available),
         // fall back to saving in Documents folder
-        string documentsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), defaultFileName);
+        // Create: where the Documents folder does not exist yet (e.g. on Linux) the lookup would
+        // give "" and the file would land in the working directory.
+        string documentsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), defaultFileName);
         await File.WriteAllBytesAsync(documentsPath, content);
         
         return true;
@@ -61,7 +63,13 @@ public class DesktopFileStorageService : IFileStorageService
         if (picked == null) return null;
 
         // The caller owns the returned stream and must dispose it.
+#if WINDOWS || MACCATALYST
         var stream = await picked.OpenReadAsync();
+#else
+        // MAUI's portable build cannot open a picked file (OpenReadAsync throws there), so the
+        // picked path is read directly.
+        Stream stream = File.OpenRead(picked.FullPath);
+#endif
         return new ZenteVia.Application.Services.Interfaces.FileOpenResult(picked.FileName, stream);
     }
 }

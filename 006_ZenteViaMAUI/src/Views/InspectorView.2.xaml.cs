@@ -12,5 +12,6 @@ public partial class InspectorView : ContentView
     public InspectorView()
     {
         InitializeComponent();
+        BindableLayout.SetItemTemplate(SelectionStackList, CreateSelectionStackItemTemplate());
     }
 }

@@ -8,26 +8,6 @@ namespace ZenteVia.MAUI.Views
     public partial class InspectorView : ContentView
     {
         public InspectorViewModel? ViewModel => BindingContext as InspectorViewModel;
-        public InspectorView()
-        {
-            InitializeComponent();
-            // Commands are attached whenever the binding context changes, so each new
-            // InspectorViewModel gets commands that call back into that same instance.
-            BindingContextChanged += (_, _) =>
-            {
-                if(BindingContext is InspectorViewModel fullVm)
-                {
-                    // A null parameter is ignored, so a tap with no item bound does nothing.
-                    ViewModel.IsolateItemCommand = new Command<SelectionStackItem?>(item => 
-                                
-                        { if (item != null) ViewModel.IsolateItem(item); });
-                    ViewModel.DeleteItemCommand = new Command<SelectionStackItem?>(item =>
-                            
-                         { if (item != null) ViewModel.DeleteItem(item); });
-                }
-            };
-        }
-
         /// <summary>
         /// The factory runs once per displayed item, so every entry gets its own controls and
         /// gesture recognizer.
@@ -82,6 +62,11 @@ namespace ZenteVia.MAUI.Views
                 // The tap sits on the whole row, so tapping anywhere except the delete button
                 // isolates the item.
                 grid.GestureRecognizers.Add(isolateTap);
+                // Hovering a row highlights its item on the board.
+                var hover = new PointerGestureRecognizer();
+                hover.PointerEntered += (_, _) => ViewModel?.OnMouseEnterItem((grid.BindingContext as SelectionStackItem)?.Id);
+                hover.PointerExited += (_, _) => ViewModel?.OnMouseLeaveItem();
+                grid.GestureRecognizers.Add(hover);
                 grid.Add(iconLabel, 0, 0);
                 grid.Add(textStack, 1, 0);
                 grid.Add(deleteButton, 2, 0);

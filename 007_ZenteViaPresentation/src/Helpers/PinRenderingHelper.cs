@@ -11,14 +11,14 @@ namespace ZenteVia.Presentation.Helpers;
 public static class PinRenderingHelper
 {
     /// <summary>
-    /// Default drill hole diameter in world units
+    /// Smallest drill hole radius in world units (mm)
     /// </summary>
-    public const float DefaultHoleRadius = 2.5f;
+    public const float DefaultHoleRadius = 0.25f;
 
     /// <summary>
-    /// Default pad diameter in world units
+    /// Default pad radius in world units (mm), a 1.6 mm pad
     /// </summary>
-    public const float DefaultPadRadius = 8f;
+    public const float DefaultPadRadius = 0.8f;
 
     /// <summary>
     /// Calculates pad and hole dimensions from pin and footprint data
@@ -26,19 +26,19 @@ public static class PinRenderingHelper
     public static (float holeRadius, float padRadius) CalculatePinDimensions(Pin pin, ComponentDefinition? footprint = null)
     {
         // Calculate hole radius from specific hole data
-        var holeDiameter = pin.HoleDiameter > 0 ? (float)pin.HoleDiameter!.Value : 1.0f;
-        // The hole radius is never below DefaultHoleRadius. Diameter 3 gives 1.5, raised to 2.5;
-        // diameter 8 gives 4. The 1.0 fallback therefore always ends at 2.5.
+        var holeDiameter = pin.HoleDiameter > 0 ? (float)pin.HoleDiameter!.Value : 0.1f;
+        // The hole radius is never below DefaultHoleRadius. Diameter 0.3 gives 0.15, raised to
+        // 0.25; diameter 0.8 gives 0.4. The 0.1 fallback therefore always ends at 0.25.
         var holeRadius = Math.Max((float)(holeDiameter / 2.0), DefaultHoleRadius);
 
         // Calculate pad radius from specific pad data
         float padRadius;
-        // An explicit pad keeps at least a 1.5 ring around the hole: pad 4 with hole radius 2.5
-        // gives max(2, 4) = 4. Without one, hole radius 7 gives max(8, 9) = 9.
+        // An explicit pad keeps at least a 0.15 ring around the hole: pad 0.6 with hole radius 0.4
+        // gives max(0.3, 0.55) = 0.55. Without one, hole radius 0.7 gives max(0.8, 0.9) = 0.9.
         if (pin.PadDiameter > 0)
-            padRadius = (float)Math.Max(pin.PadDiameter / 2.0, holeRadius + 1.5f);
+            padRadius = (float)Math.Max(pin.PadDiameter / 2.0, holeRadius + 0.15f);
         else
-            padRadius = (float)Math.Max(DefaultPadRadius, holeRadius + 2.0f);
+            padRadius = (float)Math.Max(DefaultPadRadius, holeRadius + 0.2f);
 
         return (holeRadius, padRadius);
     }
@@ -192,9 +192,9 @@ public static class PinRenderingHelper
         {
             foreach (var pin in pins)
             {
-                // Each pad counts as a square whose half-side is at least 3: PadWidth 6 and
-                // PadHeight 10 give 5.
-                var padRadius = (float)System.Math.Max(3.0, System.Math.Max(pin.PadDiameter / 2.0, System.Math.Max(pin.PadWidth / 2.0, pin.PadHeight / 2.0)));
+                // Each pad counts as a square whose half-side is at least 0.3: PadWidth 0.6 and
+                // PadHeight 1.0 give 0.5.
+                var padRadius = (float)System.Math.Max(0.3, System.Math.Max(pin.PadDiameter / 2.0, System.Math.Max(pin.PadWidth / 2.0, pin.PadHeight / 2.0)));
                 left = System.Math.Min(left, pin.LocalPos.X - padRadius);
                 right = System.Math.Max(right, pin.LocalPos.X + padRadius);
                 top = System.Math.Min(top, pin.LocalPos.Y - padRadius);

@@ -1153,10 +1153,11 @@ namespace ZenteVia.Presentation.ViewModels
                     ["Color"] = TraceColor
                 };
 
-                var group = CollectConnectedTraceIds(SelectedTrace.Id);
+                var selectedId = SelectedTrace.Id;
+                var group = CollectConnectedTraceIds(selectedId);
                 foreach (var traceId in group)
                 {
-                    UpdateTraceProperties(traceId, updatesWithoutOffsets);
+                    UpdateTraceProperties(traceId, traceId == selectedId ? updates : updatesWithoutOffsets);
                 }
             }
             else

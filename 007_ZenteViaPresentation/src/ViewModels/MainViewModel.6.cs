@@ -34,7 +34,8 @@ namespace ZenteVia.Presentation.ViewModels
             {
                 Id = newCompId,
                 FootprintId = "junction",
-                Name = $"J{Components.Count(c => c.IsJunction()) + 1}",
+                Name = Enumerable.Range(Components.Count(c => c.IsJunction()) + 1, Components.Count + 1).Select(n => $"J{n}")
+                    .First(n => !Components.Any(c => string.Equals(c.Name, n, StringComparison.OrdinalIgnoreCase))),
                 Position = new Vector2(worldPoint.X, worldPoint.Y),
                 Rotation = 0,
                 JunctionType = ZenteVia.Domain.Models.JunctionType.Smooth,

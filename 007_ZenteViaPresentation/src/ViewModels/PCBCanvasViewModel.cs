@@ -711,9 +711,9 @@ public partial class PCBCanvasViewModel : ObservableObject
 
     partial void OnIsDraggingChanged(bool value)
     {
-        // This broadcasts on the global weak messenger whenever IsDragging flips, including the
-        // forced true in SplitTraceAtPoint.
-        WeakReferenceMessenger.Default.Send(new CanvasDragStateChangedMessage(value));
+        // This goes out on the main view model's messenger whenever IsDragging flips, including
+        // the forced true in SplitTraceAtPoint.
+        _mainViewModel.Messenger.Send(new CanvasDragStateChangedMessage(value));
     }
     #endregion
 
@@ -1307,8 +1307,14 @@ public partial class PCBCanvasViewModel : ObservableObject
 
             if (hitId != null)
             {
+                // Shift-tap toggles the item in the selection held before the press.
+                if (IsShiftDown)
+                {
+                    _mainViewModel.SelectedIds = new ZenteVia.Presentation.Collections.ObservableHashSet<string>(_prePointerDownSelection ?? _mainViewModel.SelectedIds.ToList());
+                    _mainViewModel.ToggleSelectionCommand.Execute(hitId);
+                }
                 // Tapping an item that is already selected leaves a multi-selection unchanged.
-                if (!_mainViewModel.SelectedIds.Contains(hitId))
+                else if (!_mainViewModel.SelectedIds.Contains(hitId))
                 {
                     _mainViewModel.SelectItemCommand.Execute(hitId);
                 }
@@ -1553,11 +1559,12 @@ public partial class PCBCanvasViewModel : ObservableObject
 
         bool neighborIsFrom = string.Equals(neighbor.FromPinId, junctionPinId, StringComparison.OrdinalIgnoreCase);
         var neighborHandle = (neighborIsFrom ? neighbor.C1Offset : neighbor.C2Offset) ?? Vector2.Zero;
-        // Non-smooth junctions mirror the handle exactly, so length and direction both follow.
+        // Smooth junctions (and those with no type) mirror the handle exactly, so length and
+        // direction both follow.
         var desiredNeighborHandle = -offset;
 
-        // For smooth junctions, maintain handle length while aligning direction
-        if (junctionComp.JunctionType == JunctionType.Smooth && offset.Length > 0.1f)
+        // For linear junctions, maintain handle length while aligning direction
+        if (junctionComp.JunctionType == JunctionType.Linear && offset.Length > 0.1f)
         {
             float originalLength = neighborHandle.Length;
             desiredNeighborHandle = (-offset / offset.Length) * originalLength;
