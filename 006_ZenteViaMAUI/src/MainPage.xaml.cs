@@ -66,7 +66,7 @@ public partial class MainPage : ContentPage
         _platformHelper.ConfigureScrollView(LibraryScrollView);
         if (Window is not null)
         {
-            _platformHelper.AttachKeyboardShortcuts(Window, HandleKey);
+            _platformHelper.AttachKeyboardShortcuts(Window, (key, ctrl, shift) => HandleKey(key, ctrl, shift));
         }
     }
 
@@ -115,7 +115,8 @@ public partial class MainPage : ContentPage
             case KeyNumpad0:
                 return Execute(vm.ResetViewCommand);
             case KeyR:
-                return Execute(vm.RotateSelectedCommand);
+                // The same 90-degree step the toolbar's rotate button sends.
+                return Execute(vm.RotateSelectedCommand, 90f);
             case KeyJ:
                 return vm.InspectorViewModel is { IsJunctionSelected: true } inspector
                     && Execute(inspector.CycleJunctionTypeCommand);
@@ -133,14 +134,14 @@ public partial class MainPage : ContentPage
             && HandleKey(key, (modifierFlags & MacCommandKeyMask) != 0, (modifierFlags & MacShiftKeyMask) != 0);
     }
 
-    private static bool Execute(ICommand command)
+    private static bool Execute(ICommand command, object? parameter = null)
     {
-        if (!command.CanExecute(null))
+        if (!command.CanExecute(parameter))
         {
             return false;
         }
 
-        command.Execute(null);
+        command.Execute(parameter);
         return true;
     }
 

@@ -5,6 +5,7 @@ using ZenteVia.Application.Services;
 using ZenteVia.Components;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Host;
 using ZenteVia.Infrastructure.Export;
 using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Rendering;
@@ -12,9 +13,12 @@ using ZenteVia.Presentation.ViewModels;
 
 namespace ZenteVia.Tests;
 
-public sealed class MainEditorTests
+[Collection(StartedProgramCollection.Name)]
+public sealed class MainEditorTests : IDisposable
 {
     private readonly EditorSession _editor = new();
+
+    public void Dispose() => _editor.Dispose();
 
     private MainViewModel Main => _editor.Main;
     private PCBCanvasViewModel Canvas => _editor.Canvas;
@@ -204,35 +208,35 @@ public sealed class MainEditorTests
 }
 
 /// <summary>
-/// The main editor's view models joined the way MauiProgram and App.CreateAppShell join them:
-/// the registered services, the children built next and attached by InitializeChildViewModels.
-/// Platform-only services (file dialogs, popup windows, the component editor window) are left out,
-/// so the view models use their in-memory and inline defaults.
+/// The main editor's view models as the started program joins them: the host starts ZenteVia
+/// through MauiProgram and App, and the main view model brings its children.
 /// </summary>
-internal sealed class EditorSession
+internal sealed class EditorSession : IDisposable
 {
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "zv_editor_" + Guid.NewGuid().ToString("N"));
+    private readonly MauiHost _host;
+
     public EditorSession()
     {
-        var messenger = new WeakReferenceMessenger();
-        var footprints = new FootprintFactory();
-        var bezier = new BezierCurveService();
-        var collision = new CollisionDetectionService();
-
-        Main = new MainViewModel(
-            new DesignRuleCheckService(collision, bezier, footprints), bezier, collision,
-            new SvgExportService(), new GerberExportService(), new GrblExportService(), footprints,
-            messenger: messenger);
-        Sidebar = new SidebarViewModel(footprints, null, messenger, null, new ComponentPreviewRenderer());
-        Inspector = new InspectorViewModel(footprints, messenger);
-        Canvas = new PCBCanvasViewModel(Main, footprints);
-        Toolbar = new ToolbarViewModel(null, messenger);
-        var modal = new ModalViewModel(messenger: messenger);
-        Main.InitializeChildViewModels(Sidebar, Inspector, Canvas, Toolbar, modal);
+        _host = MauiHost.Start(_folder);
+        Main = (MainViewModel)MauiHost.ShownPage(_host.Windows[0])!.BindingContext;
+        Sidebar = Main.SidebarViewModel!;
+        Inspector = Main.InspectorViewModel!;
+        Canvas = Main.CanvasViewModel!;
+        Toolbar = Main.ToolbarViewModel!;
     }
 
+    public MauiHost Host => _host;
+    public string Folder => _folder;
     public MainViewModel Main { get; }
     public SidebarViewModel Sidebar { get; }
     public InspectorViewModel Inspector { get; }
     public PCBCanvasViewModel Canvas { get; }
     public ToolbarViewModel Toolbar { get; }
+
+    public void Dispose()
+    {
+        StartedProgramCollection.Stop(_host);
+        if (Directory.Exists(_folder)) Directory.Delete(_folder, recursive: true);
+    }
 }

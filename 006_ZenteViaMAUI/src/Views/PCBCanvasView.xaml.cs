@@ -84,7 +84,6 @@ public partial class PCBCanvasView : ContentView
     private void OnCanvasSizeChanged(object? sender, EventArgs e)
     {
         UpdateCanvasSize();
-        CanvasView.InvalidateSurface();
     }
 
     private void UpdateCanvasSize()

@@ -78,11 +78,12 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
         Messenger.Register<RequestRotateSelectedMessage>(this, (_, m) => RotateSelected(m.Degrees));
         Messenger.Register<RequestSetToolMessage>(this, (_, m) =>
         {
-            InteractionMode = m.Mode;
             // Leaving Place or Route drops the pending placement or route, so a half-finished
-            // operation cannot outlive its tool.
+            // operation cannot outlive its tool. Both cancels reset the mode to Select, so the
+            // chosen mode is set after them.
             if (m.Mode != InteractionMode.Place) CancelPlacement();
             if (m.Mode != InteractionMode.Route) CancelRouting();
+            InteractionMode = m.Mode;
         });
         Messenger.Register<RequestZoomMessage>(this, (_, m) =>
         {

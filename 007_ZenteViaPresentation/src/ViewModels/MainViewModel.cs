@@ -144,7 +144,7 @@ namespace ZenteVia.Presentation.ViewModels
         public partial string? BoardOutlinePath { get; set; }
 
         [ObservableProperty]
-        public partial float TraceClearance { get; set; }
+        public partial float TraceClearance { get; set; } = Domain.Constants.PcbDefaults.MinClearanceMm;
 
         #endregion
 

@@ -28,21 +28,27 @@ public partial class ModalViewModel : ViewModelBase, IRecipient<DrcStatusChanged
     private bool _isDrcRunning;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasAnyModalVisible), nameof(IsVisible))]
     private bool _isComponentLibraryVisible;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasAnyModalVisible), nameof(IsVisible))]
     private bool _isKeyboardShortcutsVisible;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasAnyModalVisible), nameof(IsVisible))]
     private bool _isSettingsVisible;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasAnyModalVisible), nameof(IsVisible))]
     private bool _isExportDialogVisible;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasAnyModalVisible), nameof(IsVisible))]
     private bool _isAboutDialogVisible;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasAnyModalVisible), nameof(IsVisible))]
     private bool _isDrcReportVisible;
 
     public bool HasAnyModalVisible => IsComponentLibraryVisible

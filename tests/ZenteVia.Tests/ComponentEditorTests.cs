@@ -1,0 +1,176 @@
+using CommunityToolkit.Mvvm.Messaging;
+using ZenteVia.ComponentEditor.Services;
+using ZenteVia.Components;
+using ZenteVia.Domain.Abstractions;
+using ZenteVia.Domain.Models;
+using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Presentation.Constants;
+using ZenteVia.Presentation.Drawing;
+using ZenteVia.Presentation.Geometry;
+using ZenteVia.Presentation.History;
+using ZenteVia.Presentation.Interaction;
+using ZenteVia.Presentation.Localization;
+using ZenteVia.Presentation.Models;
+using ZenteVia.Presentation.Services;
+using ZenteVia.Presentation.Shapes;
+using ZenteVia.Presentation.ViewModels;
+
+namespace ZenteVia.Tests;
+
+public sealed class ComponentEditorTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "zv_editor_" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, recursive: true);
+    }
+
+    /// <summary>The editor and its tool controller, built from the services MauiProgram registers.</summary>
+    private static (ComponentEditorViewModel Editor, ComponentEditorToolController Tool) OpenEditor(IFootprintFactory library)
+    {
+        var geometry = new ComponentEditorGeometryService();
+        var shapes = new ComponentEditorShapeRegistry();
+        var editor = new ComponentEditorViewModel(
+            library,
+            WeakReferenceMessenger.Default,
+            null,
+            new ComponentEditorFootprintService(geometry, shapes, new DrawingShapeRegistry()),
+            geometry,
+            null,
+            shapes,
+            new ComponentEditorShortcutService(),
+            new UndoRedoManager<List<ComponentEditorShape>>());
+        return (editor, new ComponentEditorToolController(geometry, shapes));
+    }
+
+    private static void Drag(ComponentEditorToolController tool, ComponentEditorViewModel editor, float x1, float y1, float x2, float y2)
+    {
+        tool.HandlePointerDown(new Vector2(x1, y1), false, editor);
+        tool.HandlePointerMove(new Vector2(x2, y2), editor);
+        tool.HandlePointerUp(new Vector2(x2, y2), editor);
+    }
+
+    private static void Click(ComponentEditorToolController tool, ComponentEditorViewModel editor, float x, float y) => Drag(tool, editor, x, y, x, y);
+
+    /// <summary>A 4 × 2 body at the origin with through-hole pins 1 and 2 at x = ∓2.54, saved as "Test Part".</summary>
+    private static void DrawAndSavePart(ComponentEditorViewModel editor, ComponentEditorToolController tool)
+    {
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameBodyRect);
+        Click(tool, editor, 0.3f, -0.2f);
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameThroughHolePin);
+        Click(tool, editor, -2.6f, 0.1f);
+        Click(tool, editor, 2.5f, 0f);
+        editor.ComponentName = "Test Part";
+        editor.SaveCommand.Execute(null);
+    }
+
+    [Fact]
+    public void Placed_body_and_pins_are_saved_to_the_library()
+    {
+        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+
+        DrawAndSavePart(editor, tool);
+
+        var saved = new FootprintFactory(_dir).GetAll().Single(d => d.Name == "Test Part");
+        Assert.Equal(["1", "2"], saved.Pins.Select(p => p.Id));
+        Assert.Equal(-2.54f, saved.Pins[0].LocalPos.X, 3);
+        Assert.Equal(2.54f, saved.Pins[1].LocalPos.X, 3);
+        Assert.All(saved.Pins, p => Assert.Equal(0f, p.LocalPos.Y, 3));
+        Assert.Equal("rect", saved.EffectiveOutline);
+        var body = Assert.Single(saved.Symbol!.Shapes);
+        Assert.Equal((DrawingShapeType.Rect, -2f, -1f, 4f, 2f), (body.Type, body.X, body.Y, body.W, body.H));
+    }
+
+    [Fact]
+    public void Opening_a_saved_footprint_gives_back_its_shapes()
+    {
+        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        DrawAndSavePart(editor, tool);
+        var library = new FootprintFactory(_dir);
+        var (reopened, _) = OpenEditor(library);
+
+        reopened.LoadFootprint(library.GetAll().Single(d => d.Name == "Test Part").Id);
+
+        Assert.True(editor.Shapes.ToHashSet().SetEquals(reopened.Shapes));
+        Assert.Equal(editor.Shapes.Count, reopened.Shapes.Count);
+        // Its own name does not count as taken.
+        Assert.True(reopened.SaveCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public void Dragging_with_the_rectangle_tool_sizes_the_body()
+    {
+        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameBodyRect);
+
+        Drag(tool, editor, -5f, -2.6f, 5.1f, 2.5f);
+
+        var body = Assert.Single(editor.Shapes);
+        Assert.Equal((ComponentEditorShapeKind.BodyRect, 0f, 0f), (body.Kind, body.X, body.Y));
+        Assert.Equal(10.16f, body.Width, 3);
+        Assert.Equal(5.08f, body.Height, 3);
+    }
+
+    [Fact]
+    public void Box_selected_shapes_move_together_in_one_undo_step()
+    {
+        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameThroughHolePin);
+        Click(tool, editor, 10.16f, 0f);
+        Click(tool, editor, 15.24f, 0f);
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameSelect);
+
+        Drag(tool, editor, 7f, -3f, 18f, 3f);
+        Assert.Equal(2, editor.SelectedShapes.Count);
+        Drag(tool, editor, 10.16f, 0f, 10.3f, 5f);
+
+        var pins = editor.Shapes.Where(s => s.Kind == ComponentEditorShapeKind.ThroughHolePin).ToList();
+        Assert.All(pins, p => Assert.Equal(5.08f, p.Y, 3));
+        Assert.Equal([10.16f, 15.24f], pins.Select(p => MathF.Round(p.X, 2)));
+        editor.UndoCommand.Execute(null);
+        Assert.All(editor.Shapes.Where(s => s.Kind == ComponentEditorShapeKind.ThroughHolePin), p => Assert.Equal(0f, p.Y, 3));
+    }
+
+    [Fact]
+    public void Dragging_a_line_end_handle_moves_only_that_end()
+    {
+        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        editor.SelectToolCommand.Execute(I18nFacade.ShapeLine);
+        Drag(tool, editor, 5f, 5f, 10f, 5f);
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameSelect);
+
+        Drag(tool, editor, 10.16f, 5.08f, 10f, 10f);
+
+        var line = editor.Shapes.Single(s => s.Kind == ComponentEditorShapeKind.Line);
+        Assert.Equal([5.08f, 5.08f, 10.16f, 10.16f], new[] { line.X, line.Y, line.LineEndX, line.LineEndY }.Select(v => MathF.Round(v, 2)));
+    }
+
+    [Fact]
+    public void A_deleted_shape_comes_back_on_undo_and_goes_again_on_redo()
+    {
+        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameSelect);
+        Click(tool, editor, 0f, 0f);
+
+        editor.DeleteSelectedShapeCommand.Execute(null);
+        Assert.Empty(editor.Shapes);
+        editor.UndoCommand.Execute(null);
+        Assert.Equal(ComponentEditorShapeKind.BodyRect, Assert.Single(editor.Shapes).Kind);
+        editor.RedoCommand.Execute(null);
+        Assert.Empty(editor.Shapes);
+    }
+
+    [Fact]
+    public void A_name_already_in_the_library_is_refused()
+    {
+        var library = new FootprintFactory(_dir);
+        var (editor, _) = OpenEditor(library);
+
+        editor.ComponentName = " " + library.GetAll().First().Name.ToUpperInvariant() + " ";
+
+        Assert.False(editor.IsComponentNameValid);
+        Assert.NotNull(editor.ComponentNameError);
+        Assert.False(editor.SaveCommand.CanExecute(null));
+    }
+}
