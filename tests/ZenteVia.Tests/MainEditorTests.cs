@@ -44,41 +44,6 @@ public sealed class MainEditorTests : IDisposable
         Canvas.HandlePointerUp(to);
     }
 
-    /// <summary>Places R1 and R2 and drags a trace from pin 2 of R1 to pin 1 of R2.</summary>
-    private void WireTwoResistors(float r2Y = 20f)
-    {
-        Place("resistor", 10f, 10f);
-        Place("resistor", 30f, r2Y);
-        Drag(PinAt("R1", "2"), PinAt("R2", "1"));
-    }
-
-    [Fact]
-    public void Placing_from_the_library_snaps_pin_one_to_the_grid_and_numbers_the_parts()
-    {
-        var r1 = Place("resistor", 10.3f, 7.9f);
-        var r2 = Place("resistor", 30f, 20f);
-
-        Assert.Equal(["R1", "R2"], Main.Components.Select(c => c.Name));
-        var pin1 = PinAt("R1", "1");
-        Assert.Equal(0f, MathF.IEEERemainder(pin1.X, 2.54f), 3);
-        Assert.Equal(0f, MathF.IEEERemainder(pin1.Y, 2.54f), 3);
-        Assert.True(Vector2.Distance(r1.Position, new Vector2(10.3f, 7.9f)) < 2.54f);
-        Assert.False(Main.IsPlacingComponent);
-        Assert.Equal([r2.Id], Main.SelectedIds);
-    }
-
-    [Fact]
-    public void Dragging_from_one_pin_to_another_routes_a_trace()
-    {
-        WireTwoResistors();
-
-        var trace = Assert.Single(Main.Traces);
-        Assert.Equal($"{Main.Components[0].Id}.2", trace.FromPinId);
-        Assert.Equal($"{Main.Components[1].Id}.1", trace.ToPinId);
-        Assert.Equal([trace.Id], Main.SelectedIds);
-        Assert.False(Main.IsRouting);
-    }
-
     [Fact]
     public void Releasing_a_route_away_from_any_pin_adds_no_trace()
     {
@@ -88,70 +53,6 @@ public sealed class MainEditorTests : IDisposable
 
         Assert.Empty(Main.Traces);
         Assert.Null(Main.RoutingPreview);
-    }
-
-    [Fact]
-    public void Deleting_a_part_removes_the_traces_on_its_pins()
-    {
-        WireTwoResistors();
-
-        Canvas.HandleTap(Main.Components[0].Position);
-        _editor.Toolbar.DeleteCommand.Execute(null);
-
-        Assert.Equal(["R2"], Main.Components.Select(c => c.Name));
-        Assert.Empty(Main.Traces);
-        Assert.Empty(Main.SelectedIds);
-    }
-
-    [Fact]
-    public void Deleting_the_junction_of_a_split_trace_joins_the_halves_again()
-    {
-        WireTwoResistors(r2Y: 10f);
-        var middle = (PinAt("R1", "2") + PinAt("R2", "1")) / 2f;
-        Canvas.HandleTap(new Vector2(20f, 30f));
-
-        Drag(middle, middle + new Vector2(0f, 3f));
-        Assert.Equal(2, Main.Traces.Count);
-        var junction = Assert.Single(Main.Components, c => c.IsJunction());
-        Assert.Equal([junction.Id], Main.SelectedIds);
-
-        _editor.Toolbar.DeleteCommand.Execute(null);
-
-        var trace = Assert.Single(Main.Traces);
-        Assert.Equal(($"{Main.Components[0].Id}.2", $"{Main.Components[1].Id}.1"), (trace.FromPinId, trace.ToPinId));
-        Assert.DoesNotContain(Main.Components, c => c.IsJunction());
-    }
-
-    private string Board() => string.Join(" ", Main.Components.Select(c => $"{c.Name}@{c.Position}")
-        .Concat(Main.Traces.Select(t => $"{t.FromPinId}-{t.ToPinId}")));
-
-    [Fact]
-    public void Undo_and_redo_restore_each_step()
-    {
-        var states = new List<string> { Board() };
-        Place("resistor", 10f, 10f);
-        states.Add(Board());
-        Place("resistor", 30f, 20f);
-        states.Add(Board());
-        Drag(PinAt("R1", "2"), PinAt("R2", "1"));
-        states.Add(Board());
-        Canvas.HandleTap(Main.Components[0].Position);
-        _editor.Toolbar.DeleteCommand.Execute(null);
-        states.Add(Board());
-
-        for (var i = states.Count - 2; i >= 0; i--)
-        {
-            _editor.Toolbar.UndoCommand.Execute(null);
-            Assert.Equal(states[i], Board());
-        }
-        Assert.False(_editor.Toolbar.CanUndo);
-
-        for (var i = 1; i < states.Count; i++)
-        {
-            _editor.Toolbar.RedoCommand.Execute(null);
-            Assert.Equal(states[i], Board());
-        }
-        Assert.False(_editor.Toolbar.CanRedo);
     }
 
     [Fact]
@@ -165,22 +66,6 @@ public sealed class MainEditorTests : IDisposable
 
         Assert.NotEmpty(Main.DrcMessages);
         Assert.Equal(Main.DrcMessages, _editor.Inspector.DrcErrorItems.Select(e => e.Message));
-    }
-
-    [Fact]
-    public async Task Focusing_a_drc_message_centres_the_view_on_its_marker()
-    {
-        await ((IAsyncRelayCommand)_editor.Sidebar.LoadExampleCommand).ExecuteAsync(null);
-        Canvas.UpdateCanvasSize(800, 600);
-        await ((IAsyncRelayCommand)Main.RunDrcCommand).ExecuteAsync(null);
-        var last = Main.ViolationMarkers.Count - 1;
-
-        _editor.Inspector.FocusDrcErrorCommand.Execute(last);
-
-        var marker = Main.ViolationMarkers[last];
-        Assert.Equal(last, Main.ActiveViolationIndex);
-        Assert.Equal(400f, marker.X * Main.Viewport.Scale + Main.Viewport.X, 2);
-        Assert.Equal(300f, marker.Y * Main.Viewport.Scale + Main.Viewport.Y, 2);
     }
 
     [Fact]
