@@ -1,3 +1,4 @@
+// Stand-in for the MAUI platform host (see README "Stand-ins (stubs/)"): part of the console host that starts the program without a screen.
 using Microsoft.Maui.Storage;
 
 namespace ZenteVia.Host;

@@ -12,7 +12,7 @@ namespace ZenteVia.MAUI.Services.Popups.Definitions;
 public sealed class AboutPopupDefinition : IPopupPageDefinition
 {
     public ModalType Type => ModalType.About;
-    public string Title => Type.ToString();
+    public string Title => ZenteVia.MAUI.Resources.Strings.AppResources.About;
     public double Width => 420;
     public double Height => 420;
     /// <summary>

@@ -11,7 +11,7 @@ namespace ZenteVia.MAUI.Services.Popups.Definitions;
 public sealed class DrcReportPopupDefinition : IPopupPageDefinition
 {
     public ModalType Type => ModalType.DrcReport;
-    public string Title => Type.ToString();
+    public string Title => ZenteVia.MAUI.Resources.Strings.AppResources.DrcCheck;
     public double Width => 760;
     public double Height => 560;
     /// <summary>

@@ -9,7 +9,7 @@ namespace ZenteVia.MAUI.Services.Popups.Definitions;
 public sealed class KeyboardShortcutsPopupDefinition : IPopupPageDefinition
 {
     public ModalType Type => ModalType.KeyboardShortcuts;
-    public string Title => Type.ToString();
+    public string Title => ZenteVia.MAUI.Resources.Strings.AppResources.KeyboardShortcuts;
     public double Width => 540;
     public double Height => 620;
 

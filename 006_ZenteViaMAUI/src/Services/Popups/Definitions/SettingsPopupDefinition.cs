@@ -9,7 +9,7 @@ namespace ZenteVia.MAUI.Services.Popups.Definitions;
 public sealed class SettingsPopupDefinition : IPopupPageDefinition
 {
     public ModalType Type => ModalType.Settings;
-    public string Title => Type.ToString();
+    public string Title => ZenteVia.MAUI.Resources.Strings.AppResources.Settings;
     public double Width => 400;
     public double Height => 480;
 
