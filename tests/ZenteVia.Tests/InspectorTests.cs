@@ -136,7 +136,7 @@ public sealed class InspectorTests : IDisposable
 
         Assert.All(new[] { a.Id, b.Id }, id =>
             Assert.Equal((1.2f, "#8B5CF6"), _main.Traces.Where(t => t.Id == id).Select(t => (t.Width, t.Color)).Single()));
-        Assert.Equal(2.0f, Net("SENSOR_1").Width);
+        Assert.Equal(0.2f, Net("SENSOR_1").Width);
     }
 
     [Fact]

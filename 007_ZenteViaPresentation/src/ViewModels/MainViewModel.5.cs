@@ -236,22 +236,21 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
 
         Traces.Add(Trace("U1.D13", "J1.1", "STATUS", "#10B981", 0.2f));
         Traces.Add(Trace("U1.3V3", "J1.2", "+3V3", "#EF4444", 0.2f));
-        // From here on traces are 2.0 wide, ten times the first two.
-        Traces.Add(Trace("U1.AREF", "J1.3", "ANALOG_REF", "#FCD34D", 2.0f));
-        Traces.Add(Trace("U1.A0", "J1.4", "SENSOR_0", "#A78BFA", 2.0f));
-        Traces.Add(Trace("U1.A1", "J2.1", "SENSOR_1", "#22D3EE", 2.0f));
-        Traces.Add(Trace("U1.A2", "J2.2", "SENSOR_2", "#F97316", 2.0f));
-        Traces.Add(Trace("U1.A3", "J2.3", "SENSOR_3", "#10B981", 2.0f));
-        Traces.Add(Trace("U1.A4", "J2.4", "I2C_SDA", "#FCD34D", 2.0f));
-        Traces.Add(Trace("U1.A5", "R1.1", "I2C_SCL", "#A78BFA", 2.0f));
-        Traces.Add(Trace("U1.A6", "R1.2", "ANALOG_6", "#22D3EE", 2.0f));
-        Traces.Add(Trace("U1.A7", "R2.1", "ANALOG_7", "#F97316", 2.0f));
-        Traces.Add(Trace("U1.5V", "R2.2", "+5V", "#EF4444", 2.0f));
-        Traces.Add(Trace("U1.D3", "C1.1", "PWM_3", "#10B981", 2.0f));
-        Traces.Add(Trace("U1.D5", "C1.2", "PWM_5", "#22D3EE", 2.0f));
-        Traces.Add(Trace("U1.D7", "C2.1", "DIGITAL_7", "#FCD34D", 2.0f));
-        Traces.Add(Trace("U1.D9", "C2.2", "DIGITAL_9", "#A78BFA", 2.0f));
-        Traces.Add(Trace("U1.D6", "D1.A", "LED_DRIVE", "#10B981", 2.0f));
+        Traces.Add(Trace("U1.AREF", "J1.3", "ANALOG_REF", "#FCD34D", 0.2f));
+        Traces.Add(Trace("U1.A0", "J1.4", "SENSOR_0", "#A78BFA", 0.2f));
+        Traces.Add(Trace("U1.A1", "J2.1", "SENSOR_1", "#22D3EE", 0.2f));
+        Traces.Add(Trace("U1.A2", "J2.2", "SENSOR_2", "#F97316", 0.2f));
+        Traces.Add(Trace("U1.A3", "J2.3", "SENSOR_3", "#10B981", 0.2f));
+        Traces.Add(Trace("U1.A4", "J2.4", "I2C_SDA", "#FCD34D", 0.2f));
+        Traces.Add(Trace("U1.A5", "R1.1", "I2C_SCL", "#A78BFA", 0.2f));
+        Traces.Add(Trace("U1.A6", "R1.2", "ANALOG_6", "#22D3EE", 0.2f));
+        Traces.Add(Trace("U1.A7", "R2.1", "ANALOG_7", "#F97316", 0.2f));
+        Traces.Add(Trace("U1.5V", "R2.2", "+5V", "#EF4444", 0.2f));
+        Traces.Add(Trace("U1.D3", "C1.1", "PWM_3", "#10B981", 0.2f));
+        Traces.Add(Trace("U1.D5", "C1.2", "PWM_5", "#22D3EE", 0.2f));
+        Traces.Add(Trace("U1.D7", "C2.1", "DIGITAL_7", "#FCD34D", 0.2f));
+        Traces.Add(Trace("U1.D9", "C2.2", "DIGITAL_9", "#A78BFA", 0.2f));
+        Traces.Add(Trace("U1.D6", "D1.A", "LED_DRIVE", "#10B981", 0.2f));
 
         UpdateAllPins();
         // As in DeserializeProject, the history is cleared and the snapshot retaken so the example
