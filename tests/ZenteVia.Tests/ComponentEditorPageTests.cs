@@ -5,6 +5,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
 using ZenteVia.Domain.Abstractions;
+using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Host;
 using ZenteVia.MAUI.Views;
@@ -135,6 +136,22 @@ public sealed class ComponentEditorPageTests : IDisposable
         var editor = Vm(Editor());
         Assert.Equal(resistor.Name, editor.ComponentName);
         Assert.Equal(resistor.Pins.Count, editor.Shapes.Count(s => s.Kind is ComponentEditorShapeKind.ThroughHolePin or ComponentEditorShapeKind.SmdPad));
+    }
+
+    [Fact]
+    public void An_opened_footprint_shows_its_half_circle_arc_as_a_curve_along_the_arc()
+    {
+        var arc = _host.Services.GetRequiredService<IFootprintFactory>().GetFootprint("dip")!.Symbol!.Shapes.Single(s => s.Type == DrawingShapeType.Arc);
+        var (cx, cy, r) = (arc.X + arc.W / 2f, arc.Y + arc.H / 2f, arc.W / 2f);
+
+        Main.SidebarViewModel.OpenComponentEditorCommand.Execute("dip");
+
+        var curve = Vm(Editor()).Shapes.Single(s => s.Kind == ComponentEditorShapeKind.Curve);
+        var (start, end) = (new Vector2(curve.X, curve.Y), new Vector2(curve.LineEndX, curve.LineEndY));
+        Assert.True(Vector2.Distance(start, new Vector2(cx + r, cy)) < 0.01f && Vector2.Distance(end, new Vector2(cx - r, cy)) < 0.01f);
+        var geometry = _host.Services.GetRequiredService<IComponentEditorGeometryService>();
+        var (c1, c2) = geometry.GetBezierControlPoints(start, end, curve);
+        Assert.True(geometry.DistanceToBezier(new Vector2(cx, cy + r), start, c1, c2, end) < 0.05f);
     }
 
     [Fact]

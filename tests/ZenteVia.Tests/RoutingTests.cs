@@ -135,6 +135,18 @@ public sealed class RoutingTests : IDisposable
     }
 
     [Fact]
+    public void Hovering_one_of_two_same_named_pins_numbers_it()
+    {
+        var nano = _board.Place("arduino_nano", new Vector2(70f, 30f));
+
+        // The footprint lists GND_2 before GND; both are named GND.
+        _board.Move(_board.PinAt(nano.Name, "GND"));
+        Assert.Equal("GND #2", _board.Canvas.HoveredPinName);
+        _board.Move(_board.PinAt(nano.Name, "GND_2"));
+        Assert.Equal("GND #1", _board.Canvas.HoveredPinName);
+    }
+
+    [Fact]
     public void Canvas_png_draws_the_trace_along_its_curve()
     {
         var trace = RouteThenTrace();

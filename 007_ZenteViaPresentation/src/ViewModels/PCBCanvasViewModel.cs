@@ -857,7 +857,8 @@ public partial class PCBCanvasViewModel : ObservableObject
                     {
                         if (string.Equals(p.Name, pin.Name, StringComparison.OrdinalIgnoreCase))
                         {
-                            if (string.Equals(p.Id, pin.Id, StringComparison.OrdinalIgnoreCase))
+                            // Footprint pin ids are local; the hovered pin's id is "{component id}.{pin id}".
+                            if (string.Equals($"{comp.Id}.{p.Id}", pin.Id, StringComparison.OrdinalIgnoreCase))
                                 targetIndex = sameNameCount;
                             sameNameCount++;
                         }

@@ -46,15 +46,11 @@ public sealed class ArcDrawingShapeHandler : DrawingShapeHandlerBase
         var color = ResolveColor(shape);
         var strokeWidth = ResolveStrokeWidth(shape);
 
-        // Order matters: the 180° cases are checked before the 300° one, with ±1° tolerance on
-        // start and sweep.
+        // Order matters: the 180° notch case is checked before the 300° one, with ±1° tolerance on
+        // start and sweep. Other 180° arcs take the Bézier fallback below.
         if (Math.Abs(shape.SweepAngle - 180f) < 1f && Math.Abs(shape.StartAngle + 90f) < 1f)
         {
             targetList.Add(ComponentEditorShape.IcNotch(shape.X + shape.W / 2f, shape.Y + shape.H / 2f, shape.W, shape.H, rotation, color, strokeWidth));
-        }
-        else if (Math.Abs(shape.SweepAngle - 180f) < 1f && Math.Abs(shape.StartAngle) < 1f)
-        {
-            targetList.Add(ComponentEditorShape.Curve(shape.X + shape.W / 2f, shape.Y + shape.H / 2f, shape.W, shape.H, rotation, color, strokeWidth));
         }
         else if (Math.Abs(shape.SweepAngle - 300f) < 5f)
         {

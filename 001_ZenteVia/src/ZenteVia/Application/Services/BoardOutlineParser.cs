@@ -315,8 +315,8 @@ public partial class BoardOutlineParser : IBoardOutlineParser
             {
                 // Pairs after the first M pair are implicit line-tos. They stay in the same M
                 // segment.
-                float x = (isRelative ? absX + nums[0] : nums[0]) * userToMmScale;
-                float y = (isRelative ? absY + nums[1] : nums[1]) * userToMmScale;
+                float x = (isRelative ? absX : 0f) + nums[0] * userToMmScale;
+                float y = (isRelative ? absY : 0f) + nums[1] * userToMmScale;
                 absX = x; absY = y;
                 // The move point becomes the subpath start that Z returns to.
                 startX = x; startY = y;
@@ -325,8 +325,8 @@ public partial class BoardOutlineParser : IBoardOutlineParser
 
                 for (int i = 2; i < nums.Count - 1; i += 2)
                 {
-                    x = (isRelative ? absX + nums[i] : nums[i]) * userToMmScale;
-                    y = (isRelative ? absY + nums[i + 1] : nums[i + 1]) * userToMmScale;
+                    x = (isRelative ? absX : 0f) + nums[i] * userToMmScale;
+                    y = (isRelative ? absY : 0f) + nums[i + 1] * userToMmScale;
                     absX = x; absY = y;
                     UpdateBounds(x, y, ref minX, ref maxX, ref minY, ref maxY);
                     pairs.Add(x); pairs.Add(y);
@@ -337,8 +337,8 @@ public partial class BoardOutlineParser : IBoardOutlineParser
             {
                 for (int i = 0; i < nums.Count - 1; i += 2)
                 {
-                    float x = (isRelative ? absX + nums[i] : nums[i]) * userToMmScale;
-                    float y = (isRelative ? absY + nums[i + 1] : nums[i + 1]) * userToMmScale;
+                    float x = (isRelative ? absX : 0f) + nums[i] * userToMmScale;
+                    float y = (isRelative ? absY : 0f) + nums[i + 1] * userToMmScale;
                     absX = x; absY = y;
                     UpdateBounds(x, y, ref minX, ref maxX, ref minY, ref maxY);
                     pairs.Add(x); pairs.Add(y);
@@ -349,7 +349,7 @@ public partial class BoardOutlineParser : IBoardOutlineParser
             {
                 for (int i = 0; i < nums.Count; i++)
                 {
-                    float x = (isRelative ? absX + nums[i] : nums[i]) * userToMmScale;
+                    float x = (isRelative ? absX : 0f) + nums[i] * userToMmScale;
                     absX = x;
                     // A horizontal move updates the bounds using the current y.
                     UpdateBounds(absX, absY, ref minX, ref maxX, ref minY, ref maxY);
@@ -361,7 +361,7 @@ public partial class BoardOutlineParser : IBoardOutlineParser
             {
                 for (int i = 0; i < nums.Count; i++)
                 {
-                    float y = (isRelative ? absY + nums[i] : nums[i]) * userToMmScale;
+                    float y = (isRelative ? absY : 0f) + nums[i] * userToMmScale;
                     absY = y;
                     UpdateBounds(absX, absY, ref minX, ref maxX, ref minY, ref maxY);
                     pairs.Add(y);
@@ -378,8 +378,8 @@ public partial class BoardOutlineParser : IBoardOutlineParser
                     float xAxisRotation = nums[i + 2];
                     float largeArcFlag = nums[i + 3];
                     float sweepFlag = nums[i + 4];
-                    float ex = (isRelative ? absX + nums[i + 5] : nums[i + 5]) * userToMmScale;
-                    float ey = (isRelative ? absY + nums[i + 6] : nums[i + 6]) * userToMmScale;
+                    float ex = (isRelative ? absX : 0f) + nums[i + 5] * userToMmScale;
+                    float ey = (isRelative ? absY : 0f) + nums[i + 6] * userToMmScale;
 
                     absX = ex; absY = ey;
                     UpdateBounds(ex, ey, ref minX, ref maxX, ref minY, ref maxY);
@@ -391,12 +391,12 @@ public partial class BoardOutlineParser : IBoardOutlineParser
             {
                 for (int i = 0; i <= nums.Count - 6; i += 6)
                 {
-                    float cp1x = (isRelative ? absX + nums[i] : nums[i]) * userToMmScale;
-                    float cp1y = (isRelative ? absY + nums[i + 1] : nums[i + 1]) * userToMmScale;
-                    float cp2x = (isRelative ? absX + nums[i + 2] : nums[i + 2]) * userToMmScale;
-                    float cp2y = (isRelative ? absY + nums[i + 3] : nums[i + 3]) * userToMmScale;
-                    float ex = (isRelative ? absX + nums[i + 4] : nums[i + 4]) * userToMmScale;
-                    float ey = (isRelative ? absY + nums[i + 5] : nums[i + 5]) * userToMmScale;
+                    float cp1x = (isRelative ? absX : 0f) + nums[i] * userToMmScale;
+                    float cp1y = (isRelative ? absY : 0f) + nums[i + 1] * userToMmScale;
+                    float cp2x = (isRelative ? absX : 0f) + nums[i + 2] * userToMmScale;
+                    float cp2y = (isRelative ? absY : 0f) + nums[i + 3] * userToMmScale;
+                    float ex = (isRelative ? absX : 0f) + nums[i + 4] * userToMmScale;
+                    float ey = (isRelative ? absY : 0f) + nums[i + 5] * userToMmScale;
 
                     absX = ex; absY = ey;
                     UpdateBounds(ex, ey, ref minX, ref maxX, ref minY, ref maxY);

@@ -256,7 +256,7 @@ namespace ZenteVia.Application.Services
                     }
 
                     // ✅ Quick AABB rejection test (include clearance margin)
-                    float combinedHalfWidth = Math.Max(seg1.SourceTrace.Width, seg2.SourceTrace.Width) / 2f;
+                    float combinedHalfWidth = (seg1.SourceTrace.Width + seg2.SourceTrace.Width) / 2f;
                     float totalMargin = combinedHalfWidth + minClearance;
 
                     if (seg1.BoundsMax.X + totalMargin < seg2.BoundsMin.X ||

@@ -95,9 +95,7 @@ public static class NumericPropertyStepper
             // No decimal places: print the rounded value without decimals.
             return System.Math.Round(value).ToString("0", CultureInfo.InvariantCulture);
         }
-        // "F" followed by zeros is itself a fixed-point specifier; "F00" and "F2" both print two
-        // decimals.
-        string fmt = "F" + new string('0', decimalPlaces);
+        string fmt = "F" + decimalPlaces;
         return value.ToString(fmt, CultureInfo.InvariantCulture);
     }
 }
