@@ -246,6 +246,20 @@ public sealed class ComponentEditorPageTests : IDisposable
     }
 
     [Fact]
+    public void Clicking_a_line_end_without_dragging_adds_no_undo_step()
+    {
+        var page = OpenNewPart();
+        PickTool(page, I18nFacade.ShapeLine);
+        Drag(page, new Vector2(5.08f, 5.08f), new Vector2(10.16f, 5.08f));
+        PickTool(page, LibraryConstants.ToolNameSelect);
+
+        Click(page, new Vector2(10.16f, 5.08f));
+        Press(page, "Undo");
+
+        Assert.DoesNotContain(Vm(page).Shapes, s => s.Kind == ComponentEditorShapeKind.Line);
+    }
+
+    [Fact]
     public void Inspector_edits_change_the_selected_shape()
     {
         var page = OpenNewPart();

@@ -78,6 +78,19 @@ public sealed class RoutingTests : IDisposable
     }
 
     [Fact]
+    public void Clicking_a_junction_selects_the_junction_not_its_traces()
+    {
+        var point = PointOn(RouteThenTrace(), 0.5f);
+        _board.Drag(point, point + new Vector2(3f, -4f));
+        var junction = Assert.Single(Main.Components, c => c.IsJunction());
+        _board.Click(new Vector2(0f, 0f));
+
+        _board.Click(junction.Position);
+
+        Assert.Equal([junction.Id], Main.SelectedIds);
+    }
+
+    [Fact]
     public void Dragging_a_selected_trace_handle_bends_the_trace()
     {
         var trace = RouteThenTrace();

@@ -55,9 +55,8 @@ public sealed class ComponentEditorToolController : IComponentEditorToolControll
         if (handle is { } hit)
         {
             viewModel.SelectedShape = hit.Shape;
-            viewModel.SaveUndoState();
-            viewModel.IsDragging = true;
             _handleOriginal = _handleCurrent = hit.Shape;
+            _dragStartWorld = world;
             State = State with { DraggingCurveHandle = hit.Handle, HoveredCurveHandle = hit };
             RaiseStateChanged();
             return;
@@ -124,7 +123,7 @@ public sealed class ComponentEditorToolController : IComponentEditorToolControll
         }
         else if (_handleCurrent != null)
         {
-            EndDrag(viewModel, true);
+            EndDrag(viewModel, _moveStarted);
         }
         else if (_moveOriginals != null)
         {
@@ -157,7 +156,7 @@ public sealed class ComponentEditorToolController : IComponentEditorToolControll
         {
             ReplaceShape(viewModel, _handleCurrent, _handleOriginal);
             viewModel.UpdateSelectedShapeLive(_handleOriginal);
-            EndDrag(viewModel, true);
+            EndDrag(viewModel, _moveStarted);
         }
         else if (_moveOriginals != null && _moveCurrent != null)
         {
@@ -199,6 +198,16 @@ public sealed class ComponentEditorToolController : IComponentEditorToolControll
     private void DragHandle(Vector2 world, ComponentEditorViewModel viewModel)
     {
         var original = _handleOriginal!;
+        if (!_moveStarted)
+        {
+            // As with a move, a press that has not travelled the minimum distance stays a click
+            // and adds no undo step.
+            if (Vector2.Distance(_dragStartWorld, world) < Metrics.MinDragDistance) return;
+            viewModel.SaveUndoState();
+            viewModel.IsDragging = true;
+            _moveStarted = true;
+        }
+
         var point = Snap(world, viewModel);
         if (original.Rotation != 0f)
         {

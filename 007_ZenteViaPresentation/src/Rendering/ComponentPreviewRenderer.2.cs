@@ -28,6 +28,6 @@ public sealed partial class ComponentPreviewRenderer
         _symbolStrokePaint = new SKPaint { Style = SKPaintStyle.Stroke, StrokeCap = SKStrokeCap.Round, StrokeJoin = SKStrokeJoin.Round, IsAntialias = true };
         _symbolFillPaint = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = true };
         _symbolTextPaint = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = true };
-        _symbolTextFont = new SKFont(SKTypeface.Default, 1f);
+        _symbolTextFont = new SKFont(SKTypeface.Default, 1f) { Subpixel = true, LinearMetrics = true };
     }
 }

@@ -12,7 +12,9 @@ public partial class PCBCanvasRenderer
     /// <summary>
     /// Creates the paints, fonts and paths every Draw method uses. Sizes are in board millimetres,
     /// because everything but the cursor badge and crosshair is drawn after the viewport scale;
-    /// colours and widths that change per item are set again where the item is drawn.
+    /// colours and widths that change per item are set again where the item is drawn. The text
+    /// fonts keep unrounded glyph advances, since at these millimetre sizes hinted advances round to
+    /// whole units and spread or swallow the letters of a label.
     /// </summary>
     private void InitializeSkiaResources()
     {
@@ -21,7 +23,7 @@ public partial class PCBCanvasRenderer
         _componentTextPaint = Fill(new SKColor(0xFFCBD5E1));
         _componentSelectedTextPaint = Fill(SKColors.White);
         _componentSelectedLabelBackgroundPaint = Fill(SelectionBlue.WithAlpha(150));
-        _componentTextFont = new SKFont(SKTypeface.Default, 1.2f);
+        _componentTextFont = new SKFont(SKTypeface.Default, 1.2f) { Subpixel = true, LinearMetrics = true };
 
         _pinPaint = Fill(PadGold);
         _drillHolePaint = Fill(new SKColor(0xFF18181B));
@@ -94,7 +96,7 @@ public partial class PCBCanvasRenderer
         _dynamicStrokePaint = Stroke(SkiaPalette.BrandEmerald, 0.2f);
         _dynamicFillPaint = Fill(SkiaPalette.BrandEmerald.WithAlpha(80));
         _dynamicTextPaint = Fill(SkiaPalette.BrandEmerald.WithAlpha(180));
-        _dynamicTextFont = new SKFont(SKTypeface.Default, 1f);
+        _dynamicTextFont = new SKFont(SKTypeface.Default, 1f) { Subpixel = true, LinearMetrics = true };
 
         _crosshairPaint = Stroke(SkiaPalette.BrandEmerald, 1.2f);
     }

@@ -735,7 +735,8 @@ public partial class PCBCanvasViewModel : ObservableObject
     /// trace bodies, and split junctions does not require precise pin contact.
     /// </summary>
     private string? HitTestSelectableItem(Vector2 worldPoint) =>
-        _hitTestService.HitTestTraceId(worldPoint, _mainViewModel.Traces, _mainViewModel.AllPins)
+        (HitTestPin(worldPoint) is { } pinId && IsJunctionPin(pinId) ? _mainViewModel.GetPin(pinId)?.ComponentId : null)
+        ?? _hitTestService.HitTestTraceId(worldPoint, _mainViewModel.Traces, _mainViewModel.AllPins)
         ?? _hitTestService.HitTestComponent(worldPoint, _mainViewModel.Components, GetFootprint);
 
     /// <summary>
