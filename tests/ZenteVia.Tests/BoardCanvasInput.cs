@@ -38,7 +38,7 @@ internal sealed class BoardCanvasInput : IDisposable
 
     public void Dispose()
     {
-        Host.Dispose();
+        StartedProgramCollection.Stop(Host);
         if (Directory.Exists(_folder)) Directory.Delete(_folder, recursive: true);
     }
 

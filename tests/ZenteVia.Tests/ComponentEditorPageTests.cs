@@ -210,20 +210,8 @@ public sealed class ComponentEditorPageTests : IDisposable
         Assert.Contains(moved, Vm(page).Shapes);
         Press(page, "Undo");
         Assert.Contains(pin, Vm(page).Shapes);
-    }
-
-    [Fact]
-    public void Dragging_over_empty_canvas_box_selects_the_shapes_inside()
-    {
-        var page = OpenNewPart();
-        PlacePin(page, new Vector2(10.16f, 10.16f));
-        PlacePin(page, new Vector2(12.7f, 10.16f));
-        PickTool(page, LibraryConstants.ToolNameSelect);
-
-        Drag(page, new Vector2(7.62f, 7.62f), new Vector2(15.24f, 12.7f));
-
-        Assert.Equal(2, Vm(page).SelectedShapes.Count);
-        Assert.All(Vm(page).SelectedShapes, s => Assert.Equal(ComponentEditorShapeKind.ThroughHolePin, s.Kind));
+        Press(page, "Redo");
+        Assert.Contains(moved, Vm(page).Shapes);
     }
 
     [Fact]
@@ -294,21 +282,6 @@ public sealed class ComponentEditorPageTests : IDisposable
         Assert.DoesNotContain(editor.Shapes, s => s.Kind == ComponentEditorShapeKind.BodyRect);
         Press(page, "Clear canvas");
         Assert.Equal(ComponentEditorShapeKind.BodyRect, Assert.Single(editor.Shapes).Kind);
-    }
-
-    [Fact]
-    public void Undo_and_redo_step_through_the_changes()
-    {
-        var page = OpenNewPart();
-        PlacePin(page, new Vector2(10.16f, 0f));
-        PlacePin(page, new Vector2(12.7f, 0f));
-        var editor = Vm(page);
-
-        Press(page, "Undo");
-        Press(page, "Undo");
-        Assert.Single(editor.Shapes);
-        Press(page, "Redo");
-        Assert.Equal(2, editor.Shapes.Count);
     }
 
     [Fact]

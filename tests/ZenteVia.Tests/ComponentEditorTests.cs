@@ -1,9 +1,11 @@
-using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Extensions.DependencyInjection;
 using ZenteVia.ComponentEditor.Services;
 using ZenteVia.Components;
 using ZenteVia.Domain.Abstractions;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Host;
+using ZenteVia.MAUI.Infrastructure;
 using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Drawing;
 using ZenteVia.Presentation.Geometry;
@@ -17,32 +19,31 @@ using ZenteVia.Presentation.ViewModels;
 
 namespace ZenteVia.Tests;
 
+[Collection(StartedProgramCollection.Name)]
 public sealed class ComponentEditorTests : IDisposable
 {
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "zv_editor_" + Guid.NewGuid().ToString("N"));
+    private readonly MauiHost _host;
+
+    public ComponentEditorTests() => _host = MauiHost.Start(_dir);
 
     public void Dispose()
     {
+        StartedProgramCollection.Stop(_host);
         if (Directory.Exists(_dir)) Directory.Delete(_dir, recursive: true);
     }
 
-    /// <summary>The editor and its tool controller, built from the services MauiProgram registers.</summary>
-    private static (ComponentEditorViewModel Editor, ComponentEditorToolController Tool) OpenEditor(IFootprintFactory library)
-    {
-        var geometry = new ComponentEditorGeometryService();
-        var shapes = new ComponentEditorShapeRegistry();
-        var editor = new ComponentEditorViewModel(
-            library,
-            WeakReferenceMessenger.Default,
-            null,
-            new ComponentEditorFootprintService(geometry, shapes, new DrawingShapeRegistry()),
-            geometry,
-            null,
-            shapes,
-            new ComponentEditorShortcutService(),
-            new UndoRedoManager<List<ComponentEditorShape>>());
-        return (editor, new ComponentEditorToolController(geometry, shapes));
-    }
+    /// <summary>The program's footprint library: the one the started program registers.</summary>
+    private IFootprintFactory Library => _host.Services.GetRequiredService<IFootprintFactory>();
+
+    /// <summary>A second library on the started program's components folder, as a new start reads it.</summary>
+    private IFootprintFactory ReadAgain() =>
+        new FootprintFactory(_host.Services.GetRequiredService<IApplicationBootstrapper>().GetDefaultComponentsDirectory());
+
+    /// <summary>The editor and its tool controller as the started program builds them.</summary>
+    private (ComponentEditorViewModel Editor, ComponentEditorToolController Tool) OpenEditor() =>
+        (_host.Services.GetRequiredService<ComponentEditorViewModel>(),
+         (ComponentEditorToolController)_host.Services.GetRequiredService<IComponentEditorToolController>());
 
     private static void Drag(ComponentEditorToolController tool, ComponentEditorViewModel editor, float x1, float y1, float x2, float y2)
     {
@@ -68,11 +69,11 @@ public sealed class ComponentEditorTests : IDisposable
     [Fact]
     public void Placed_body_and_pins_are_saved_to_the_library()
     {
-        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        var (editor, tool) = OpenEditor();
 
         DrawAndSavePart(editor, tool);
 
-        var saved = new FootprintFactory(_dir).GetAll().Single(d => d.Name == "Test Part");
+        var saved = ReadAgain().GetAll().Single(d => d.Name == "Test Part");
         Assert.Equal(["1", "2"], saved.Pins.Select(p => p.Id));
         Assert.Equal(-2.54f, saved.Pins[0].LocalPos.X, 3);
         Assert.Equal(2.54f, saved.Pins[1].LocalPos.X, 3);
@@ -85,10 +86,10 @@ public sealed class ComponentEditorTests : IDisposable
     [Fact]
     public void Opening_a_saved_footprint_gives_back_its_shapes()
     {
-        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        var (editor, tool) = OpenEditor();
         DrawAndSavePart(editor, tool);
-        var library = new FootprintFactory(_dir);
-        var (reopened, _) = OpenEditor(library);
+        var library = ReadAgain();
+        var (reopened, _) = OpenEditor();
 
         reopened.LoadFootprint(library.GetAll().Single(d => d.Name == "Test Part").Id);
 
@@ -101,7 +102,7 @@ public sealed class ComponentEditorTests : IDisposable
     [Fact]
     public void Dragging_with_the_rectangle_tool_sizes_the_body()
     {
-        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        var (editor, tool) = OpenEditor();
         editor.SelectToolCommand.Execute(LibraryConstants.ToolNameBodyRect);
 
         Drag(tool, editor, -5f, -2.6f, 5.1f, 2.5f);
@@ -115,7 +116,7 @@ public sealed class ComponentEditorTests : IDisposable
     [Fact]
     public void Box_selected_shapes_move_together_in_one_undo_step()
     {
-        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        var (editor, tool) = OpenEditor();
         editor.SelectToolCommand.Execute(LibraryConstants.ToolNameThroughHolePin);
         Click(tool, editor, 10.16f, 0f);
         Click(tool, editor, 15.24f, 0f);
@@ -135,7 +136,7 @@ public sealed class ComponentEditorTests : IDisposable
     [Fact]
     public void Dragging_a_line_end_handle_moves_only_that_end()
     {
-        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        var (editor, tool) = OpenEditor();
         editor.SelectToolCommand.Execute(I18nFacade.ShapeLine);
         Drag(tool, editor, 5f, 5f, 10f, 5f);
         editor.SelectToolCommand.Execute(LibraryConstants.ToolNameSelect);
@@ -149,7 +150,7 @@ public sealed class ComponentEditorTests : IDisposable
     [Fact]
     public void A_deleted_shape_comes_back_on_undo_and_goes_again_on_redo()
     {
-        var (editor, tool) = OpenEditor(new FootprintFactory(_dir));
+        var (editor, tool) = OpenEditor();
         editor.SelectToolCommand.Execute(LibraryConstants.ToolNameSelect);
         Click(tool, editor, 0f, 0f);
 
@@ -164,8 +165,8 @@ public sealed class ComponentEditorTests : IDisposable
     [Fact]
     public void A_name_already_in_the_library_is_refused()
     {
-        var library = new FootprintFactory(_dir);
-        var (editor, _) = OpenEditor(library);
+        var library = Library;
+        var (editor, _) = OpenEditor();
 
         editor.ComponentName = " " + library.GetAll().First().Name.ToUpperInvariant() + " ";
 

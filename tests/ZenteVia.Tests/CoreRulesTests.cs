@@ -17,8 +17,11 @@ public sealed class CoreRulesTests : IDisposable
     private static DesignRuleCheckService NewDrc() =>
         new(new CollisionDetectionService(), new BezierCurveService(), new FootprintFactory());
 
-    private static PCBComponent Resistor(string id, float x, float y, float rotation = 0f) =>
-        new() { Id = id, FootprintId = "resistor", Name = id, Position = new Vector2(x, y), Rotation = rotation };
+    private static PCBComponent Resistor(string id, float x, float y) =>
+        new() { Id = id, FootprintId = "resistor", Name = id, Position = new Vector2(x, y) };
+
+    private static PCBComponent Junction(string id, float x, float y) =>
+        new() { Id = id, FootprintId = "junction", Name = id, Position = new Vector2(x, y) };
 
     private static Trace Wire(string id, string from, string to, float width = 0.4f) =>
         new() { Id = id, FromPinId = from, ToPinId = to, Width = width, C1Offset = Vector2.Zero, C2Offset = Vector2.Zero };
@@ -26,12 +29,13 @@ public sealed class CoreRulesTests : IDisposable
     [Fact]
     public async Task Drc_reports_thin_trace_and_close_traces_with_positions()
     {
-        // R1 lies along X and R2 along Y, both centred on (10, 10): their wires cross there.
-        var parts = new[] { Resistor("R1", 10, 10), Resistor("R2", 10, 10, rotation: 90), Resistor("R3", 10, 30) };
+        // T1 runs straight along y = 0; T2 sags from y = 6.5 to a low point 0.5 mm above it. Both
+        // are 0.4 mm wide, so only about 0.1 mm of the 0.2 mm clearance is left between the edges.
+        var parts = new[] { Junction("J1", 0, 0), Junction("J2", 20, 0), Junction("J3", 0, 6.5f), Junction("J4", 20, 6.5f), Resistor("R3", 10, 30) };
         var traces = new[]
         {
-            Wire("T1", "R1.1", "R1.2"),
-            Wire("T2", "R2.1", "R2.2"),
+            Wire("T1", "J1.J", "J2.J"),
+            Wire("T2", "J3.J", "J4.J") with { C1Offset = new Vector2(0, -8), C2Offset = new Vector2(0, -8) },
             Wire("T3", "R3.1", "R3.2", width: 0.1f),
         };
 
@@ -42,7 +46,7 @@ public sealed class CoreRulesTests : IDisposable
         Assert.Equal(new Position(10, 30), thin.Location);
         var close = Assert.Single(result.Violations, v => v.InvolvedComponentIds.SequenceEqual(["T1", "T2"]));
         Assert.Equal(10, close.Location.X, 3);
-        Assert.Equal(10, close.Location.Y, 3);
+        Assert.Equal(3.25, close.Location.Y, 3);
         Assert.Equal(2, result.Violations.Count);
     }
 
@@ -108,13 +112,14 @@ public sealed class CoreRulesTests : IDisposable
     [Fact]
     public void Outline_parser_sizes_in_mm_and_moves_path_to_origin()
     {
-        const string svg = """<svg xmlns="http://www.w3.org/2000/svg" width="40mm" height="20mm" viewBox="0 0 80 40"><path d="M10 10 L90 10 L90 50 L10 50 Z"/></svg>""";
+        // 80 user units span 40 mm, so every relative step is halved exactly once.
+        const string svg = """<svg xmlns="http://www.w3.org/2000/svg" width="40mm" height="20mm" viewBox="0 0 80 40"><path d="m10 10 h60 v20 h-60 z"/></svg>""";
 
         var result = new BoardOutlineParser().Parse(svg);
 
         Assert.True(result.Success, result.ErrorMessage);
-        Assert.Equal(40f, result.WidthMm, 3);
-        Assert.Equal(20f, result.HeightMm, 3);
+        Assert.Equal(30f, result.WidthMm, 3);
+        Assert.Equal(10f, result.HeightMm, 3);
         Assert.StartsWith("M0", result.NormalizedSvgPath!.Replace(" ", ""));
     }
 
@@ -143,5 +148,12 @@ public sealed class CoreRulesTests : IDisposable
         Assert.Equal(10f, points[15].X, 3);
         Assert.Equal(2.5f, points[15].Y, 3);
         Assert.True(points[1].Y < 0.05f);
+    }
+
+    [Fact]
+    public void Numeric_stepper_keeps_the_decimal_places_of_the_input()
+    {
+        Assert.Equal("2.60", NumericPropertyStepper.StepString("2.50", 0.1, increase: true));
+        Assert.Equal("0.5", NumericPropertyStepper.StepString("", 0.5, increase: true));
     }
 }

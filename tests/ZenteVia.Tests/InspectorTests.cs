@@ -34,7 +34,7 @@ public sealed class InspectorTests : IDisposable
 
     public void Dispose()
     {
-        _host.Dispose();
+        StartedProgramCollection.Stop(_host);
         if (Directory.Exists(_folder)) Directory.Delete(_folder, recursive: true);
     }
 

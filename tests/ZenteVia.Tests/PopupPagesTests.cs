@@ -68,7 +68,8 @@ public sealed class PopupPagesTests : IDisposable
         File.WriteAllText(outline, """<svg xmlns="http://www.w3.org/2000/svg"><path d="M0 0 L40 0 L40 30 Z"/></svg>""");
         _editor.Host.FilePicker.ChosenFile = outline;
         ButtonOn(page, "Upload SVG outline").SendClicked();
-        Assert.True(SpinWait.SpinUntil(() => Main.BoardOutlinePath is not null, TimeSpan.FromSeconds(10)), Main.StatusMessage);
+        // The upload reads the file off this thread; its last step is the status line.
+        Assert.True(SpinWait.SpinUntil(() => Main.StatusMessage == "SVG board outline uploaded.", TimeSpan.FromSeconds(10)), Main.StatusMessage);
         Assert.True(ButtonOn(page, "Clear outline").IsVisible);
         ButtonOn(page, "Clear outline").SendClicked();
         Assert.Null(Main.BoardOutlinePath);

@@ -63,6 +63,15 @@ public sealed class RoutingTests : IDisposable
     }
 
     [Fact]
+    public void Releasing_a_route_away_from_any_pin_adds_no_trace()
+    {
+        _board.Drag(_board.PinAt("R1", "2"), new Vector2(40f, 40f));
+
+        Assert.Empty(Main.Traces);
+        Assert.Null(Main.RoutingPreview);
+    }
+
+    [Fact]
     public void Dragging_a_trace_splits_it_at_a_new_junction_that_follows_the_pointer()
     {
         var original = PointOn(RouteThenTrace(), 0.5f);

@@ -20,11 +20,16 @@ public sealed class StartedProgramCollection
     /// <summary>
     /// Ends a program the host started. Its delayed design-rule check runs on after the window
     /// closes and would report through the shared messenger to the next program started in this
-    /// process, so it is waited for first.
+    /// process, so a pending one is brought forward (a new trigger cancels it) and both are waited for.
     /// </summary>
     public static void Stop(MauiHost host)
     {
-        host.Services.GetService<MainViewModel>()?.PendingDelayedDrcTask?.ContinueWith(_ => { }).Wait();
+        var main = host.Services.GetService<MainViewModel>();
+        if (main?.PendingDelayedDrcTask is { IsCompleted: false } pending)
+        {
+            main.TriggerDelayedDrc(0);
+            Task.WhenAll(pending, main.PendingDelayedDrcTask!).ContinueWith(_ => { }).Wait();
+        }
         host.Dispose();
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using ZenteVia.MAUI.Services.Popups;

@@ -5,7 +5,6 @@ using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Drawing;
-using ZenteVia.Presentation.Helpers;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.Rendering.Symbols;
 using ZenteVia.Presentation.Viewport;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZenteVia.Domain.Models;
-using ZenteVia.Presentation.Rendering;
 using SkiaSharp;
 
 namespace ZenteVia.Presentation.Rendering;

@@ -3,7 +3,6 @@ using ZenteVia.ComponentEditor.Interfaces;
 using ZenteVia.Domain.Models;
 using ZenteVia.Presentation.Messages;
 using ZenteVia.Presentation.Models;
-using ZenteVia.Presentation.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;

@@ -16,7 +16,6 @@ using ZenteVia.Application.Services;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Presentation.Collections;
-using ZenteVia.Presentation.History;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Application.Services.Interfaces;
 using SkiaSharp;
