@@ -29,11 +29,6 @@ public enum SKTouchDeviceType
 
 public class SKTouchEventArgs : EventArgs
 {
-    public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact)
-        : this(id, type, SKMouseButton.Left, SKTouchDeviceType.Touch, location, inContact, 0)
-    {
-    }
-
     public SKTouchEventArgs(long id, SKTouchAction type, SKMouseButton mouseButton, SKTouchDeviceType deviceType, SKPoint location, bool inContact, int wheelDelta)
     {
         Id = id;

@@ -14,9 +14,9 @@ public sealed class HostFilePicker : IFilePicker
     public Task<FileResult?> PickAsync(PickOptions? options = null) =>
         Task.FromResult(ChosenFile is null ? null : new FileResult(ChosenFile));
 
-    public async Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null)
+    public async Task<IEnumerable<FileResult>?> PickMultipleAsync(PickOptions? options = null)
     {
         var file = await PickAsync(options);
-        return file is null ? Array.Empty<FileResult?>() : new[] { file };
+        return file is null ? Array.Empty<FileResult>() : new[] { file };
     }
 }

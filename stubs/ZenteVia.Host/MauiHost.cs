@@ -24,22 +24,19 @@ namespace ZenteVia.Host;
 /// </summary>
 public sealed class MauiHost : IDisposable
 {
-    public const double DefaultWindowWidth = 1280;
-    public const double DefaultWindowHeight = 800;
+    private const double DefaultWindowWidth = 1280;
+    private const double DefaultWindowHeight = 800;
 
     private readonly List<Window> _windows = new();
     private readonly Dictionary<Window, List<Page>> _modalPages = new();
 
-    private MauiHost(MauiApp mauiApp, IApplication application, HostFilePicker filePicker)
+    private MauiHost(MauiApp mauiApp, HostFilePicker filePicker)
     {
         MauiApp = mauiApp;
-        Application = application;
         FilePicker = filePicker;
     }
 
     public MauiApp MauiApp { get; }
-
-    public IApplication Application { get; }
 
     public IServiceProvider Services => MauiApp.Services;
 
@@ -50,20 +47,19 @@ public sealed class MauiHost : IDisposable
     public IReadOnlyList<Window> Windows => _windows;
 
     /// <summary>
-    /// Starts the program: app data and cache go under dataFolder; the main window gets the given
-    /// size.
+    /// Starts the program: app data and cache go under dataFolder; the main window is 1280×800.
     /// </summary>
-    public static MauiHost Start(string dataFolder, double windowWidth = DefaultWindowWidth, double windowHeight = DefaultWindowHeight)
+    public static MauiHost Start(string dataFolder)
     {
         var filePicker = new HostFilePicker();
         InstallPlatformServices(Path.GetFullPath(dataFolder), filePicker);
 
         var mauiApp = MauiProgram.CreateMauiApp();
         var application = mauiApp.Services.GetRequiredService<IApplication>();
-        var host = new MauiHost(mauiApp, application, filePicker);
+        var host = new MauiHost(mauiApp, filePicker);
 
         var window = (Window)application.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
-        host.AddWindow(window, windowWidth, windowHeight);
+        host.AddWindow(window);
         return host;
     }
 
@@ -94,9 +90,9 @@ public sealed class MauiHost : IDisposable
 
     /// <summary>
     /// Takes a window the program created into the window list, as the platform shows it at the
-    /// given size, and follows the modal pages pushed onto it.
+    /// default size, and follows the modal pages pushed onto it.
     /// </summary>
-    private void AddWindow(Window window, double width, double height)
+    private void AddWindow(Window window)
     {
         _windows.Add(window);
         _modalPages[window] = new List<Page>();
@@ -104,7 +100,7 @@ public sealed class MauiHost : IDisposable
         window.ModalPopped += (_, e) => _modalPages[window].Remove(e.Modal);
 
         var platformWindow = (IWindow)window;
-        platformWindow.FrameChanged(new Rect(0, 0, width, height));
+        platformWindow.FrameChanged(new Rect(0, 0, DefaultWindowWidth, DefaultWindowHeight));
         platformWindow.Created();
         platformWindow.Activated();
         Layout();
@@ -179,19 +175,7 @@ public sealed class MauiHost : IDisposable
 
     /// <summary>All canvases on a page, in visual-tree order.</summary>
     public static IEnumerable<SKCanvasView> Canvases(Page page) =>
-        Descendants(page).OfType<SKCanvasView>();
-
-    private static IEnumerable<IVisualTreeElement> Descendants(IVisualTreeElement element)
-    {
-        foreach (var child in element.GetVisualChildren())
-        {
-            yield return child;
-            foreach (var descendant in Descendants(child))
-            {
-                yield return descendant;
-            }
-        }
-    }
+        page.GetVisualTreeDescendants().OfType<SKCanvasView>();
 
     /// <summary>
     /// Writes the last frame of every canvas on every page as PNG into outputFolder and returns

@@ -21,26 +21,21 @@ namespace ZenteVia.Tests;
 /// </summary>
 internal sealed class BoardCanvasInput : IDisposable
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "zv_board_" + Guid.NewGuid().ToString("N"));
+    private readonly EditorSession _editor = new();
 
     public BoardCanvasInput()
     {
-        Host = MauiHost.Start(_folder);
         Page = Assert.IsType<MainPage>(MauiHost.ShownPage(Host.Windows[0]));
         View = Page.FindByName<PCBCanvasView>("CanvasView");
     }
 
-    public MauiHost Host { get; }
+    public MauiHost Host => _editor.Host;
     public MainPage Page { get; }
     public PCBCanvasView View { get; }
-    public MainViewModel Main => (MainViewModel)Page.BindingContext;
-    public PCBCanvasViewModel Canvas => Main.CanvasViewModel!;
+    public MainViewModel Main => _editor.Main;
+    public PCBCanvasViewModel Canvas => _editor.Canvas;
 
-    public void Dispose()
-    {
-        StartedProgramCollection.Stop(Host);
-        if (Directory.Exists(_folder)) Directory.Delete(_folder, recursive: true);
-    }
+    public void Dispose() => _editor.Dispose();
 
     public Vector2 ToScreen(Vector2 world) =>
         world * Main.Viewport.Scale + new Vector2(Main.Viewport.X, Main.Viewport.Y);
@@ -85,7 +80,7 @@ internal sealed class BoardCanvasInput : IDisposable
     public SKBitmap Screen()
     {
         View.CanvasView.InvalidateSurface();
-        var file = Host.WriteScreens(_folder).Single(f => f.Contains("MainPage"));
+        var file = Host.WriteScreens(_editor.Folder).Single(f => f.Contains("MainPage"));
         return SKBitmap.Decode(file);
     }
 

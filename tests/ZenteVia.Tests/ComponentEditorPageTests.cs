@@ -25,29 +25,21 @@ namespace ZenteVia.Tests;
 [Collection(StartedProgramCollection.Name)]
 public sealed class ComponentEditorPageTests : IDisposable
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "zv_cepage_" + Guid.NewGuid().ToString("N"));
-    private readonly MauiHost _host;
+    private readonly EditorSession _editor = new();
 
-    public ComponentEditorPageTests()
-    {
-        _host = MauiHost.Start(_folder);
-    }
+    public void Dispose() => _editor.Dispose();
 
-    public void Dispose()
-    {
-        StartedProgramCollection.Stop(_host);
-        if (Directory.Exists(_folder)) Directory.Delete(_folder, recursive: true);
-    }
+    private MauiHost Host => _editor.Host;
 
-    private MainViewModel Main => (MainViewModel)MauiHost.ShownPage(_host.Windows[0])!.BindingContext;
+    private MainViewModel Main => _editor.Main;
 
-    private IReadOnlyList<Page> Modals => _host.ModalPages(_host.Windows[0]);
+    private IReadOnlyList<Page> Modals => Host.ModalPages(Host.Windows[0]);
 
     /// <summary>The editor on top of the main window, laid out as the platform shows it.</summary>
     private ComponentEditorPage Editor()
     {
         var modal = Assert.IsType<NavigationPage>(Modals[^1]);
-        _host.Layout();
+        Host.Layout();
         return Assert.IsType<ComponentEditorPage>(modal.CurrentPage);
     }
 
@@ -81,13 +73,10 @@ public sealed class ComponentEditorPageTests : IDisposable
 
     private static void Click(ComponentEditorPage page, Vector2 at) => Drag(page, at, at);
 
-    private static IEnumerable<IVisualTreeElement> Descendants(IVisualTreeElement element) =>
-        element.GetVisualChildren().SelectMany(child => Descendants(child).Prepend(child));
-
     /// <summary>Clicks the page button with this tooltip (or text).</summary>
     private static void Press(ComponentEditorPage page, string name)
     {
-        var button = Descendants(page).OfType<Button>()
+        var button = page.GetVisualTreeDescendants().OfType<Button>()
             .First(b => ToolTipProperties.GetText(b) as string == name || b.Text == name);
         button.SendClicked();
     }
@@ -96,7 +85,7 @@ public sealed class ComponentEditorPageTests : IDisposable
     private static void PickTool(ComponentEditorPage page, string toolName)
     {
         if (Vm(page).SelectedTool == toolName) return;
-        var buttons = Descendants(page.FindByName<VerticalStackLayout>("ToolSectionsLayout")).OfType<Button>();
+        var buttons = page.FindByName<VerticalStackLayout>("ToolSectionsLayout").GetVisualTreeDescendants().OfType<Button>();
         buttons.Single(b => (string)b.CommandParameter == toolName).SendClicked();
     }
 
@@ -129,7 +118,7 @@ public sealed class ComponentEditorPageTests : IDisposable
     [Fact]
     public void Sidebar_command_opens_the_editor_for_an_existing_footprint()
     {
-        var resistor = _host.Services.GetRequiredService<IFootprintFactory>().GetFootprint("resistor")!;
+        var resistor = Host.Services.GetRequiredService<IFootprintFactory>().GetFootprint("resistor")!;
 
         Main.SidebarViewModel.OpenComponentEditorCommand.Execute("resistor");
 
@@ -141,7 +130,7 @@ public sealed class ComponentEditorPageTests : IDisposable
     [Fact]
     public void An_opened_footprint_shows_its_half_circle_arc_as_a_curve_along_the_arc()
     {
-        var arc = _host.Services.GetRequiredService<IFootprintFactory>().GetFootprint("dip")!.Symbol!.Shapes.Single(s => s.Type == DrawingShapeType.Arc);
+        var arc = Host.Services.GetRequiredService<IFootprintFactory>().GetFootprint("dip")!.Symbol!.Shapes.Single(s => s.Type == DrawingShapeType.Arc);
         var (cx, cy, r) = (arc.X + arc.W / 2f, arc.Y + arc.H / 2f, arc.W / 2f);
 
         Main.SidebarViewModel.OpenComponentEditorCommand.Execute("dip");
@@ -149,7 +138,7 @@ public sealed class ComponentEditorPageTests : IDisposable
         var curve = Vm(Editor()).Shapes.Single(s => s.Kind == ComponentEditorShapeKind.Curve);
         var (start, end) = (new Vector2(curve.X, curve.Y), new Vector2(curve.LineEndX, curve.LineEndY));
         Assert.True(Vector2.Distance(start, new Vector2(cx + r, cy)) < 0.01f && Vector2.Distance(end, new Vector2(cx - r, cy)) < 0.01f);
-        var geometry = _host.Services.GetRequiredService<IComponentEditorGeometryService>();
+        var geometry = Host.Services.GetRequiredService<IComponentEditorGeometryService>();
         var (c1, c2) = geometry.GetBezierControlPoints(start, end, curve);
         Assert.True(geometry.DistanceToBezier(new Vector2(cx, cy + r), start, c1, c2, end) < 0.05f);
     }
@@ -180,7 +169,7 @@ public sealed class ComponentEditorPageTests : IDisposable
     public void Each_tool_places_or_draws_its_shape_on_the_canvas()
     {
         var page = OpenNewPart();
-        var registry = _host.Services.GetRequiredService<IComponentEditorShapeRegistry>();
+        var registry = Host.Services.GetRequiredService<IComponentEditorShapeRegistry>();
         var at = new Vector2(-15.24f, -15.24f);
 
         foreach (var tool in Vm(page).ToolButtons.Where(b => b.ToolName != LibraryConstants.ToolNameSelect))
@@ -221,7 +210,7 @@ public sealed class ComponentEditorPageTests : IDisposable
         PickTool(page, Vm(page).ToolButtons.Single(b => b.ToolName.Contains("Curve", StringComparison.OrdinalIgnoreCase)).ToolName);
         Drag(page, new Vector2(0f, -10.16f), new Vector2(15.24f, -10.16f));
         var curve = Vm(page).Shapes.Single(s => s.Kind == ComponentEditorShapeKind.Curve);
-        var geometry = _host.Services.GetRequiredService<IComponentEditorGeometryService>();
+        var geometry = Host.Services.GetRequiredService<IComponentEditorGeometryService>();
         var (c1, _) = geometry.GetBezierControlPoints(new Vector2(curve.X, curve.Y), new Vector2(curve.LineEndX, curve.LineEndY), curve);
         PickTool(page, LibraryConstants.ToolNameSelect);
 
@@ -360,7 +349,7 @@ public sealed class ComponentEditorPageTests : IDisposable
 
         Press(page, "Save");
 
-        var saved = _host.Services.GetRequiredService<IFootprintFactory>().GetAll().Single(d => d.Name == "Page Part");
+        var saved = Host.Services.GetRequiredService<IFootprintFactory>().GetAll().Single(d => d.Name == "Page Part");
         Assert.Equal(2, saved.Pins.Count);
         Assert.Contains(Main.SidebarViewModel.LibraryItems, item => item.Id == saved.Id && item.IsCustom);
         Assert.Empty(Modals);
@@ -369,7 +358,7 @@ public sealed class ComponentEditorPageTests : IDisposable
     [Fact]
     public void Cancel_closes_the_editor_without_saving()
     {
-        var library = _host.Services.GetRequiredService<IFootprintFactory>();
+        var library = Host.Services.GetRequiredService<IFootprintFactory>();
         var count = library.GetAll().Count();
         var page = OpenNewPart();
         Vm(page).ComponentName = "Never Saved";

@@ -1,20 +1,14 @@
 using Microsoft.Extensions.DependencyInjection;
-using ZenteVia.ComponentEditor.Services;
 using ZenteVia.Components;
 using ZenteVia.Domain.Abstractions;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
-using ZenteVia.Host;
 using ZenteVia.MAUI.Infrastructure;
 using ZenteVia.Presentation.Constants;
-using ZenteVia.Presentation.Drawing;
-using ZenteVia.Presentation.Geometry;
 using ZenteVia.Presentation.History;
 using ZenteVia.Presentation.Interaction;
 using ZenteVia.Presentation.Localization;
 using ZenteVia.Presentation.Models;
-using ZenteVia.Presentation.Services;
-using ZenteVia.Presentation.Shapes;
 using ZenteVia.Presentation.ViewModels;
 
 namespace ZenteVia.Tests;
@@ -22,28 +16,21 @@ namespace ZenteVia.Tests;
 [Collection(StartedProgramCollection.Name)]
 public sealed class ComponentEditorTests : IDisposable
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "zv_editor_" + Guid.NewGuid().ToString("N"));
-    private readonly MauiHost _host;
+    private readonly EditorSession _editor = new();
 
-    public ComponentEditorTests() => _host = MauiHost.Start(_dir);
-
-    public void Dispose()
-    {
-        StartedProgramCollection.Stop(_host);
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, recursive: true);
-    }
+    public void Dispose() => _editor.Dispose();
 
     /// <summary>The program's footprint library: the one the started program registers.</summary>
-    private IFootprintFactory Library => _host.Services.GetRequiredService<IFootprintFactory>();
+    private IFootprintFactory Library => _editor.Host.Services.GetRequiredService<IFootprintFactory>();
 
     /// <summary>A second library on the started program's components folder, as a new start reads it.</summary>
     private IFootprintFactory ReadAgain() =>
-        new FootprintFactory(_host.Services.GetRequiredService<IApplicationBootstrapper>().GetDefaultComponentsDirectory());
+        new FootprintFactory(_editor.Host.Services.GetRequiredService<IApplicationBootstrapper>().GetDefaultComponentsDirectory());
 
     /// <summary>The editor and its tool controller as the started program builds them.</summary>
     private (ComponentEditorViewModel Editor, ComponentEditorToolController Tool) OpenEditor() =>
-        (_host.Services.GetRequiredService<ComponentEditorViewModel>(),
-         (ComponentEditorToolController)_host.Services.GetRequiredService<IComponentEditorToolController>());
+        (_editor.Host.Services.GetRequiredService<ComponentEditorViewModel>(),
+         (ComponentEditorToolController)_editor.Host.Services.GetRequiredService<IComponentEditorToolController>());
 
     private static void Drag(ComponentEditorToolController tool, ComponentEditorViewModel editor, float x1, float y1, float x2, float y2)
     {

@@ -4,8 +4,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
-using ZenteVia.Host;
-using ZenteVia.MAUI;
 using ZenteVia.MAUI.Views;
 using ZenteVia.Presentation.Models;
 using ZenteVia.Presentation.ViewModels;
@@ -18,25 +16,18 @@ namespace ZenteVia.Tests;
 [Collection(StartedProgramCollection.Name)]
 public sealed class InspectorTests : IDisposable
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "zv_insp_" + Guid.NewGuid().ToString("N"));
-    private readonly MauiHost _host;
+    private readonly BoardCanvasInput _board = new();
     private readonly MainViewModel _main;
     private readonly InspectorView _view;
 
     public InspectorTests()
     {
-        _host = MauiHost.Start(_folder);
-        var page = Assert.IsType<MainPage>(MauiHost.ShownPage(_host.Windows[0]));
-        _main = (MainViewModel)page.BindingContext;
-        _view = page.FindByName<InspectorView>("Inspector");
+        _main = _board.Main;
+        _view = _board.Page.FindByName<InspectorView>("Inspector");
         ((IAsyncRelayCommand)_main.LoadExampleCommand).ExecuteAsync(null).GetAwaiter().GetResult();
     }
 
-    public void Dispose()
-    {
-        StartedProgramCollection.Stop(_host);
-        if (Directory.Exists(_folder)) Directory.Delete(_folder, recursive: true);
-    }
+    public void Dispose() => _board.Dispose();
 
     private InspectorViewModel Inspector => Assert.IsType<InspectorViewModel>(_view.BindingContext);
 

@@ -31,10 +31,7 @@ public sealed class PopupPagesTests : IDisposable
         return Assert.IsType<T>(_editor.Host.Pages(MainWindow).Last());
     }
 
-    private static IEnumerable<IVisualTreeElement> Descendants(IVisualTreeElement element) =>
-        element.GetVisualChildren().SelectMany(c => Descendants(c).Prepend(c));
-
-    private static IEnumerable<T> All<T>(IVisualTreeElement element) => Descendants(element).OfType<T>();
+    private static IEnumerable<T> All<T>(IVisualTreeElement element) => element.GetVisualTreeDescendants().OfType<T>();
 
     private static Button ButtonOn(Page page, string text) => All<Button>(page).Single(b => b.Text == text);
 

@@ -1,4 +1,3 @@
-using SkiaSharp;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Presentation.Constants;

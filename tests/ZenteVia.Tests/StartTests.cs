@@ -37,31 +37,21 @@ public sealed class StartedProgramCollection
 [Collection(StartedProgramCollection.Name)]
 public sealed class StartTests : IDisposable
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "zv_start_" + Guid.NewGuid().ToString("N"));
-    private readonly MauiHost _host;
+    private readonly EditorSession _editor = new();
 
-    public StartTests()
-    {
-        _host = MauiHost.Start(_folder);
-    }
+    public void Dispose() => _editor.Dispose();
 
-    public void Dispose()
-    {
-        StartedProgramCollection.Stop(_host);
-        if (Directory.Exists(_folder)) Directory.Delete(_folder, recursive: true);
-    }
-
-    private MainPage Page => Assert.IsType<MainPage>(MauiHost.ShownPage(_host.Windows[0]));
+    private MainPage Page => Assert.IsType<MainPage>(MauiHost.ShownPage(_editor.Host.Windows[0]));
 
     [Fact]
     public void Host_opens_one_window_whose_MainPage_is_bound_to_the_joined_view_models()
     {
-        var window = Assert.Single(_host.Windows);
+        var window = Assert.Single(_editor.Host.Windows);
         Assert.Equal("ZenteVia", window.Title);
         var page = Page;
         var main = Assert.IsType<MainViewModel>(page.BindingContext);
-        Assert.Same(_host.Services.GetRequiredService<MainViewModel>(), main);
-        Assert.Same(_host.Services.GetRequiredService<ModalViewModel>(), main.ModalViewModel);
+        Assert.Same(_editor.Host.Services.GetRequiredService<MainViewModel>(), main);
+        Assert.Same(_editor.Host.Services.GetRequiredService<ModalViewModel>(), main.ModalViewModel);
 
         Assert.Same(main.ToolbarViewModel, page.FindByName<Border>("ToolbarPanel").BindingContext);
         Assert.Same(main.SidebarViewModel, page.FindByName<Border>("SidebarPanel").BindingContext);
@@ -94,7 +84,7 @@ public sealed class StartTests : IDisposable
     [Fact]
     public void Canvas_image_of_the_empty_board_is_written()
     {
-        var file = Assert.Single(_host.WriteScreens(_folder));
+        var file = Assert.Single(_editor.Host.WriteScreens(_editor.Folder));
         var canvas = Page.FindByName<PCBCanvasView>("CanvasView");
 
         using var image = SKBitmap.Decode(file);

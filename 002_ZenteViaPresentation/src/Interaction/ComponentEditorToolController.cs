@@ -121,13 +121,9 @@ public sealed class ComponentEditorToolController : IComponentEditorToolControll
             State = State with { IsCreatingShape = false };
             CreateShape(State.CreateStartWorld, world, viewModel);
         }
-        else if (_handleCurrent != null)
+        else if (_handleCurrent != null || _moveOriginals != null)
         {
-            EndDrag(viewModel, _moveStarted);
-        }
-        else if (_moveOriginals != null)
-        {
-            EndDrag(viewModel, _moveStarted);
+            EndDrag(viewModel);
         }
         else if (State.IsBoxSelecting)
         {
@@ -156,13 +152,13 @@ public sealed class ComponentEditorToolController : IComponentEditorToolControll
         {
             ReplaceShape(viewModel, _handleCurrent, _handleOriginal);
             viewModel.UpdateSelectedShapeLive(_handleOriginal);
-            EndDrag(viewModel, _moveStarted);
+            EndDrag(viewModel);
         }
         else if (_moveOriginals != null && _moveCurrent != null)
         {
             for (var i = 0; i < _moveOriginals.Count; i++)
                 ReplaceShape(viewModel, _moveCurrent[i], _moveOriginals[i]);
-            EndDrag(viewModel, _moveStarted);
+            EndDrag(viewModel);
         }
 
         State = ComponentEditorToolState.Empty with { HoverWorld = State.HoverWorld, IsMouseInside = State.IsMouseInside };
@@ -287,9 +283,9 @@ public sealed class ComponentEditorToolController : IComponentEditorToolControll
         if (selectedIndex >= 0) viewModel.SelectedShapes[selectedIndex] = updated;
     }
 
-    private void EndDrag(ComponentEditorViewModel viewModel, bool started)
+    private void EndDrag(ComponentEditorViewModel viewModel)
     {
-        if (started)
+        if (_moveStarted)
         {
             // Ending the drag raises the muted notifications once; the inspector then reads the
             // final shape.

@@ -12,5 +12,5 @@ public sealed class HexStringToColorConverter : IValueConverter
         value is string hex && Color.TryParse(hex, out var color) ? color : Colors.Transparent;
 
     public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        value is Color color ? color.ToArgbHex() : null;
+        throw new NotSupportedException();
 }

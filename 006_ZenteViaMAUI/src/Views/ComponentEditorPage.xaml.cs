@@ -334,15 +334,7 @@ public partial class ComponentEditorPage : ContentPage, IDisposable
     /// </summary>
     private async void OnCloseRequested()
     {
-        if (Navigation?.ModalStack?.Count > 0)
-        {
-            await Navigation.PopModalAsync();
-        }
-        else if (Window is { } window && Microsoft.Maui.Controls.Application.Current is { } app && app.Windows.Contains(window))
-        {
-            app.CloseWindow(window);
-        }
-
+        await PopupWindowService.ClosePageAsync(this);
         Dispose();
     }
 

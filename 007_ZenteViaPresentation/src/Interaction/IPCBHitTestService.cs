@@ -29,12 +29,6 @@ public interface IPCBHitTestService
         IEnumerable<PCBComponent> components,
         Func<string, ComponentDefinition?> getFootprint);
 
-    string? HitTestSelectableItem(
-        Vector2 worldPoint,
-        IEnumerable<Trace> traces,
-        IEnumerable<PCBComponent> components,
-        Func<string, ComponentDefinition?> getFootprint);
-
     (Vector2 controlStart, Vector2 controlEnd) GetBezierControlPoints(Vector2 start, Vector2 end, Trace? trace = null);
 
     Vector2 GetPointOnBezier(float t, Vector2 start, Vector2 end, Trace? trace = null);

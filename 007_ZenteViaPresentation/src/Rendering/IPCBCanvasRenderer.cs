@@ -1,5 +1,4 @@
 using SkiaSharp;
-using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Presentation.ViewModels;
 
 namespace ZenteVia.Presentation.Rendering;
@@ -12,6 +11,4 @@ public interface IPCBCanvasRenderer : IDisposable
     void Render(SKCanvas canvas, SKImageInfo info, float dipWidth, PCBCanvasViewModel viewModel);
 
     void ClearBoardOutlineCache();
-
-    void DrawCursorCrosshair(SKCanvas canvas, Vector2 position);
 }

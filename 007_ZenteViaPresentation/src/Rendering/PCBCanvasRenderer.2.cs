@@ -1,4 +1,5 @@
 using ZenteVia.Presentation.Constants;
+using ZenteVia.Presentation.Shapes;
 using SkiaSharp;
 
 namespace ZenteVia.Presentation.Rendering;
@@ -105,13 +106,8 @@ public partial class PCBCanvasRenderer
     /// Parses a trace colour given with or without '#' and applies the alpha; blank or unreadable
     /// colours fall back to the default trace colour #FCD34D.
     /// </summary>
-    private static SKColor ParseTraceColor(string? hex, byte alpha)
-    {
-        var text = hex?.Trim();
-        if (string.IsNullOrEmpty(text) || !SKColor.TryParse(text.StartsWith('#') ? text : "#" + text, out var color))
-            color = new SKColor(0xFFFCD34D);
-        return color.WithAlpha(alpha);
-    }
+    private static SKColor ParseTraceColor(string? hex, byte alpha) =>
+        ShapeRenderContext.ParseColorOrDefault(hex ?? string.Empty, new SKColor(0xFFFCD34D)).WithAlpha(alpha);
 
     private static SKPaint Fill(SKColor color) => new()
     {

@@ -6,8 +6,4 @@ namespace ZenteVia.Presentation.Services;
 public interface IComponentIconResolver
 {
     string ResolveIcon(string footprintId);
-
-    void RegisterExact(string footprintId, string icon);
-
-    void RegisterPrefix(string prefix, string icon);
 }

@@ -121,8 +121,6 @@ namespace ZenteVia.Presentation.ViewModels
 
         /// <summary>
         /// Each instance gets its own viewport, so state is never shared between windows.
-        /// </summary>
-        /// <summary>
         /// Scale 10 means 1 mm is 10 px, so the 50.8 mm board is 508 px wide at the initial zoom.
         /// </summary>
         [ObservableProperty]

@@ -13,10 +13,6 @@ public interface ISKCanvasViewController : IViewController
 
 public class SKCanvasView : View, ISKCanvasViewController
 {
-    public static readonly BindableProperty IgnorePixelScalingProperty =
-        BindableProperty.Create(nameof(IgnorePixelScaling), typeof(bool), typeof(SKCanvasView), false,
-            propertyChanged: (bindable, _, _) => ((SKCanvasView)bindable).InvalidateSurface());
-
     public static readonly BindableProperty EnableTouchEventsProperty =
         BindableProperty.Create(nameof(EnableTouchEvents), typeof(bool), typeof(SKCanvasView), false);
 
@@ -24,32 +20,22 @@ public class SKCanvasView : View, ISKCanvasViewController
 
     public event EventHandler<SKTouchEventArgs>? Touch;
 
-    public bool IgnorePixelScaling
-    {
-        get => (bool)GetValue(IgnorePixelScalingProperty);
-        set => SetValue(IgnorePixelScalingProperty, value);
-    }
-
     public bool EnableTouchEvents
     {
         get => (bool)GetValue(EnableTouchEventsProperty);
         set => SetValue(EnableTouchEventsProperty, value);
     }
 
-    /// <summary>Pixel size of the last painted surface (the view's size times the display density).</summary>
+    /// <summary>Pixel size of the last painted surface (the view's size; the stand-in paints at one pixel per unit).</summary>
     public SKSize CanvasSize { get; private set; }
 
     /// <summary>The frame painted by the last InvalidateSurface, or null while the view has no size.</summary>
     public SKImage? LastFrame { get; private set; }
 
-    /// <summary>Display density the view paints at (pixels per device-independent unit).</summary>
-    public float Density { get; set; } = 1f;
-
     public void InvalidateSurface()
     {
-        var scale = IgnorePixelScaling ? 1f : Density;
-        var width = (int)Math.Round(Width * scale);
-        var height = (int)Math.Round(Height * scale);
+        var width = (int)Math.Round(Width);
+        var height = (int)Math.Round(Height);
         if (width <= 0 || height <= 0)
         {
             return;

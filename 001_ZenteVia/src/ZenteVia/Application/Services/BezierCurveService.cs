@@ -24,9 +24,8 @@ public sealed class BezierCurveService : IBezierCurveService
             return;
         }
 
-        // Both offsets exactly zero draw a straight segment.
-        bool straight = trace.C1Offset == Vector2.Zero && trace.C2Offset == Vector2.Zero;
-        var (c1, c2) = straight ? (start, end) : GetControlPoints(start, end, trace);
+        bool straight = IsStraight(trace);
+        var (c1, c2) = GetControlPoints(start, end, trace);
 
         for (int i = 0; i < n; i++)
         {
@@ -42,9 +41,14 @@ public sealed class BezierCurveService : IBezierCurveService
     /// C1 = start + C1Offset, else 45 % of the dominant-axis span (at least 3 mm) along that axis
     /// toward the end; C2 likewise from the end, mirrored.
     /// </summary>
-    private static (Vector2 C1, Vector2 C2) GetControlPoints(Vector2 start, Vector2 end, Trace trace)
+    public (Vector2 C1, Vector2 C2) GetControlPoints(Vector2 start, Vector2 end, Trace trace)
     {
         var delta = end - start;
+        if (IsStraight(trace))
+        {
+            return (start + delta / 3f, end - delta / 3f);
+        }
+
         bool isHorizontal = Math.Abs(delta.X) >= Math.Abs(delta.Y);
         int dir = Math.Sign(isHorizontal ? delta.X : delta.Y);
         if (dir == 0) dir = 1;
@@ -55,4 +59,7 @@ public sealed class BezierCurveService : IBezierCurveService
         var c2 = trace.C2Offset is { } o2 ? end + o2 : end - handle;
         return (c1, c2);
     }
+
+    /// <summary>Both offsets exactly zero draw a straight segment.</summary>
+    private static bool IsStraight(Trace trace) => trace.C1Offset == Vector2.Zero && trace.C2Offset == Vector2.Zero;
 }

@@ -100,7 +100,7 @@ public sealed class GrblExportService : IGrblExportService
     /// Builds a case-insensitive map from "componentId.pinName" and "componentId.pinId" to board
     /// position, so callers can look a pin up by either form.
     /// </summary>
-    static private Dictionary<string, Vector2> BuildPinPositionLookup(List<PCBComponent> components, IFootprintFactory footprintFactory)
+    internal static Dictionary<string, Vector2> BuildPinPositionLookup(List<PCBComponent> components, IFootprintFactory footprintFactory)
     {
         Dictionary<string, Vector2> pinPositions = new Dictionary<string, Vector2>(System.StringComparer.OrdinalIgnoreCase);
         foreach (PCBComponent component in components)

@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using ZenteVia.Application.Services.Interfaces;
 using ZenteVia.Domain.Abstractions;
 using ZenteVia.Domain.Models;
-using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Infrastructure.Export.Svg;
 
 namespace ZenteVia.Infrastructure.Export;
@@ -18,14 +17,8 @@ public sealed class SvgExportService : ISvgExportService
     private static readonly XNamespace SvgNs = "http://www.w3.org/2000/svg";
     private const string DefaultComponentColor = "#10B981";
 
-    private readonly ISvgShapeExportRegistry _shapeRegistry;
-    private readonly IPinSvgCssClassResolver _cssResolver;
-
-    public SvgExportService(ISvgShapeExportRegistry? registry = null, IPinSvgCssClassResolver? cssResolver = null)
-    {
-        _shapeRegistry = registry ?? new SvgShapeExportRegistry();
-        _cssResolver = cssResolver ?? new PinSvgCssClassResolver();
-    }
+    private readonly ISvgShapeExportRegistry _shapeRegistry = new SvgShapeExportRegistry();
+    private readonly IPinSvgCssClassResolver _cssResolver = new PinSvgCssClassResolver();
 
     public string ExportToSvg(
         float boardWidth,
@@ -49,29 +42,20 @@ public sealed class SvgExportService : ISvgExportService
 
         // Pins are found by "componentId.pinName" and "componentId.pinId", ignoring case, as in
         // the Gerber and GRBL exports.
-        var pinPositions = new Dictionary<string, Vector2>(StringComparer.OrdinalIgnoreCase);
+        var componentList = components.ToList();
+        var pinPositions = GrblExportService.BuildPinPositionLookup(componentList, footprintFactory);
         var componentGroup = new XElement(SvgNs + "g", new XAttribute("id", "components"));
-        foreach (var comp in components)
+        foreach (var comp in componentList)
         {
             var def = footprintFactory.GetFootprint(comp.FootprintId);
-            if (def is null) continue;
-
-            foreach (var pin in def.Pins)
-            {
-                var worldPos = comp.Position + pin.LocalPos.RotateDegrees(comp.Rotation);
-                pinPositions[comp.Id + "." + pin.Name] = worldPos;
-                pinPositions[comp.Id + "." + pin.Id] = worldPos;
-            }
-
             // Junctions are routing points, not parts; the canvas hides them too.
-            if (def.IsJunction()) continue;
+            if (def is null || def.IsJunction()) continue;
             componentGroup.Add(BuildComponent(comp, def));
         }
         root.Add(componentGroup);
 
         var traceGroup = new XElement(SvgNs + "g", new XAttribute("id", "traces"), new XAttribute("fill", "none"),
             new XAttribute("stroke-linecap", "round"));
-        Span<Vector2> samples = stackalloc Vector2[4];
         foreach (var trace in traces)
         {
             // A trace is drawn only when both of its pins are found, as on the canvas.
@@ -79,13 +63,7 @@ public sealed class SvgExportService : ISvgExportService
                 !pinPositions.TryGetValue(trace.ToPinId, out var end))
                 continue;
 
-            // The curve service samples at t = 0, 1/3, 2/3, 1; a cubic through those four points
-            // has exactly one pair of control points, so the path is the service's own curve.
-            bezierService.SampleCurve(start, end, trace, samples);
-            var a = samples[1] * 27f - start * 8f - end;
-            var b = samples[2] * 27f - start - end * 8f;
-            var c1 = (a * 2f - b) / 18f;
-            var c2 = (b * 2f - a) / 18f;
+            var (c1, c2) = bezierService.GetControlPoints(start, end, trace);
 
             traceGroup.Add(new XElement(SvgNs + "path",
                 new XAttribute("id", trace.Id),

@@ -10,4 +10,7 @@ public interface IBezierCurveService
     /// of the trace's cubic curve from <paramref name="start"/> to <paramref name="end"/>.
     /// </summary>
     void SampleCurve(Vector2 start, Vector2 end, Trace trace, Span<Vector2> points);
+
+    /// <summary>The control points of that curve (a straight trace: a third of the way from each end).</summary>
+    (Vector2 C1, Vector2 C2) GetControlPoints(Vector2 start, Vector2 end, Trace trace);
 }
