@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Mvvm.Messaging;
+using ZenteVia.Domain.Models;
+using ZenteVia.Domain.ValueObjects;
 using ZenteVia.MAUI.Views;
 using ZenteVia.Presentation.Messages;
 using ZenteVia.Presentation.Models;
@@ -133,6 +135,47 @@ public sealed class DrcExportOutlineTests : IDisposable
             Assert.Equal(count, Main.DrcMessages.Count);
             Assert.Equal(count, _editor.Inspector.DrcErrorItems.Count);
         }
+    }
+
+    [Fact]
+    public void Drc_from_toolbar_reports_overlapping_parts_and_a_trace_across_an_unrelated_body()
+    {
+        _editor.Sidebar.NewProjectCommand.Execute(null);
+        var canvas = _editor.Canvas;
+        PCBComponent Place(float x, float y)
+        {
+            canvas.PlaceComponentAtPoint("resistor", new Vector2(x, y));
+            return Main.Components[^1];
+        }
+        Vector2 Pin(PCBComponent part, string pin) => Main.GetPin($"{part.Id}.{pin}")!.GlobalPos!.Value;
+        Trace Route(PCBComponent from, PCBComponent to)
+        {
+            canvas.IsShiftDown = true;
+            canvas.HandlePointerDown(Pin(from, "2"));
+            canvas.HandlePointerMove(Pin(to, "1"));
+            canvas.HandlePointerUp(Pin(to, "1"));
+            canvas.IsShiftDown = false;
+            // A new trace starts a check at once; it is let finish so no two runs overlap.
+            Until(() => !Main.IsDrcRunning, () => "check after routing");
+            return Main.Traces[^1];
+        }
+
+        var (r1, r2) = (Place(10, 10), Place(12, 10));
+        var (left, middle, right) = (Place(20, 25), Place(40, 25), Place(60, 25));
+        var across = Route(left, right);
+        var clear = Route(Place(20, 45), Place(60, 45));
+        // The check started by the placements is let finish and cleared, so only the toolbar's run reports.
+        Main.TriggerDelayedDrc(0);
+        Main.PendingDelayedDrcTask!.Wait();
+        Modal.ClearViolationsCommand.Execute(null);
+
+        RunDrc(_editor.Toolbar.RunDrcCommand);
+
+        Assert.Contains($"Components '{r1.Name}' et '{r2.Name}' se chevauchent", Main.DrcMessages);
+        Assert.Contains((r1.Position + r2.Position) * 0.5f, _editor.Canvas.ViolationMarkers);
+        Assert.Contains($"Trace '{across.Id}' passe trop près de '{middle.Name}'", Main.DrcMessages);
+        Assert.Contains(middle.Position, _editor.Canvas.ViolationMarkers);
+        Assert.DoesNotContain(Main.DrcMessages, m => m.Contains($"'{clear.Id}'"));
     }
 
     [Fact]

@@ -180,7 +180,8 @@ public sealed class InspectorTests : IDisposable
         await _main.PendingDelayedDrcTask!;
 
         Click(Inspector.RunDrcCommand);
-        await WaitUntil(() => !Inspector.IsDrcRunning && Inspector.DrcStatus == DrcStatus.Fail);
+        // The host has no UI thread, so the list may still be filling when the status arrives.
+        await WaitUntil(() => !Inspector.IsDrcRunning && Inspector.DrcStatus == DrcStatus.Fail && Inspector.DrcErrorItems.Count == _main.DrcMessages.Count);
         Assert.Equal($"Errors ({_main.InvalidTraceIds.Count})", Inspector.DrcStatusText);
         Assert.Equal(_main.DrcMessages, Inspector.DrcErrorItems.Select(item => item.Message));
         var last = Inspector.DrcErrorItems[^1];

@@ -70,7 +70,7 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
         _padPaint = Fill(SkiaColors.Pad);
         _pinPaint = Fill(SkiaColors.PinHole);
         _textPaint = Fill(SkiaColors.TextPrimary);
-        _textFont = new SKFont { Size = ComponentEditorConstants.Metrics.DefaultTextSize };
+        _textFont = new SKFont { Size = ComponentEditorConstants.Metrics.DefaultTextSize, Subpixel = true, LinearMetrics = true };
         _selectedPaint = Stroke(SkiaColors.Selection, ComponentEditorConstants.Metrics.SelectionStrokeWidth);
         _ghostPaint = Stroke(SkiaColors.GhostStroke, ComponentEditorConstants.Metrics.DefaultStrokeWidth);
         _ghostFillPaint = Fill(SkiaColors.GhostFill);

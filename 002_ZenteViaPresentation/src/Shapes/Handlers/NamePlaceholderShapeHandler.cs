@@ -49,7 +49,7 @@ public sealed class NamePlaceholderShapeHandler : ComponentEditorShapeHandlerBas
         var bodyColor = ShapeRenderContext.ParseColorOrDefault(shape.Color, ComponentEditorConstants.SkiaColors.BodyStroke);
         // Fonts and paints are created and disposed on each draw, in the shape's own colour,
         // falling back to BodyStroke when the colour does not parse.
-        using var font = new SKFont { Size = 1.0f };
+        using var font = new SKFont { Size = 1.0f, Subpixel = true, LinearMetrics = true };
         using var textPaint = new SKPaint
         {
             Color = bodyColor,
@@ -79,7 +79,7 @@ public sealed class NamePlaceholderShapeHandler : ComponentEditorShapeHandlerBas
     /// </summary>
     public override void DrawSelectionHighlight(ShapeRenderContext context, ComponentEditorShape shape)
     {
-        using var font = new SKFont { Size = 1.0f };
+        using var font = new SKFont { Size = 1.0f, Subpixel = true, LinearMetrics = true };
         string labelText = string.IsNullOrWhiteSpace(shape.Label) ? I18nFacade.NamePlaceholderDefault : shape.Label;
         float textWidth = font.MeasureText(labelText, null);
         float textHeight = 1.0f;
@@ -96,7 +96,7 @@ public sealed class NamePlaceholderShapeHandler : ComponentEditorShapeHandlerBas
         float gy = snapped.Y;
         string label = I18nFacade.NamePlaceholderDefault;
 
-        using var font = new SKFont { Size = 1.0f };
+        using var font = new SKFont { Size = 1.0f, Subpixel = true, LinearMetrics = true };
         float textWidth = font.MeasureText(label, null);
         float padX = 0.3f, padY = 0.6f;
         var boxRect = SKRect.Create(gx - textWidth / 2 - padX, gy - padY, textWidth + padX * 2, padY * 2);

@@ -145,7 +145,7 @@ public sealed class SmdPadShapeHandler : ComponentEditorShapeHandlerBase
         // Draw pad number if available
         if (!string.IsNullOrWhiteSpace(shape.Label))
         {
-            using var font = new SKFont { Size = 0.65f };
+            using var font = new SKFont { Size = 0.65f, Subpixel = true, LinearMetrics = true };
             // The label has a fixed 0.65 size and sits 0.22 below centre, and does not scale with
             // the pad size.
             context.Canvas.DrawText(shape.Label, shape.X, shape.Y + 0.22f, SKTextAlign.Center, font, LabelPaint);
@@ -199,7 +199,7 @@ public sealed class SmdPadShapeHandler : ComponentEditorShapeHandlerBase
             context.Canvas.DrawRoundRect(rect, 0.2f, 0.2f, paint);
             // Draw pad label
             var label = viewModel.PinLabel ?? Strings.ComponentEditor_DefaultPinLabel;
-            using var font = new SKFont { Size = 0.65f };
+            using var font = new SKFont { Size = 0.65f, Subpixel = true, LinearMetrics = true };
             context.Canvas.DrawText(label, x, y + 0.22f, SKTextAlign.Center, font, LabelPaint);
             var halfHeight = height / 2f + 0.5f;
             context.Canvas.DrawText($"{x:F2}{Strings.ComponentEditor_CoordinateSeparator}{y:F2}", x, y - halfHeight, SKTextAlign.Center, context.TextFont, context.TextPaint);
@@ -234,7 +234,7 @@ public sealed class SmdPadShapeHandler : ComponentEditorShapeHandlerBase
             context.Canvas.DrawRoundRect(rect, cornerRadius, cornerRadius, paint);
             // Draw pad label
             var label = viewModel.PinLabel ?? Strings.ComponentEditor_DefaultPinLabel;
-            using var font = new SKFont { Size = 0.65f };
+            using var font = new SKFont { Size = 0.65f, Subpixel = true, LinearMetrics = true };
             context.Canvas.DrawText(label, mid.X, mid.Y + 0.22f, SKTextAlign.Center, font, LabelPaint);
             var halfHeight = height / 2f + 0.5f;
             // The text reads width x height, using the same clamped values that CreateFromDrag

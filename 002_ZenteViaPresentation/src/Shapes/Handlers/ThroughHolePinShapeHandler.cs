@@ -139,7 +139,7 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
             var holeRadius = shape.HoleDiameter > 0 ? shape.HoleDiameter / 2f : 0.4f;
             // Increase font size slightly (30%) but keep it reasonable
             var fontSize = Math.Clamp(holeRadius * 1.3f, 0.45f, 0.7f);
-            using var font = new SKFont { Size = fontSize };
+            using var font = new SKFont { Size = fontSize, Subpixel = true, LinearMetrics = true };
             // Shifting down by 0.35 times the font size moves the baseline so the digits sit
             // roughly centred on the hole.
             context.Canvas.DrawText(shape.Label, shape.X, shape.Y + fontSize * 0.35f, SKTextAlign.Center, font, LabelPaint);
@@ -205,7 +205,7 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
         context.Canvas.DrawCircle(start.X, start.Y, holeDia / 2f, context.GhostPadPaint);
         // Draw pad number label on ghost
         var label = viewModel.PinLabel ?? Strings.ComponentEditor_DefaultPinLabel;
-        using var font = new SKFont { Size = 0.55f };
+        using var font = new SKFont { Size = 0.55f, Subpixel = true, LinearMetrics = true };
         context.Canvas.DrawText(label, start.X, start.Y + 0.2f, SKTextAlign.Center, font, LabelPaint);
         context.Canvas.DrawText($"{Strings.ComponentEditor_DiameterPrefix}{padDia:F2}{Strings.ComponentEditor_MmSuffix}", start.X, start.Y - padRadius - 0.8f, SKTextAlign.Center, context.TextFont, context.TextPaint);
     }

@@ -64,6 +64,14 @@ namespace ZenteVia.Application.Services
 
                 // 3. Clearance between traces and pads
                 CheckPadCollisions(traces, components, pinLookup, violations, traceClearance, ct);
+                ct.ThrowIfCancellationRequested();
+
+                // 4. Clearance between components
+                CheckComponentCollisions(components, violations, ct);
+                ct.ThrowIfCancellationRequested();
+
+                // 5. Clearance between traces and unrelated components
+                CheckComponentTracesCollisions(traces, components, pinLookup, violations, ct);
 
                 // The result is valid only when no phase added a violation.
                 return new DrcResult(IsValid: violations.Count == 0, Violations: violations);
