@@ -22,7 +22,8 @@ public sealed class PathDrawingShapeHandler : DrawingShapeHandlerBase
             if (path != null && !path.IsEmpty)
             {
                 var bounds = path.Bounds;
-                return (bounds.Left, bounds.Right, bounds.Top, bounds.Bottom);
+                float halfW = bounds.Width / 2f, halfH = bounds.Height / 2f;
+                return (shape.X - halfW, shape.X + halfW, shape.Y - halfH, shape.Y + halfH);
             }
 
             // Fallback for legacy coordinate lists
@@ -39,7 +40,9 @@ public sealed class PathDrawingShapeHandler : DrawingShapeHandlerBase
                     minY = Math.Min(minY, v.Y);
                     maxY = Math.Max(maxY, v.Y);
                 }
-                return (minX, maxX, minY, maxY);
+                // Draw centres these lines on X,Y too, so the box is centred there.
+                float halfW = (maxX - minX) / 2f, halfH = (maxY - minY) / 2f;
+                return (shape.X - halfW, shape.X + halfW, shape.Y - halfH, shape.Y + halfH);
             }
         }
 
