@@ -326,7 +326,7 @@ namespace ZenteVia.Presentation.Geometry
             if (shape.Rotation == 0f)
                 return new SKRect(minX, minY, maxX, maxY);
 
-            // Rotate all corners around the bounds center and return the axis-aligned bounding box
+            // Rotate all corners around the shape's pivot and return the axis-aligned bounding box
             float angleRad = shape.Rotation * (MathF.PI / 180f);
             float cos = MathF.Cos(angleRad);
             float sin = MathF.Sin(angleRad);
@@ -338,7 +338,8 @@ namespace ZenteVia.Presentation.Geometry
                 return new SKPoint(ctx.cx + dx * ctx.cos - dy * ctx.sin, ctx.cy + dx * ctx.sin + dy * ctx.cos);
             }
 
-            (float cx, float cy, float cos, float sin) ctx = ((minX + maxX) / 2f, (minY + maxY) / 2f, cos, sin);
+            Vector2 pivot = GetShapeCenter(shape);
+            (float cx, float cy, float cos, float sin) ctx = (pivot.X, pivot.Y, cos, sin);
             SKPoint tl = RotateCorner(minX, minY, ref ctx);
             SKPoint tr = RotateCorner(maxX, minY, ref ctx);
             SKPoint br = RotateCorner(maxX, maxY, ref ctx);
