@@ -159,8 +159,8 @@ public sealed class BodyCutCircleShapeHandler : ComponentEditorShapeHandlerBase
     /// <inheritdoc />
     public override void AddDrawingShapes(ComponentEditorShape shape, ZenteVia.Presentation.Geometry.IComponentEditorGeometryService geometryService, List<DrawingShape> targetList)
     {
-        // The radius is taken from the width alone. The arc box below uses the height for H, so
-        // the exported arc is only round when the height equals the width.
+        // The radius is taken from the width alone. The arc box below uses the width for H too, so
+        // the exported arc stays round whatever the stored height is.
         var radius = shape.Width / 2f;
         targetList.Add(new DrawingShape
         {
@@ -168,7 +168,7 @@ public sealed class BodyCutCircleShapeHandler : ComponentEditorShapeHandlerBase
             X = shape.X - radius,
             Y = shape.Y - radius,
             W = shape.Width,
-            H = shape.Height,
+            H = shape.Width,
             StartAngle = -150f,
             SweepAngle = 300f,
             Rotation = shape.Rotation,
