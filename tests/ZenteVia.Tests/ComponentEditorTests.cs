@@ -87,6 +87,19 @@ public sealed class ComponentEditorTests : IDisposable
     }
 
     [Fact]
+    public void A_pin_drawn_by_dragging_takes_the_hole_size_set_on_the_pin_before()
+    {
+        var (editor, tool) = OpenEditor();
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameThroughHolePin);
+        Click(tool, editor, 0f, 0f);
+        editor.SelectedShapeHoleDiameter = 0.6;
+
+        Drag(tool, editor, 5.08f, 0f, 6.5f, 0f);
+
+        Assert.Equal([0.6f, 0.6f], editor.Shapes.Where(s => s.Kind == ComponentEditorShapeKind.ThroughHolePin).Select(s => MathF.Round(s.HoleDiameter, 2)));
+    }
+
+    [Fact]
     public void Dragging_with_the_rectangle_tool_sizes_the_body()
     {
         var (editor, tool) = OpenEditor();

@@ -234,13 +234,14 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
         float dy,
         float dist)
     {
-        // Unlike click placement, a drag-created pin always gets a fixed 1.0 hole, whatever the
-        // view model's hole diameter is.
+        // A drag-created pin uses the view model's hole diameter, as the drag preview shows,
+        // falling back to 0.8 when it is not set.
         var padDia = Math.Max(dist * 2f, 1.6f);
+        var holeDia = (float)(viewModel.HoleDiameter > 0 ? viewModel.HoleDiameter : 0.8f);
         viewModel.Shapes.Add(ComponentEditorShape.ThroughHolePin(
             start.X, start.Y, padDia, viewModel.PinLabel, 0f,
             Strings.ComponentEditor_DefaultPinColor, 0.2f,
-            1f));
+            holeDia));
         viewModel.PinLabel = viewModel.IncrementPinLabel(viewModel.PinLabel);
         viewModel.StatusMessage = $"{Strings.ComponentEditor_Status_ThroughHolePinCreated}{padDia:F2}{Strings.ComponentEditor_MmSuffix} — {Strings.ComponentEditor_ClickToSetHoleDepth}";
         SelectLastPlacedShape(viewModel);  // Select the newly placed shape to show its properties
