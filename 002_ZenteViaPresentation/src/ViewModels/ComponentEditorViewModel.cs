@@ -815,7 +815,8 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
 
         var outlineShape = ComponentEditorShape.CustomSvgPath(pathData, 0f, 0f, width, height, LibraryConstants.DefaultBodyColor, 0.2f);
         Shapes.Add(outlineShape);
-        ApplySelectedShapeDefinition(outlineShape);
+        SelectedShape = outlineShape;
+        OnPropertyChanged(GeneratedFootprintPropertyName);
         // Width and Height take the imported size, so Save builds the definition with it.
         Width = width;
         Height = height;
