@@ -32,8 +32,8 @@ public sealed class ComponentEditorWindowService : IComponentEditorWindowService
             if (!string.IsNullOrWhiteSpace(footprintId)
                 && editorPage.BindingContext is ComponentEditorViewModel viewModel)
             {
-                // The footprint is loaded before any window check, so when an editor window
-                // already exists this fresh page and its load are discarded.
+                // The footprint is loaded before any window check. When an editor window
+                // already exists, this fresh page is discarded and that window loads it instead.
                 viewModel.LoadFootprint(footprintId);
             }
 
@@ -51,6 +51,12 @@ public sealed class ComponentEditorWindowService : IComponentEditorWindowService
 
                     if (existingWindow is not null)
                     {
+                        if (!string.IsNullOrWhiteSpace(footprintId)
+                            && existingWindow.Page?.BindingContext is ComponentEditorViewModel existingViewModel)
+                        {
+                            existingViewModel.LoadFootprint(footprintId);
+                        }
+
                         PlatformWindowServiceFactory.Instance.ActivateWindow(existingWindow);
                         return;
                     }
