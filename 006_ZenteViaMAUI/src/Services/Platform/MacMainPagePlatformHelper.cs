@@ -57,33 +57,33 @@ public sealed class MacMainPagePlatformHelper : DefaultMainPagePlatformHelper
 	[DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFRelease")]
 	private static extern void CFRelease(IntPtr cf);
 
-	private static nuint GetGlobalModifierFlags()
+	private static nuint GetPressedMouseButtons()
 	{
 		try
 		{
 			var cls = ObjcGetClass("NSEvent");
 			if (cls != IntPtr.Zero)
 			{
-				var sel = SelRegisterName("modifierFlags");
+				var sel = SelRegisterName("pressedMouseButtons");
 				return MsgSendNUInt(cls, sel);
 			}
 		}
 		catch { }
-		// Returns 0 (no flags) when NSEvent is unavailable or the call throws. The native event is
+		// Returns 0 (no buttons) when NSEvent is unavailable or the call throws. The native event is
 		// then checked instead.
 		return 0;
 	}
 
 	public override bool IsRightClick(object eventArgs)
 	{
-		var flags = GetGlobalModifierFlags();
-		// The global modifier state is checked first and wins over whatever the native event
+		var buttons = GetPressedMouseButtons();
+		// The global mouse button state is checked first and wins over whatever the native event
 		// reports. Bits 1 or 2 mean right-click; bit 0 alone means not right-click.
-		if ((flags & 1 << 1) != 0 || (flags & 1 << 2) != 0) 
+		if ((buttons & 1 << 1) != 0 || (buttons & 1 << 2) != 0) 
 		{
 			return true;
 		}
-		if ((flags & 1 << 0) != 0) 
+		if ((buttons & 1 << 0) != 0) 
 		{
 			return false;
 		}
@@ -152,7 +152,7 @@ public sealed class MacMainPagePlatformHelper : DefaultMainPagePlatformHelper
 		}
 		catch { }
 
-		// Reached when neither the global flags nor the native event settled the question, or a
+		// Reached when neither the global button state nor the native event settled the question, or a
 		// lookup threw.
 		return base.IsRightClick(eventArgs);
 	}
