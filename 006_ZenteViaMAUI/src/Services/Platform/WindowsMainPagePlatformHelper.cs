@@ -66,7 +66,13 @@ public sealed class WindowsMainPagePlatformHelper : DefaultMainPagePlatformHelpe
                 var isControlDown = (GetAsyncKeyState(0x11) & 0x8000) != 0;
                 var isShiftDown = (GetAsyncKeyState(0x10) & 0x8000) != 0;
                 onKeyAction((int)e.Key, isControlDown, isShiftDown);
-                e.Handled = true;
+                var isNavigationKey = e.Key is Windows.System.VirtualKey.Tab
+                    or Windows.System.VirtualKey.Enter
+                    or Windows.System.VirtualKey.Left
+                    or Windows.System.VirtualKey.Up
+                    or Windows.System.VirtualKey.Right
+                    or Windows.System.VirtualKey.Down;
+                e.Handled = isControlDown || !isNavigationKey;
             };
 
             root.KeyDown += _keyDownHandlerNative;
