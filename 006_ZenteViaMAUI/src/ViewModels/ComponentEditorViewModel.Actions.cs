@@ -511,8 +511,8 @@ public partial class ComponentEditorViewModel
         // Cleared first so the inspector does not keep editing a shape from the previous
         // footprint.
         SelectedShape = null;
-        // Kept for DerivePins, which saves these pins when no pad shapes end up in Shapes.
-        _currentPins = definition.Pins.ToArray();
+        // Every pin is loaded as a shape below, so no stored pins are kept for DerivePins.
+        _currentPins = System.Array.Empty<Pin>();
         Shapes.Clear();
         LoadOutlineBody(definition);
 
@@ -545,10 +545,25 @@ public partial class ComponentEditorViewModel
         var symbolShapes = definition.Symbol?.Shapes;
         if (symbolShapes != null && symbolShapes.Count > 0)
         {
+            var outlineBodyShape = symbolShapes.FirstOrDefault(s =>
+                s.Type == DrawingShapeType.Circle || s.Type == DrawingShapeType.Rect || s.Type == DrawingShapeType.Arc);
+            var effectiveOutline = definition.EffectiveOutline;
+            var outlineAddsBody = effectiveOutline == OutlineModel.Circle || effectiveOutline == OutlineModel.CutCircle
+                || (effectiveOutline != OutlineModel.Custom && !symbolShapes.Any(s => s.Type == DrawingShapeType.SvgPath));
+            var isCutCircle = string.Equals(effectiveOutline, OutlineModel.CutCircle, StringComparison.OrdinalIgnoreCase);
+            DrawingShape? previousShape = null;
             foreach (var drawingShape in symbolShapes)
             {
-                // Circle and rectangle bodies are restored by LoadOutlineBody
-                if (drawingShape.Type is DrawingShapeType.Circle or DrawingShapeType.Rect)
+                var priorShape = previousShape;
+                previousShape = drawingShape;
+
+                // The first circle or rectangle body is restored by LoadOutlineBody
+                if (outlineAddsBody && ReferenceEquals(drawingShape, outlineBodyShape) && drawingShape.Type is DrawingShapeType.Circle or DrawingShapeType.Rect)
+                    continue;
+
+                // The chord saved right after the cut-circle body arc belongs to that body
+                if (isCutCircle && drawingShape.Type == DrawingShapeType.Line &&
+                    priorShape is { Type: DrawingShapeType.Arc } && Math.Abs(priorShape.SweepAngle - 300f) < 5f)
                     continue;
 
                 // Arc bodies are filtered inside LoadDrawingShape using the effective outline.
