@@ -418,8 +418,8 @@ public partial class InspectorViewModel : ObservableObject
 
       if (IsSingleTraceSelected)
       {
-         // Assign SelectedTrace before loading the fields, because the width/color hooks write to
-         // whatever SelectedTrace is at that moment.
+         // Assign SelectedTrace before loading the fields; the width/color hooks skip their writes
+         // while the fields load.
          SelectedTrace = selectedTraces.First();
          UpdateInspectorFromTrace(SelectedTrace);
       }
@@ -467,8 +467,12 @@ public partial class InspectorViewModel : ObservableObject
          // commands. No junction type falls back to Smooth.
          ComponentJunctionType = component.JunctionType?.ToString().ToLower() ?? TraceJunction.Smooth;
          ComponentPosition = component.Position;
-         ComponentPositionX = component.Position.X.ToString(Formats.Decimal2, CultureInfo.InvariantCulture);
-         ComponentPositionY = component.Position.Y.ToString(Formats.Decimal2, CultureInfo.InvariantCulture);
+         // While the X/Y boxes are being typed into, they keep the text as typed.
+         if (!_isUpdatingPositionFromInspector)
+         {
+            ComponentPositionX = component.Position.X.ToString(Formats.Decimal2, CultureInfo.InvariantCulture);
+            ComponentPositionY = component.Position.Y.ToString(Formats.Decimal2, CultureInfo.InvariantCulture);
+         }
          // Width and height come from the component when positive, else from the footprint
          // definition, else 40 × 20. Example: Width 0 with a 30-wide footprint gives 30; Width 0
          // and no footprint gives 40.
@@ -491,18 +495,25 @@ public partial class InspectorViewModel : ObservableObject
    }
 
    /// <summary>
-   /// This method has no loading guard. Changing TraceWidth or TraceColor runs their hooks, which
-   /// write the value to SelectedTrace. SelectedTrace must therefore already be this trace, or the
-   /// values would land on the previously selected one.
+   /// The fields are filled under the loading guard, so the TraceWidth and TraceColor hooks do not
+   /// write the loaded values back to any trace.
    /// </summary>
    private void UpdateInspectorFromTrace(Trace trace)
    {
-      TraceWidth = trace.Width;
-      TraceColor = trace.Color;
-      TraceC1Offset = trace.C1Offset;
-      TraceC2Offset = trace.C2Offset;
-      TraceFromPin = FormatParentedPin(trace.FromPinId);
-      TraceToPin = FormatParentedPin(trace.ToPinId);
+      _isLoadingIntoInspector = true;
+      try
+      {
+         TraceWidth = trace.Width;
+         TraceColor = trace.Color;
+         TraceC1Offset = trace.C1Offset;
+         TraceC2Offset = trace.C2Offset;
+         TraceFromPin = FormatParentedPin(trace.FromPinId);
+         TraceToPin = FormatParentedPin(trace.ToPinId);
+      }
+      finally
+      {
+         _isLoadingIntoInspector = false;
+      }
    }
 
    private void UpdateBulkEditControls()
@@ -821,8 +832,8 @@ public partial class InspectorViewModel : ObservableObject
          [Props.C2Offset] = TraceC2Offset,
       };
 
-      // In network mode only width and colour spread to every segment. The curve offsets are not
-      // written to any segment, including the selected one.
+      // In network mode only width and colour spread to every segment. The curve offsets are
+      // written only to the selected one.
       if (ApplyToAllSegments)
       {
          var netUpdates = new Dictionary<string, object?>
@@ -830,9 +841,10 @@ public partial class InspectorViewModel : ObservableObject
             [Props.Width] = TraceWidth,
             [Props.Color] = TraceColor,
          };
-         foreach (var traceId in ExpandTraceNetwork(SelectedTrace.Id))
+         var selectedId = SelectedTrace.Id;
+         foreach (var traceId in ExpandTraceNetwork(selectedId))
          {
-            UpdateTraceInternal(traceId, netUpdates);
+            UpdateTraceInternal(traceId, traceId == selectedId ? updates : netUpdates);
          }
       }
       else
@@ -844,7 +856,7 @@ public partial class InspectorViewModel : ObservableObject
    private void UpdateTraceWidth()
    {
       var id = SelectedTrace?.Id;
-      if (id == null || (!ApplyToAllSegments && id == null))
+      if (_isLoadingIntoInspector || id == null || (!ApplyToAllSegments && id == null))
          return;
 
       var ids = ApplyToAllSegments ? ExpandTraceNetwork(id) : [id];
@@ -860,7 +872,7 @@ public partial class InspectorViewModel : ObservableObject
    private void UpdateTraceColor()
    {
       var id = SelectedTrace?.Id;
-      if (id == null)
+      if (_isLoadingIntoInspector || id == null)
          return;
 
       var ids = ApplyToAllSegments ? ExpandTraceNetwork(id) : [id];
@@ -934,13 +946,14 @@ public partial class InspectorViewModel : ObservableObject
       if (index < 0)
          return;
 
-      // A missing key or a null value keeps the component's current field. Each cast unboxes, so a
+      // A missing key or a null value keeps the component's current field; only an explicit null
+      // Value clears it. Each cast unboxes, so a
       // key must hold exactly the type written in UpdateSelectedComponentProperties; for example,
       // Rotation must be a boxed float, since a boxed double throws InvalidCastException.
       var updated = component with
       {
          Name = (string)(updates.GetValueOrDefault(Props.Name) ?? component.Name),
-         Value = (string?)(updates.GetValueOrDefault(Props.Value) ?? component.Value),
+         Value = updates.TryGetValue(Props.Value, out var rawValue) ? (string?)rawValue : component.Value,
          Rotation = (float)(updates.GetValueOrDefault(Props.Rotation) ?? component.Rotation),
          Locked = (bool?)(updates.GetValueOrDefault(Props.Locked) ?? component.Locked),
          Position = (Vector2)(updates.GetValueOrDefault(Props.Position) ?? component.Position),
@@ -1109,7 +1122,7 @@ public partial class InspectorViewModel : ObservableObject
    /// </summary>
    private void ApplyBulkTraceWidth()
    {
-      foreach (var trace in SelectedTraces)
+      foreach (var trace in SelectedTraces.ToList())
       {
          var updates = new Dictionary<string, object?>
          {
@@ -1121,7 +1134,7 @@ public partial class InspectorViewModel : ObservableObject
 
    private void ApplyBulkTraceColor()
    {
-      foreach (var trace in SelectedTraces)
+      foreach (var trace in SelectedTraces.ToList())
       {
          var updates = new Dictionary<string, object?>
          {
