@@ -1598,7 +1598,7 @@ public partial class PCBCanvasViewModel : ObservableObject
                 {
                     var comp = GetFootprint(component.FootprintId);
                     string pinName;
-                    if (comp.IsJunction())
+                    if (comp?.IsJunction() == true)
                     {
                         pinName = (component.JunctionType?.ToString() ?? "Junction") + " pad";
                     }
@@ -1610,9 +1610,9 @@ public partial class PCBCanvasViewModel : ObservableObject
                         // hovered pin's id is found among the footprint's same-named pins.
                         int occurrence = 0;
                         int matchedIndex = -1;
-                        for (int i = 0; i < comp.Pins.Count; i++)
+                        for (int i = 0; i < (comp?.Pins.Count ?? 0); i++)
                         {
-                            var p = comp.Pins[i];
+                            var p = comp!.Pins[i];
                             if (string.Equals(p.Name, pin.Name, System.StringComparison.OrdinalIgnoreCase))
                             {
                                 if (string.Equals(p.Id, pin.Id, System.StringComparison.OrdinalIgnoreCase))
