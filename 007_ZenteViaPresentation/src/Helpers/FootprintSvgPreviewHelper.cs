@@ -288,7 +288,7 @@ namespace ZenteVia.Presentation.Helpers
             float y1 = r * 0.5f;
             float x2 = r * 0.866025f;
             float y2 = -r * 0.5f;
-            return string.Create(CultureInfo.InvariantCulture, $"M {x1:F2} {y1:F2} A {r:F2} {r:F2} 0 1 0 {x2:F2} {y2:F2} Z");
+            return string.Create(CultureInfo.InvariantCulture, $"M {x1:F2} {y1:F2} A {r:F2} {r:F2} 0 1 1 {x2:F2} {y2:F2} Z");
         }
 
         /// <summary>
