@@ -227,7 +227,7 @@ public sealed class DrcExportOutlineTests : IDisposable
         _editor.Sidebar.NewProjectCommand.Execute(null);
         Main.PendingDelayedDrcTask!.Wait();
 
-        UploadOutline($"<svg xmlns=\"http://www.w3.org/2000/svg\"><path d=\"{Outline}\"/></svg>");
+        UploadOutline($"<svg xmlns=\"http://www.w3.org/2000/svg\"><path d=\"{Outline}\" id=\"board\"/></svg>");
 
         Assert.Equal("SVG board outline uploaded.", Main.StatusMessage);
         Assert.Equal((80f, 60f), (Main.BoardWidth, Main.BoardHeight));

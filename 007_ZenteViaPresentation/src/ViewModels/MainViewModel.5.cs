@@ -332,7 +332,7 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
                     var content = await reader.ReadToEndAsync();
                     // Only the first path element with a double-quoted d attribute is used; any
                     // further paths and single-quoted attributes are ignored.
-                    var match = Regex.Match(content, @"<path[^>]+d\s*=\s*""([^""]+)""");
+                    var match = Regex.Match(content, @"<path\b[^>]*?\sd\s*=\s*""([^""]+)""");
                     if (match.Success)
                     {
                         var pathData = match.Groups[1].Value;
@@ -519,7 +519,8 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
                 Width = 0.6f,
                 Color = "#FCD34D"
             };
-            // Unlike placement, no undo entry is pushed before the trace is added.
+            // As with placement, an undo entry is pushed before the trace is added.
+            PushUndo();
             Traces.Add(trace);
             StatusMessage = $"Created trace between {RoutingFromPinId} and {toPinId}";
         }
