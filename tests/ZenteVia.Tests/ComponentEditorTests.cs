@@ -100,6 +100,27 @@ public sealed class ComponentEditorTests : IDisposable
     }
 
     [Fact]
+    public void A_cut_circle_part_reopens_unchanged_after_each_save()
+    {
+        var (editor, tool) = OpenEditor();
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameBodyCutCircle);
+        Click(tool, editor, 0f, 0f);
+        editor.SelectToolCommand.Execute(LibraryConstants.ToolNameThroughHolePin);
+        Click(tool, editor, 2.54f, 0f);
+        editor.ComponentName = "Cut Part";
+        editor.SaveCommand.Execute(null);
+
+        for (var round = 0; round < 2; round++)
+        {
+            var (reopened, _) = OpenEditor();
+            reopened.LoadFootprint(ReadAgain().GetAll().Single(d => d.Name == "Cut Part").Id);
+            // One round body in its place, and its chord does not come back as a loose line.
+            Assert.Equal(editor.Shapes.Select(s => (s.Kind, s.X, s.Y, s.Width)), reopened.Shapes.Select(s => (s.Kind, s.X, s.Y, s.Width)));
+            reopened.SaveCommand.Execute(null);
+        }
+    }
+
+    [Fact]
     public void Dragging_with_the_rectangle_tool_sizes_the_body()
     {
         var (editor, tool) = OpenEditor();

@@ -195,9 +195,15 @@ namespace ZenteVia.Presentation.Services
             var drawingShapes = definition.Symbol?.Shapes;
             if (drawingShapes is { Count: > 0 })
             {
+                DrawingShape? previous = null;
                 foreach (var ds in drawingShapes)
                 {
-                    AddDrawingShapeToEditorShapes(ds, definition.EffectiveOutline, name, shapes);
+                    // The chord saved right after the cut-circle body arc belongs to that body.
+                    var isBodyChord = ds.Type == DrawingShapeType.Line && previous is { Type: DrawingShapeType.Arc } && Math.Abs(previous.SweepAngle - 300f) < 5f
+                        && string.Equals(definition.EffectiveOutline, Domain.Constants.OutlineConstants.CanonicalKeys.CutCircle, StringComparison.OrdinalIgnoreCase);
+                    previous = ds;
+                    if (!isBodyChord)
+                        AddDrawingShapeToEditorShapes(ds, definition.EffectiveOutline, name, shapes);
                 }
             }
 
