@@ -74,6 +74,8 @@ public sealed class InspectorTests : IDisposable
         Inspector.ComponentName = "R9";
         Inspector.ComponentValue = "1k";
         Inspector.ComponentPositionX = "12,5";
+        // The box keeps the text as typed.
+        Assert.Equal("12,5", Inspector.ComponentPositionX);
         Click(Inspector.RotateComponentCommand, "270");
         Inspector.ComponentWidth = 12f;
         Click(Inspector.ToggleComponentLockCommand);

@@ -120,8 +120,12 @@ namespace ZenteVia.Presentation.ViewModels
                 ComponentName = authoritative.Name;
                 ComponentValue = authoritative.Value ?? "";
                 ComponentPosition = authoritative.Position;
-                ComponentPositionX = authoritative.Position.X.ToString("0.0", CultureInfo.InvariantCulture);
-                ComponentPositionY = authoritative.Position.Y.ToString("0.0", CultureInfo.InvariantCulture);
+                // While the X/Y boxes are being typed into, they keep the text as typed.
+                if (!_isUpdatingPositionFromText)
+                {
+                    ComponentPositionX = authoritative.Position.X.ToString("0.0", CultureInfo.InvariantCulture);
+                    ComponentPositionY = authoritative.Position.Y.ToString("0.0", CultureInfo.InvariantCulture);
+                }
                 ComponentRotation = authoritative.Rotation;
             }
             finally
