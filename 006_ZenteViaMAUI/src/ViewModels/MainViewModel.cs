@@ -1073,6 +1073,7 @@ public partial class MainViewModel : ObservableObject
                 Width = 6f,
                 Color = ThemeColors.GetTraceStrokeHex(),
             };
+            PushUndo();
             Traces.Add(trace);
             StatusMessage = $"Created trace from {RoutingFromPinId} to {targetPinId}";
         }
