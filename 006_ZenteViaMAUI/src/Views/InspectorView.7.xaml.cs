@@ -1,7 +1,0 @@
-using Microsoft.Maui.Controls;
-
-namespace ZenteVia.MAUI.Views;
-
-public partial class InspectorView : ContentView
-{
-}
