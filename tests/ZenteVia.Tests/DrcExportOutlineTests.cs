@@ -11,7 +11,7 @@ using ZenteVia.Presentation.ViewModels;
 namespace ZenteVia.Tests;
 
 /// <summary>
-/// Issue 11: design-rule check, exports and board outline on the started program. Exports land in
+/// Design-rule check, exports and board outline on the started program. Exports land in
 /// the user's Documents folder, here one under the test's folder (XDG_DOCUMENTS_DIR names it).
 /// </summary>
 [Collection(StartedProgramCollection.Name)]

@@ -9,7 +9,7 @@ using ZenteVia.Presentation.ViewModels;
 namespace ZenteVia.Tests;
 
 /// <summary>
-/// Issue 12: settings, DRC report, keyboard shortcuts and About, opened from the toolbar of the
+/// Settings, DRC report, keyboard shortcuts and About, opened from the toolbar of the
 /// started program; on this platform each shows as a modal page on the main window.
 /// </summary>
 [Collection(StartedProgramCollection.Name)]

@@ -4,7 +4,7 @@ using ZenteVia.Presentation.ViewModels;
 namespace ZenteVia.Tests;
 
 /// <summary>
-/// Issue 7: new, save, open and the example, through the sidebar of the started program. The
+/// New, save, open and the example, through the sidebar of the started program. The
 /// registered storage service saves into the user's Documents folder, here one under the test's
 /// folder (XDG_DOCUMENTS_DIR names it on Linux).
 /// </summary>
