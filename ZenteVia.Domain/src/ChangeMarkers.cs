@@ -8,7 +8,7 @@ public static class ChangeMarkers
 {
     public const string StartPoint = "Start point";
     public const string EndPoint = "End point";
-    public const string ControlPoint1 = "Control point";
+    public const string ControlPoint = "Control point";
     public const string NoneSelected = "None";
 
     /// <summary>Hex colour used when a shape has no colour of its own.</summary>

@@ -1,3 +1,5 @@
+using ZenteVia.Domain.Constants;
+
 namespace ZenteVia.Domain.Settings;
 
 /// <summary>
@@ -10,7 +12,7 @@ public static class EditorSettings
     /// selection at once.
     /// </summary>
     public static float TraceHitRadius { get; set; } = 0.5f;
-    public static float PinHitRadius { get; set; } = 1.5f;
-    public static float HandleHitRadius { get; set; } = 1.2f;
-    public static float SelectionTolerance { get; set; } = 5f;
+    public static float PinHitRadius { get; set; } = PcbInteractionDefaults.PinHitRadiusMm;
+    public static float HandleHitRadius { get; set; } = PcbInteractionDefaults.HandleHitRadiusMm;
+    public static float SelectionTolerance { get; set; } = PcbInteractionDefaults.SelectionToleranceMm;
 }

@@ -9,14 +9,14 @@ public static class CurveHandleExtensions
     {
         [CurveHandle.StartPoint] = ZenteVia.Domain.ChangeMarkers.StartPoint,
         [CurveHandle.EndPoint] = ZenteVia.Domain.ChangeMarkers.EndPoint,
-        [CurveHandle.Start] = ZenteVia.Domain.ChangeMarkers.ControlPoint1,
-        [CurveHandle.End] = ZenteVia.Domain.ChangeMarkers.ControlPoint1,
+        [CurveHandle.Start] = ZenteVia.Domain.ChangeMarkers.ControlPoint,
+        [CurveHandle.End] = ZenteVia.Domain.ChangeMarkers.ControlPoint,
         [CurveHandle.None] = ZenteVia.Domain.ChangeMarkers.NoneSelected,
     };
 
     public static string GetDescription(this CurveHandle handle)
     {
         // Handles missing from the table fall back to the first control point's text.
-        return !Descriptions.TryGetValue(handle, out var desc) ? ZenteVia.Domain.ChangeMarkers.ControlPoint1 : desc;
+        return !Descriptions.TryGetValue(handle, out var desc) ? ZenteVia.Domain.ChangeMarkers.ControlPoint : desc;
     }
 }

@@ -29,8 +29,8 @@ public partial class BoardOutlineParser
             // The case is folded, so every value is read as absolute, matching the uppercase path
             // that Normalize emits. S, Q and T produce no points.
             char cmdChar = char.ToUpperInvariant(m.Groups[1].Value[0]);
-            string l = m.Groups[2].Value.Replace("-", " -").Replace(",", " ");
-            string[] tokens = l.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string paramStr = m.Groups[2].Value.Replace("-", " -").Replace(",", " ");
+            string[] tokens = paramStr.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             List<float> nums = new List<float>();
             foreach (string t in tokens)
@@ -198,8 +198,8 @@ public partial class BoardOutlineParser
         float den = rx2 * y1p2 + ry2 * x1p2;
         // The clamp stops float rounding from producing a slightly negative value under the square
         // root.
-        float base_val = Math.Max(0f, num / den);
-        float factor = sign * MathF.Sqrt(base_val);
+        float radicand = Math.Max(0f, num / den);
+        float factor = sign * MathF.Sqrt(radicand);
 
         float cxp = factor * (rx * y1p / ry);
         float cyp = factor * (-(ry * x1p) / rx);

@@ -434,20 +434,20 @@ public partial class BoardOutlineParser : IBoardOutlineParser
         float heightMm = (float)Math.Round(maxY - minY, 4);
 
         // STRICTLY absolute, upper-case, relocated path [using Strategy Pattern (OCP compliant)]
-        var relPath = new StringBuilder();
+        var normalizedPath = new StringBuilder();
         // Every segment is written with an uppercase letter. Its normalizer shifts the values by
         // the minimum corner so the outline starts at 0,0.
         foreach (var cmd in commands)
         {
-            relPath.Append(cmd.Command);
+            normalizedPath.Append(cmd.Command);
             var normalizer = _normalizerRegistry.GetNormalizer(cmd.Command);
-            normalizer.Normalize(cmd.Values, minX, minY, relPath);
-            relPath.Append(' ');
+            normalizer.Normalize(cmd.Values, minX, minY, normalizedPath);
+            normalizedPath.Append(' ');
         }
 
         return new BoardOutlineResult(
             Success: true,
-            NormalizedSvgPath: relPath.ToString().Trim(),
+            NormalizedSvgPath: normalizedPath.ToString().Trim(),
             WidthMm: widthMm,
             HeightMm: heightMm,
             ErrorMessage: null);

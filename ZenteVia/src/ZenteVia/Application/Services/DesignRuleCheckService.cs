@@ -1,5 +1,6 @@
 using ZenteVia.Application.Services.Interfaces;
 using ZenteVia.Domain.Abstractions;
+using ZenteVia.Domain.Constants;
 using ZenteVia.Domain.Models;
 
 using ZenteVia.Domain.ValueObjects;
@@ -40,7 +41,7 @@ namespace ZenteVia.Application.Services
         public Task<DrcResult> RunCheckAsync(
             IReadOnlyList<PCBComponent> components,
             IReadOnlyList<Trace> traces,
-            float traceClearance = 0.2f,
+            float traceClearance = PcbDefaults.MinClearanceMm,
             CancellationToken ct = default)
             => Task.Run(() =>
             {
@@ -83,7 +84,7 @@ namespace ZenteVia.Application.Services
         public DrcResult RunCheck(
             IReadOnlyList<PCBComponent> components,
             IReadOnlyList<Trace> traces,
-            float traceClearance = 0.2f)
+            float traceClearance = PcbDefaults.MinClearanceMm)
             => RunCheckAsync(components, traces, traceClearance,
                              CancellationToken.None).GetAwaiter().GetResult();
 
@@ -185,9 +186,6 @@ namespace ZenteVia.Application.Services
             float traceClearance,
             CancellationToken ct = default)
         {
-            // The same caller-supplied clearance is used here and in the pad check.
-            float minClearance = traceClearance;
-
             // Pre-compute sampled points for each trace
             var traceData = new List<TraceSegment>(traces.Count);
             // SampleCurve receives the whole span, and the bounds and distance loops read every
@@ -265,7 +263,7 @@ namespace ZenteVia.Application.Services
 
                     // ✅ Quick AABB rejection test (include clearance margin)
                     float combinedHalfWidth = (seg1.SourceTrace.Width + seg2.SourceTrace.Width) / 2f;
-                    float totalMargin = combinedHalfWidth + minClearance;
+                    float totalMargin = combinedHalfWidth + traceClearance;
 
                     if (seg1.BoundsMax.X + totalMargin < seg2.BoundsMin.X ||
                         seg2.BoundsMax.X + totalMargin < seg1.BoundsMin.X ||
@@ -307,7 +305,7 @@ namespace ZenteVia.Application.Services
                         // 💡 Report with mm values for user clarity
                         violations.Add(new DrcViolation(
                             $"Traces '{seg1.SourceTrace.Id}' et '{seg2.SourceTrace.Id}' " +
-                            $"sont trop proches (< {minClearance:F2} mm)",
+                            $"sont trop proches (< {traceClearance:F2} mm)",
                             ToDomainPosition((seg1.Start + seg1.End + seg2.Start + seg2.End) / 4f),
                             [seg1.SourceTrace.Id, seg2.SourceTrace.Id]));
                     }
@@ -469,7 +467,7 @@ namespace ZenteVia.Application.Services
                         ? (float)pin.PadDiameter / 2f
                         : pin.PadWidth > 0.0
                             ? (float)pin.PadWidth / 2f
-                            : 0.8f;
+                            : PcbDefaults.DefaultPadRadiusMm;
 
                     // Margin is measured from the pad centre, so it adds half the trace width, the
                     // clearance and the pad radius. Width 0.25, clearance 0.2 and radius 0.8 give

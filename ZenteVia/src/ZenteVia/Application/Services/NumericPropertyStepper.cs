@@ -95,7 +95,6 @@ public static class NumericPropertyStepper
             // No decimal places: print the rounded value without decimals.
             return System.Math.Round(value).ToString("0", CultureInfo.InvariantCulture);
         }
-        string fmt = "F" + decimalPlaces;
-        return value.ToString(fmt, CultureInfo.InvariantCulture);
+        return value.ToString("F" + decimalPlaces, CultureInfo.InvariantCulture);
     }
 }

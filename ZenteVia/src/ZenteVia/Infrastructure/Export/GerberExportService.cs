@@ -102,11 +102,11 @@ public sealed partial class GerberExportService : IGerberExportService
         // ── Integrated Circuit (SOIC) — čtvercový pad 1.6mm × 1.2mm ──
         if (pin.Shape == PinShape.Rect)
         {
-            float padW = hasHole ? 1.7f : 1.6f;
+            float defaultPadW = hasHole ? 1.7f : 1.6f;
             // Size priority is the explicit PadWidth/PadHeight, then PadDiameter, then the
             // built-in defaults.
-            float padW2 = pin.PadWidth > 0 ? (float)pin.PadWidth : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : padW);
-            float padH2 = pin.PadHeight > 0 ? (float)pin.PadHeight : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : (hasHole ? padW : 1.2f));
+            float padW = pin.PadWidth > 0 ? (float)pin.PadWidth : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : defaultPadW);
+            float padH = pin.PadHeight > 0 ? (float)pin.PadHeight : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : (hasHole ? defaultPadW : 1.2f));
 
             // Pad se otáčí spolu s celou komponentou aby správně odpovídal layoutu
             float effectiveRot = ((compRotDeg + pin.Rotation) % 360f + 360f) % 360f;
@@ -114,27 +114,27 @@ public sealed partial class GerberExportService : IGerberExportService
             // Other angles keep the unrotated size. A component at 45° with a pin at 45° gives
             // 90°, so the pad is swapped. A rotation of -90° normalizes to 270°.
             if (Math.Abs(effectiveRot - 90) < 1 || Math.Abs(effectiveRot - 270) < 1)
-                { (padW2, padH2) = (padH2, padW2); }
+                { (padW, padH) = (padH, padW); }
 
             // The key is built after the swap, so pads that end up the same size share one key.
-            string squareKey = $"{EncodedStrings.GetString41()}{padW2:F3}{EncodedStrings.GetString42()}{padH2:F3}";
-            string squareDefinition = EncodedStrings.GetString43() + padW2.ToString("F3", culture) + "X" + padH2.ToString("F3", culture);
+            string squareKey = $"{EncodedStrings.GetString41()}{padW:F3}{EncodedStrings.GetString42()}{padH:F3}";
+            string squareDefinition = EncodedStrings.GetString43() + padW.ToString("F3", culture) + "X" + padH.ToString("F3", culture);
             return new GerberAperture(squareKey, squareDefinition);
         }
 
         // ── Obdélníkový pad ──
         if (pin.Shape == PinShape.RoundRect)
         {
-            float padW = hasHole ? 1.7f : 1.6f;
-            float padW2 = pin.PadWidth > 0 ? (float)pin.PadWidth : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : padW);
-            float padH2 = pin.PadHeight > 0 ? (float)pin.PadHeight : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : (hasHole ? padW : 1.2f));
+            float defaultPadW = hasHole ? 1.7f : 1.6f;
+            float padW = pin.PadWidth > 0 ? (float)pin.PadWidth : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : defaultPadW);
+            float padH = pin.PadHeight > 0 ? (float)pin.PadHeight : (pin.PadDiameter > 0 ? (float)pin.PadDiameter : (hasHole ? defaultPadW : 1.2f));
 
             float effectiveRot = ((compRotDeg + pin.Rotation) % 360f + 360f) % 360f;
             if (Math.Abs(effectiveRot - 90) < 1 || Math.Abs(effectiveRot - 270) < 1)
-                { (padW2, padH2) = (padH2, padW2); }
+                { (padW, padH) = (padH, padW); }
 
-            string rectKey = $"{EncodedStrings.GetString44()}{padW2:F3}{EncodedStrings.GetString42()}{padH2:F3}";
-            string rectDefinition = EncodedStrings.GetString45() + padW2.ToString("F3", culture) + "X" + padH2.ToString("F3", culture);
+            string rectKey = $"{EncodedStrings.GetString44()}{padW:F3}{EncodedStrings.GetString42()}{padH:F3}";
+            string rectDefinition = EncodedStrings.GetString45() + padW.ToString("F3", culture) + "X" + padH.ToString("F3", culture);
             return new GerberAperture(rectKey, rectDefinition);
         }
 
@@ -222,13 +222,13 @@ public sealed partial class GerberExportService : IGerberExportService
         // 2. Vytisknout záhlaví deklarací unikálních průměrů vrtáků (T01, T02, ...)
         var sortedSizes = drillSizes.Keys.OrderBy(d => d).ToList();
         var toolIds = new Dictionary<float, string>();
-        int tIdx = 1;
+        int toolNumber = 1;
         foreach (var size in sortedSizes)
         {
-            string code = $"T{tIdx:D2}";
+            string code = $"T{toolNumber:D2}";
             toolIds[size] = code;
             sb.AppendLine($"{code}C{size.ToString("0.00", culture)}");
-            tIdx++;
+            toolNumber++;
         }
 
         sb.AppendLine(EncodedStrings.GetString36());
@@ -238,9 +238,8 @@ public sealed partial class GerberExportService : IGerberExportService
         // 3. Vygenerovat souřadnice otvorů pro každý unikální průměr
         foreach (var size in sortedSizes)
         {
-            string toolCode = toolIds[size];
             // The tool line selects the drill for the hits listed after it.
-            sb.AppendLine(toolCode);
+            sb.AppendLine(toolIds[size]);
 
             foreach (var pt in drillSizes[size])
             {

@@ -1,3 +1,4 @@
+using ZenteVia.Domain.Constants;
 using ZenteVia.Domain.Models;
 
 namespace ZenteVia.Application.Services.Interfaces;
@@ -7,11 +8,11 @@ public interface IDesignRuleCheckService
     Task<DrcResult> RunCheckAsync(
         IReadOnlyList<PCBComponent> components,
         IReadOnlyList<Trace> traces,
-        float traceClearance = 0.2f,
+        float traceClearance = PcbDefaults.MinClearanceMm,
         CancellationToken ct = default);
 
     DrcResult RunCheck(
         IReadOnlyList<PCBComponent> components,
         IReadOnlyList<Trace> traces,
-        float traceClearance = 0.2f);
+        float traceClearance = PcbDefaults.MinClearanceMm);
 }

@@ -21,10 +21,10 @@ public sealed class ArcNormalizer : ISvgPathCommandNormalizer
             float sweep = args[i + 4];
             // Only the end point is shifted by the origin; radii and rotation are sizes and
             // angles, not positions.
-            float norm_p1 = args[i + 5] - minX;
-            float norm_p2 = args[i + 6] - minY;
+            float endX = args[i + 5] - minX;
+            float endY = args[i + 6] - minY;
             // Both flags are written as integers by truncation, so 1.0 prints as "1".
-            sb.Append(' ').Append(InvariantFloatFormatter.FormatRounded(rx)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(ry)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(rotation)).Append(' ').Append((int)largeArc).Append(' ').Append((int)sweep).Append(' ').Append(InvariantFloatFormatter.FormatRounded(norm_p1)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(norm_p2));
+            sb.Append(' ').Append(InvariantFloatFormatter.FormatRounded(rx)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(ry)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(rotation)).Append(' ').Append((int)largeArc).Append(' ').Append((int)sweep).Append(' ').Append(InvariantFloatFormatter.FormatRounded(endX)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(endY));
         }
     }
 
@@ -60,9 +60,9 @@ public sealed class CubicBezierNormalizer : ISvgPathCommandNormalizer
             float c1_y = args[i + 1] - minY;
             float c2_x = args[i + 2] - minX;
             float c2_y = args[i + 3] - minY;
-            float norm_p1 = args[i + 4] - minX;
-            float norm_p2 = args[i + 5] - minY;
-            sb.Append(' ').Append(InvariantFloatFormatter.FormatRounded(c1_x)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(c1_y)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(c2_x)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(c2_y)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(norm_p1)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(norm_p2));
+            float endX = args[i + 4] - minX;
+            float endY = args[i + 5] - minY;
+            sb.Append(' ').Append(InvariantFloatFormatter.FormatRounded(c1_x)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(c1_y)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(c2_x)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(c2_y)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(endX)).Append(' ').Append(InvariantFloatFormatter.FormatRounded(endY));
         }
     }
 
