@@ -83,7 +83,7 @@ namespace ZenteVia.Presentation.Helpers
                 {
                     // Only the radius affects the bounds, since pins are measured as squares of
                     // side 2r around their position.
-                    var (tipL, radius) = PinRenderingHelper.CalculatePinDimensions(pin, fp);
+                    var (_, radius) = PinRenderingHelper.CalculatePinDimensions(pin, fp);
                     minX = Math.Min(minX, pin.LocalPos.X - radius);
                     maxX = Math.Max(maxX, pin.LocalPos.X + radius);
                     minY = Math.Min(minY, pin.LocalPos.Y - radius);
@@ -224,10 +224,7 @@ namespace ZenteVia.Presentation.Helpers
             {
                 foreach (var pin in fp.Pins)
                 {
-                    // The first tuple item is passed below as the inner circle's radius, not as a
-                    // diameter.
-                    var (diamVal, rVal) = PinRenderingHelper.CalculatePinDimensions(pin, fp);
-                    float r = rVal;
+                    var (holeRadius, r) = PinRenderingHelper.CalculatePinDimensions(pin, fp);
                     string colorHole = ResolvePinHoleColor(pin);
                     float x = pin.LocalPos.X;
                     float y = pin.LocalPos.Y;
@@ -244,7 +241,7 @@ namespace ZenteVia.Presentation.Helpers
                     else
                     {
                         sb.Append(string.Create(CultureInfo.InvariantCulture, $"<circle cx=\"{x:F2}\" cy=\"{y:F2}\" r=\"{r:F2}\" fill=\"{colorHole}\" stroke=\"#D97706\" stroke-width=\"0.15\" />"));
-                        sb.Append(string.Create(CultureInfo.InvariantCulture, $"<circle cx=\"{x:F2}\" cy=\"{y:F2}\" r=\"{diamVal:F2}\" fill=\"#0F1713\" />"));
+                        sb.Append(string.Create(CultureInfo.InvariantCulture, $"<circle cx=\"{x:F2}\" cy=\"{y:F2}\" r=\"{holeRadius:F2}\" fill=\"#0F1713\" />"));
                     }
 
                     if (pin.Decoration == Decoration.Plus)

@@ -38,7 +38,7 @@ public static class PinRenderingHelper
         if (pin.PadDiameter > 0)
             padRadius = (float)Math.Max(pin.PadDiameter / 2.0, holeRadius + 0.15f);
         else
-            padRadius = (float)Math.Max(DefaultPadRadius, holeRadius + 0.2f);
+            padRadius = Math.Max(DefaultPadRadius, holeRadius + 0.2f);
 
         return (holeRadius, padRadius);
     }

@@ -87,28 +87,28 @@ public sealed class UndoRedoManager<T> : IUndoRedoManager<T>
         {
             // The add and remove accessors swap the delegate with CompareExchange and retry when
             // another thread changed it first. Subscribing therefore never takes _syncRoot.
-            EventHandler? newHandler = _stateChanged;
-            EventHandler? snapshot;
+            EventHandler? current = _stateChanged;
+            EventHandler? expected;
             do
             {
-                snapshot = newHandler;
-                EventHandler? newSnapshot = (EventHandler?)Delegate.Combine(snapshot, value);
-                newHandler = System.Threading.Interlocked.CompareExchange(ref _stateChanged, newSnapshot, snapshot);
+                expected = current;
+                EventHandler? updated = (EventHandler?)Delegate.Combine(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref _stateChanged, updated, expected);
             }
-            while (newHandler != snapshot);
+            while (current != expected);
         }
 
         remove
         {
-            EventHandler? newHandler = _stateChanged;
-            EventHandler? snapshot;
+            EventHandler? current = _stateChanged;
+            EventHandler? expected;
             do
             {
-                snapshot = newHandler;
-                EventHandler? newSnapshot = (EventHandler?)Delegate.Remove(snapshot, value);
-                newHandler = System.Threading.Interlocked.CompareExchange(ref _stateChanged, newSnapshot, snapshot);
+                expected = current;
+                EventHandler? updated = (EventHandler?)Delegate.Remove(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref _stateChanged, updated, expected);
             }
-            while (newHandler != snapshot);
+            while (current != expected);
         }
     }
 

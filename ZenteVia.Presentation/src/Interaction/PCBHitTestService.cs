@@ -259,8 +259,7 @@ public class PCBHitTestService : IPCBHitTestService
         System.Collections.Generic.IEnumerable<PCBComponent> components,
         Func<string, ComponentDefinition?> getFootprint)
     {
-        string? hitId = HitTestComponent(worldPoint, components, getFootprint);
-        return hitId;
+        return HitTestComponent(worldPoint, components, getFootprint);
     }
 
     /// <summary>

@@ -151,29 +151,26 @@ namespace ZenteVia.Presentation.Rendering
         {
             using var path = new SKPath();
             
-            float rx = cx;
-            float ry = cy;
-
             // Pointing hand outline
-            path.MoveTo(rx - 2.8f, ry + 4.8f);
-            path.LineTo(rx + 3.0f, ry + 4.8f);
-            path.LineTo(rx + 3.8f, ry + 0.2f);
-            path.LineTo(rx + 3.8f, ry - 2.8f);
+            path.MoveTo(cx - 2.8f, cy + 4.8f);
+            path.LineTo(cx + 3.0f, cy + 4.8f);
+            path.LineTo(cx + 3.8f, cy + 0.2f);
+            path.LineTo(cx + 3.8f, cy - 2.8f);
             // Each ArcTo sweeps -180 degrees from 0 over a 1.6 px box, rounding the top of one
             // finger. The four arcs go right to left, and the path stays one closed outline filled
             // white.
-            path.ArcTo(new SKRect(rx + 2.2f, ry - 3.8f, rx + 3.8f, ry - 2.2f), 0, -180, false);
-            path.LineTo(rx + 2.2f, ry - 4.6f);
-            path.ArcTo(new SKRect(rx + 0.6f, ry - 5.6f, rx + 2.2f, ry - 4.0f), 0, -180, false);
-            path.LineTo(rx + 0.6f, ry - 5.4f);
-            path.ArcTo(new SKRect(rx - 1.0f, ry - 6.4f, rx + 0.6f, ry - 4.8f), 0, -180, false);
-            path.LineTo(rx - 1.0f, ry - 4.6f);
-            path.ArcTo(new SKRect(rx - 2.6f, ry - 5.6f, rx - 1.0f, ry - 4.0f), 0, -180, false);
-            path.LineTo(rx - 2.6f, ry - 0.6f);
-            path.LineTo(rx - 4.6f, ry + 0.4f);
+            path.ArcTo(new SKRect(cx + 2.2f, cy - 3.8f, cx + 3.8f, cy - 2.2f), 0, -180, false);
+            path.LineTo(cx + 2.2f, cy - 4.6f);
+            path.ArcTo(new SKRect(cx + 0.6f, cy - 5.6f, cx + 2.2f, cy - 4.0f), 0, -180, false);
+            path.LineTo(cx + 0.6f, cy - 5.4f);
+            path.ArcTo(new SKRect(cx - 1.0f, cy - 6.4f, cx + 0.6f, cy - 4.8f), 0, -180, false);
+            path.LineTo(cx - 1.0f, cy - 4.6f);
+            path.ArcTo(new SKRect(cx - 2.6f, cy - 5.6f, cx - 1.0f, cy - 4.0f), 0, -180, false);
+            path.LineTo(cx - 2.6f, cy - 0.6f);
+            path.LineTo(cx - 4.6f, cy + 0.4f);
             // This arc sweeps 180 degrees from 90 to round the tip of the thumb on the left side.
-            path.ArcTo(new SKRect(rx - 5.2f, ry - 0.4f, rx - 4.0f, ry + 1.2f), 90, 180, false);
-            path.LineTo(rx - 2.8f, ry + 2.2f);
+            path.ArcTo(new SKRect(cx - 5.2f, cy - 0.4f, cx - 4.0f, cy + 1.2f), 90, 180, false);
+            path.LineTo(cx - 2.8f, cy + 2.2f);
             path.Close();
             
             canvas.DrawPath(path, _whitePaint);
@@ -181,17 +178,13 @@ namespace ZenteVia.Presentation.Rendering
 
         private void DrawPlusIcon(SKCanvas canvas, float cx, float cy)
         {
-            float rx = cx;
-            float ry = cy;
-            canvas.DrawLine(rx - 4.8f, ry, rx + 4.8f, ry, _greenPaint);
-            canvas.DrawLine(rx, ry - 4.8f, rx, ry + 4.8f, _greenPaint);
+            canvas.DrawLine(cx - 4.8f, cy, cx + 4.8f, cy, _greenPaint);
+            canvas.DrawLine(cx, cy - 4.8f, cx, cy + 4.8f, _greenPaint);
         }
 
         private void DrawKeyboardIcon(SKCanvas canvas, float cx, float cy)
         {
             string label = Rendering.CanvasGridRenderer.GetPlatformModifierKeyPrefix();
-            float rx = cx;
-            float ry = cy;
 
             var bounds = new SKRect();
             _textFont.MeasureText(label, out bounds);
@@ -199,14 +192,14 @@ namespace ZenteVia.Presentation.Rendering
             // The label is centred on its measured ink bounds rather than the font metrics.
             // Subtracting MidX and MidY places the glyphs' visual centre on the badge centre
             // whatever prefix the platform returns.
-            float textX = rx - bounds.MidX;
+            float textX = cx - bounds.MidX;
             // The extra 0.5 px nudges the text up slightly off the exact centre.
-            float textY = ry - bounds.MidY - 0.5f;
+            float textY = cy - bounds.MidY - 0.5f;
             
             canvas.DrawText(label, textX, textY, SKTextAlign.Left, _textFont, _amberPaint);
             
             // Draw subtle inner ring
-            canvas.DrawCircle(rx, ry, 7.8f, _amberStrokePaint);
+            canvas.DrawCircle(cx, cy, 7.8f, _amberStrokePaint);
         }
 
         public void Dispose()

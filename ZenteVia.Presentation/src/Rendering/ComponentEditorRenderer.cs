@@ -178,7 +178,7 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
         if (viewModel.IsGridVisible)
         {
             // A grid size of zero or less falls back to 2.54 world units.
-            float spacing = viewModel.GridSize > 0 ? (float)viewModel.GridSize : 2.54f;
+            float spacing = viewModel.GridSize > 0 ? viewModel.GridSize : 2.54f;
             // Dots are skipped when neighbours would sit closer than 6 pixels on screen. For
             // example, a spacing of 2.54 needs a zoom of about 2.37 or more.
             if (spacing * viewport.ZoomLevel >= 6f)
@@ -315,7 +315,7 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
 
         // The snapped position is used both for the ghost and for the crosshair dot, so both sit
         // where a click would place the shape.
-        Vector2 targetPos = viewModel.IsGridSnapped ? _geometryService.Snap(worldPos, (float)viewModel.GridSize) : worldPos;
+        Vector2 targetPos = viewModel.IsGridSnapped ? _geometryService.Snap(worldPos, viewModel.GridSize) : worldPos;
         float x = targetPos.X;
         float y = targetPos.Y;
 
@@ -343,7 +343,7 @@ public class ComponentEditorRenderer : IComponentEditorRenderer, IDisposable
 
     private void DrawShapeCreationPreview(SKCanvas canvas, ComponentEditorToolState toolState, ComponentEditorViewModel viewModel, float controlPointZoomScale = 1f)
     {
-        float gridSize = (float)viewModel.GridSize;
+        float gridSize = viewModel.GridSize;
         Vector2 start = viewModel.IsGridSnapped
             ? _geometryService.Snap(toolState.CreateStartWorld, gridSize)
             : toolState.CreateStartWorld;

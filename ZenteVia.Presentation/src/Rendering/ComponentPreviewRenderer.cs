@@ -253,13 +253,13 @@ public sealed partial class ComponentPreviewRenderer : IComponentPreviewRenderer
             canvas.Save();
             // The pin is translated before it is rotated, so the pad turns about its own position
             // rather than the footprint origin.
-            canvas.Translate((float)pin.LocalPos.X, (float)pin.LocalPos.Y);
+            canvas.Translate(pin.LocalPos.X, pin.LocalPos.Y);
             if (pin.Rotation != 0)
             {
-                canvas.RotateDegrees((float)pin.Rotation);
+                canvas.RotateDegrees(pin.Rotation);
             }
 
-            var (padWidth, padHeight) = PinRenderingHelper.CalculatePinDimensions(pin, footprint);
+            var (holeRadius, padRadius) = PinRenderingHelper.CalculatePinDimensions(pin, footprint);
 
             if (pin.HoleDiameter is > 0)
             {
@@ -267,20 +267,20 @@ public sealed partial class ComponentPreviewRenderer : IComponentPreviewRenderer
                 // First pin indicator
                 if ((pin.Name == "1" || pin.Name == "A" || pin.Id == "1" || pin.Decoration == Decoration.Plus) && pin.Shape != PinShape.Circle)
                 {
-                    var squareRect = new SKRect(-padHeight, -padHeight, padHeight, padHeight);
+                    var squareRect = new SKRect(-padRadius, -padRadius, padRadius, padRadius);
                     canvas.DrawRoundRect(squareRect, 0.15f, 0.15f, _padFillPaint);
                 }
                 else
                 {
-                    canvas.DrawCircle(0f, 0f, padHeight, _padFillPaint);
+                    canvas.DrawCircle(0f, 0f, padRadius, _padFillPaint);
                 }
 
-                float holeRadiusMm = 1.4f;
+                float minHoleRadiusPx = 1.4f;
                 // At least 1.4 pixels on screen, then capped at 75% of the pad radius so some ring
                 // stays visible.
-                float holeRadius = Math.Max(padWidth, holeRadiusMm / scale);
-                holeRadius = Math.Min(holeRadius, padHeight * 0.75f);
-                canvas.DrawCircle(0f, 0f, holeRadius, _pinHolePaint);
+                float drawnHoleRadius = Math.Max(holeRadius, minHoleRadiusPx / scale);
+                drawnHoleRadius = Math.Min(drawnHoleRadius, padRadius * 0.75f);
+                canvas.DrawCircle(0f, 0f, drawnHoleRadius, _pinHolePaint);
             }
             else
             {
@@ -292,9 +292,9 @@ public sealed partial class ComponentPreviewRenderer : IComponentPreviewRenderer
 
                 if (pin.Shape == PinShape.Circle)
                 {
-                    // The value is really a radius: half the larger pad side.
-                    float diameter = Math.Max(padW, padH) / 2f;
-                    canvas.DrawCircle(0f, 0f, diameter, _padFillPaint);
+                    // Half the larger pad side.
+                    float radius = Math.Max(padW, padH) / 2f;
+                    canvas.DrawCircle(0f, 0f, radius, _padFillPaint);
                 }
                 else
                 {

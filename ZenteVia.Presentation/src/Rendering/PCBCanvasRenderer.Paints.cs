@@ -52,7 +52,7 @@ public partial class PCBCanvasRenderer
         _traceHandleGuidePaint = Stroke(HandleAmber.WithAlpha(153), 0.1f);
         _traceHandleGuidePaint.PathEffect = _traceHandleGuideDashEffect;
         _traceHandleHoverHaloPaint = Fill(HandleAmber.WithAlpha(90));
-        _traceHandleHoverRingPaint = Stroke(HandleAmber, 0.12f);
+        _traceHandleHoverRingPaint = Stroke(HandleAmber, ComponentEditorConstants.Metrics.PcbHandleHoverRingStrokeWidth);
         _traceHandleHoverFillPaint = Fill(SKColors.White);
 
         _violationPaint = Stroke(SkiaPalette.ErrorRed, 0.15f);

@@ -376,8 +376,8 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
                         // The default body is skipped when the symbol already has a shape whose
                         // type matches the outline name (case-insensitive), so that outline is not
                         // drawn twice.
-                        bool hasMatchingSymbolShape = Enum.TryParse<DrawingShapeType>(outlineType, true, out var outlineType2Parsed) &&
-                                                      footprint.Symbol?.Shapes.Any(s => s.Type == outlineType2Parsed) == true;
+                        bool hasMatchingSymbolShape = Enum.TryParse<DrawingShapeType>(outlineType, true, out var outlineShapeType) &&
+                                                      footprint.Symbol?.Shapes.Any(s => s.Type == outlineShapeType) == true;
 
                         if (!hasMatchingSymbolShape)
                         {
@@ -634,8 +634,8 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
 
         if (!isNone && !isPath)
         {
-            bool hasMatchingSymbolShape = Enum.TryParse<DrawingShapeType>(outlineType, true, out var outlineType2Parsed) &&
-                                          footprint.Symbol?.Shapes.Any(s => s.Type == outlineType2Parsed) == true;
+            bool hasMatchingSymbolShape = Enum.TryParse<DrawingShapeType>(outlineType, true, out var outlineShapeType) &&
+                                          footprint.Symbol?.Shapes.Any(s => s.Type == outlineShapeType) == true;
 
             if (!hasMatchingSymbolShape)
             {
@@ -877,13 +877,13 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
 
             if (isHovered)
             {
-                canvas.DrawCircle(c1P.X, c1P.Y, 0.85f, _traceHandleHoverHaloPaint!);
-                canvas.DrawCircle(c1P.X, c1P.Y, 0.65f, _traceHandleHoverRingPaint!);
-                canvas.DrawCircle(c1P.X, c1P.Y, 0.5f, _traceHandleHoverFillPaint!);
+                canvas.DrawCircle(c1P.X, c1P.Y, ComponentEditorConstants.Metrics.PcbHandleHoverHaloRadius, _traceHandleHoverHaloPaint!);
+                canvas.DrawCircle(c1P.X, c1P.Y, ComponentEditorConstants.Metrics.PcbHandleHoverRingRadius, _traceHandleHoverRingPaint!);
+                canvas.DrawCircle(c1P.X, c1P.Y, ComponentEditorConstants.Metrics.PcbHandleHoverFillRadius, _traceHandleHoverFillPaint!);
             }
             else
             {
-                canvas.DrawCircle(c1P.X, c1P.Y, 0.35f, _traceHandlePaint!);
+                canvas.DrawCircle(c1P.X, c1P.Y, ComponentEditorConstants.Metrics.PcbHandleRadius, _traceHandlePaint!);
             }
         }
 
@@ -897,13 +897,13 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
 
             if (isHovered)
             {
-                canvas.DrawCircle(c2P.X, c2P.Y, 0.85f, _traceHandleHoverHaloPaint!);
-                canvas.DrawCircle(c2P.X, c2P.Y, 0.65f, _traceHandleHoverRingPaint!);
-                canvas.DrawCircle(c2P.X, c2P.Y, 0.5f, _traceHandleHoverFillPaint!);
+                canvas.DrawCircle(c2P.X, c2P.Y, ComponentEditorConstants.Metrics.PcbHandleHoverHaloRadius, _traceHandleHoverHaloPaint!);
+                canvas.DrawCircle(c2P.X, c2P.Y, ComponentEditorConstants.Metrics.PcbHandleHoverRingRadius, _traceHandleHoverRingPaint!);
+                canvas.DrawCircle(c2P.X, c2P.Y, ComponentEditorConstants.Metrics.PcbHandleHoverFillRadius, _traceHandleHoverFillPaint!);
             }
             else
             {
-                canvas.DrawCircle(c2P.X, c2P.Y, 0.35f, _traceHandlePaint!);
+                canvas.DrawCircle(c2P.X, c2P.Y, ComponentEditorConstants.Metrics.PcbHandleRadius, _traceHandlePaint!);
             }
         }
     }
@@ -933,11 +933,11 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
         // horizontal.
         bool isHorizontal = Math.Abs(delta.X) >= Math.Abs(delta.Y);
 
-        Vector2 centerC1P;
+        Vector2 controlStart;
         // Stored offsets are relative to their own endpoint: C1 to the start, C2 to the end.
         if (trace != null && trace.C1Offset != null)
         {
-            centerC1P = start + trace.C1Offset.Value;
+            controlStart = start + trace.C1Offset.Value;
         }
         else if (isHorizontal)
         {
@@ -948,34 +948,34 @@ public partial class PCBCanvasRenderer : IPCBCanvasRenderer, IDisposable
             // The handle sits 45% of the axis distance toward the other end, never less than 3.
             // Example: start (0,0), end (20,5) gives C1 (9,0) and C2 (11,5). For end (4,1) the 1.8
             // is raised to 3, giving C1 (3,0) and C2 (1,1).
-            centerC1P = start + new Vector2(dir * Math.Max(Math.Abs(delta.X * 0.45f), 3f), 0);
+            controlStart = start + new Vector2(dir * Math.Max(Math.Abs(delta.X * 0.45f), 3f), 0);
         }
         else
         {
             int dir = Math.Sign(delta.Y);
             if (dir == 0) dir = 1;
-            centerC1P = start + new Vector2(0, dir * Math.Max(Math.Abs(delta.Y * 0.45f), 3f));
+            controlStart = start + new Vector2(0, dir * Math.Max(Math.Abs(delta.Y * 0.45f), 3f));
         }
 
-        Vector2 centerC2P;
+        Vector2 controlEnd;
         if (trace != null && trace.C2Offset != null)
         {
-            centerC2P = end + trace.C2Offset.Value;
+            controlEnd = end + trace.C2Offset.Value;
         }
         else if (isHorizontal)
         {
             int dir = Math.Sign(delta.X);
             if (dir == 0) dir = 1;
-            centerC2P = end - new Vector2(dir * Math.Max(Math.Abs(delta.X * 0.45f), 3f), 0);
+            controlEnd = end - new Vector2(dir * Math.Max(Math.Abs(delta.X * 0.45f), 3f), 0);
         }
         else
         {
             int dir = Math.Sign(delta.Y);
             if (dir == 0) dir = 1;
-            centerC2P = end - new Vector2(0, dir * Math.Max(Math.Abs(delta.Y * 0.45f), 3f));
+            controlEnd = end - new Vector2(0, dir * Math.Max(Math.Abs(delta.Y * 0.45f), 3f));
         }
 
-        return (centerC1P, centerC2P);
+        return (controlStart, controlEnd);
     }
 
     private void DrawViolationMarkers(SKCanvas canvas, PCBCanvasViewModel viewModel)

@@ -87,15 +87,15 @@ namespace ZenteVia.Presentation.Services
             // The last body shape wins as the reference. Its X and Y become the new origin, so
             // every shape, including that body, is shifted by the same amount. A body at (5, 3)
             // ends up at (0, 0) and a pad at (7, 3) ends up at (2, 0).
-            var refPad = normalized.LastOrDefault(IsBodyShape);
+            var referenceBody = normalized.LastOrDefault(IsBodyShape);
             var hasPins = normalized.Any(IsPinShape);
             
             float cx = 0f, cy = 0f;
 
-            if (refPad is not null)
+            if (referenceBody is not null)
             {
-                cx = refPad.X;
-                cy = refPad.Y;
+                cx = referenceBody.X;
+                cy = referenceBody.Y;
             }
             else if (hasPins)
             {
@@ -254,8 +254,8 @@ namespace ZenteVia.Presentation.Services
                 // The drawing shape's extent replaces the stored size only on an axis where it is
                 // non-zero. A degenerate axis keeps the clamped definition size, which is at least
                 // 1.
-                if (maxX > minX) width = (float)(maxX - minX);
-                if (maxY > minY) height = (float)(maxY - minY);
+                if (maxX > minX) width = maxX - minX;
+                if (maxY > minY) height = maxY - minY;
             }
 
             var strategy = _outlineRegistry.GetStrategy(outline);

@@ -1,4 +1,5 @@
 using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Geometry;
 using ZenteVia.Presentation.Models;
 using SkiaSharp;
@@ -140,30 +141,30 @@ public sealed class ShapeRenderContext
         {
             // Draw translucent white halo behind the handle
             if (HandleHoverHaloPaint is not null)
-                Canvas.DrawCircle(pt.X, pt.Y, 0.2125f * scale, HandleHoverHaloPaint);
+                Canvas.DrawCircle(pt.X, pt.Y, ComponentEditorConstants.Metrics.HandleHoverHaloRadius * scale, HandleHoverHaloPaint);
 
             // Draw the high-contrast selection ring outline
             if (HandleHoverRingPaint is not null)
             {
                 // The ring's stroke width is set on the shared paint on every call, so it follows
                 // the current zoom. This also changes the paint for anyone else who uses it.
-                HandleHoverRingPaint.StrokeWidth = 0.03f * scale;
+                HandleHoverRingPaint.StrokeWidth = ComponentEditorConstants.Metrics.HandleHoverRingStrokeWidth * scale;
                 // At a scale of 1 the ring stroke is 0.03 wide, so it covers about 0.1475 to
                 // 0.1775 and stays inside the 0.2125 halo.
-                Canvas.DrawCircle(pt.X, pt.Y, 0.1625f * scale, HandleHoverRingPaint);
+                Canvas.DrawCircle(pt.X, pt.Y, ComponentEditorConstants.Metrics.HandleHoverRingRadius * scale, HandleHoverRingPaint);
             }
 
             // Draw the low-contrast internal color fill
             if (HandleHoverFillPaint is not null)
-                Canvas.DrawCircle(pt.X, pt.Y, 0.125f * scale, HandleHoverFillPaint);
+                Canvas.DrawCircle(pt.X, pt.Y, ComponentEditorConstants.Metrics.HandleHoverFillRadius * scale, HandleHoverFillPaint);
             else
-                Canvas.DrawCircle(pt.X, pt.Y, 0.125f * scale, basePaint);
+                Canvas.DrawCircle(pt.X, pt.Y, ComponentEditorConstants.Metrics.HandleHoverFillRadius * scale, basePaint);
         }
         else
         {
             // An idle handle is smaller than a hovered one (0.0875 against 0.125 times the scale),
             // so the hover state is visible even when none of the hover paints are set.
-            Canvas.DrawCircle(pt.X, pt.Y, 0.0875f * scale, basePaint);
+            Canvas.DrawCircle(pt.X, pt.Y, ComponentEditorConstants.Metrics.HandleRadius * scale, basePaint);
         }
     }
 

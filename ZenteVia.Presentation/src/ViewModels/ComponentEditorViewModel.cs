@@ -13,6 +13,7 @@ using ZenteVia.Domain.Abstractions;
 using ZenteVia.Domain.Models;
 using ZenteVia.Domain.ValueObjects;
 using ZenteVia.Presentation.Collections;
+using ZenteVia.Presentation.Constants;
 using ZenteVia.Presentation.Geometry;
 using ZenteVia.Presentation.History;
 using ZenteVia.Presentation.Localization;
@@ -229,12 +230,12 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
     }
     
     // ===== ZOOM & GRID COMMANDS =====
-    public void ZoomIn() => ZoomRequested?.Invoke(1.2f);
+    public void ZoomIn() => ZoomRequested?.Invoke(ComponentEditorConstants.Viewport.KeyZoomInFactor);
     
     /// <summary>
     /// Roughly the inverse of zooming in: 1.2 × 0.83 ≈ 0.996.
     /// </summary>
-    public void ZoomOut() => ZoomRequested?.Invoke(0.83f);
+    public void ZoomOut() => ZoomRequested?.Invoke(ComponentEditorConstants.Viewport.KeyZoomOutFactor);
     
     public void ResetZoom() => ResetZoomRequested?.Invoke();
     
@@ -1676,8 +1677,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
             return;
         }
 
-        var updated = SelectedShape with { Label = value };
-        ApplySelectedShapeDefinition(updated);
+        ApplySelectedShapeDefinition(SelectedShape with { Label = value });
     }
 
     private void OnSelectedShapeStrokeWidthChanged(float value)
@@ -1711,8 +1711,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
         else
         {
             if (SelectedShape is null) return;
-            var updated = SelectedShape with { StrokeWidth = value };
-            ApplySelectedShapeDefinition(updated);
+            ApplySelectedShapeDefinition(SelectedShape with { StrokeWidth = value });
         }
     }
 
@@ -1771,8 +1770,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
             _isSelectedShapeBlockingUpdates = true;
             try
             {
-                var updated = SelectedShape with { X = newX };
-                ApplySelectedShapeDefinition(updated);
+                ApplySelectedShapeDefinition(SelectedShape with { X = newX });
             }
             finally
             {
@@ -1825,8 +1823,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
             _isSelectedShapeBlockingUpdates = true;
             try
             {
-                var updated = SelectedShape with { Y = newY };
-                ApplySelectedShapeDefinition(updated);
+                ApplySelectedShapeDefinition(SelectedShape with { Y = newY });
             }
             finally
             {
@@ -1865,8 +1862,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
         else
         {
             if (SelectedShape == null) return;
-            var updated = SelectedShape with { Rotation = value };
-            ApplySelectedShapeDefinition(updated);
+            ApplySelectedShapeDefinition(SelectedShape with { Rotation = value });
         }
     }
 
@@ -1913,8 +1909,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
             return;
         }
         if (SelectedShape == null) return;
-        var u = SelectedShape with { Color = value };
-        ApplySelectedShapeDefinition(u);
+        ApplySelectedShapeDefinition(SelectedShape with { Color = value });
     }
 
     private static bool IsCircularShape(ComponentEditorShape shape)
@@ -2062,8 +2057,7 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
         }
 
         SaveUndoState();
-        var updated = SelectedShape with { PadShape = value };
-        ApplySelectedShapeDefinition(updated);
+        ApplySelectedShapeDefinition(SelectedShape with { PadShape = value });
     }
 
     private void OnSelectedToolChanged(string? value)
@@ -2159,8 +2153,8 @@ public class ComponentEditorViewModel : ObservableObject, IRecipient<GridSetting
     {
         _shortcuts.Clear();
         
-        var isMacOS = OperatingSystem.IsMacOS() || OperatingSystem.IsMacCatalyst() || OperatingSystem.IsIOS();
-        var shortcuts = _shortcutService.GetShortcuts(isMacOS);
+        var isApple = OperatingSystem.IsMacOS() || OperatingSystem.IsMacCatalyst() || OperatingSystem.IsIOS();
+        var shortcuts = _shortcutService.GetShortcuts(isApple);
 
         foreach (var shortcut in shortcuts)
             _shortcuts.Add(shortcut);

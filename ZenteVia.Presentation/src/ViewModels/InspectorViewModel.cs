@@ -897,7 +897,7 @@ namespace ZenteVia.Presentation.ViewModels
                 var isJunction = comp.IsJunction();
                 var typeName = !isJunction ? footprint?.Name ?? comp.FootprintId
                     : $"Junction • {comp.JunctionType?.ToString() ?? "Smooth"}";
-                var desc = !isJunction ? FormattableString.Invariant($"Pos: ({comp.Position.X:F1}, {comp.Position.Y:F1}) mm • Rot: {comp.Rotation:F0}° • Size: {comp.Width:F1}×{comp.Height:F1} mm")
+                var details = !isJunction ? FormattableString.Invariant($"Pos: ({comp.Position.X:F1}, {comp.Position.Y:F1}) mm • Rot: {comp.Rotation:F0}° • Size: {comp.Width:F1}×{comp.Height:F1} mm")
                                        : FormattableString.Invariant($"Pos: ({comp.Position.X:F1}, {comp.Position.Y:F1}) mm");
 
                 // The value is appended to the name, for example "R1 (10k)", but never for
@@ -913,7 +913,7 @@ namespace ZenteVia.Presentation.ViewModels
                     Type = isJunction ? "Junction" : footprint?.Category.ToString() ?? "Component",
                     Icon = GetComponentIcon(comp.FootprintId),
                     Description = typeName,
-                    Details = desc,
+                    Details = details,
                     Color = !string.IsNullOrWhiteSpace(comp.Color) ? comp.Color : "#10B981", // component color or neon green default
                     IsComponent = true,
                     IsTrace = false,
@@ -925,7 +925,7 @@ namespace ZenteVia.Presentation.ViewModels
             {
                 // With no net name, the trace is labelled by the first 8 characters of its id. Ids
                 // of 8 characters or fewer are shown in full.
-                var idSuffix = trace.Id.Length > 8 ? trace.Id.Substring(0, 8) : trace.Id;
+                var idPrefix = trace.Id.Length > 8 ? trace.Id.Substring(0, 8) : trace.Id;
                 var fromPinName = GetPinDisplayName(trace.FromPinId);
                 var toPinName = GetPinDisplayName(trace.ToPinId);
 
@@ -937,7 +937,7 @@ namespace ZenteVia.Presentation.ViewModels
                 items.Add(new SelectionStackItem
                 {
                     Id = trace.Id,
-                    Name = !string.IsNullOrWhiteSpace(trace.NetName) ? $"Trace ({trace.NetName})" : $"Trace {idSuffix}",
+                    Name = !string.IsNullOrWhiteSpace(trace.NetName) ? $"Trace ({trace.NetName})" : $"Trace {idPrefix}",
                     Type = "Trace",
                     Icon = "⚡", // lightning bolt for electric trace
                     Description = desc,

@@ -350,8 +350,8 @@ namespace ZenteVia.Presentation.ViewModels
                 // Duplicate names continue the trailing number. For example, "R3" tries "R4" and
                 // then counts upward past any name already in use. A name with no digits, such as
                 // "LED", becomes "LED1", and an all-digit name gets the prefix "X".
-                string baseId = Regex.Replace(baseName, @"\d+$", "");
-                if (string.IsNullOrEmpty(baseId)) baseId = "X";
+                string namePrefix = Regex.Replace(baseName, @"\d+$", "");
+                if (string.IsNullOrEmpty(namePrefix)) namePrefix = "X";
 
                 int index = 1;
                 var match = Regex.Match(baseName, @"\d+$");
@@ -361,12 +361,12 @@ namespace ZenteVia.Presentation.ViewModels
                     index = num + 1;
                 }
 
-                while (Components.Any(c => c.Name.Equals($"{baseId}{index}", StringComparison.OrdinalIgnoreCase)))
+                while (Components.Any(c => c.Name.Equals($"{namePrefix}{index}", StringComparison.OrdinalIgnoreCase)))
                 {
                     index++;
                 }
 
-                string newName = $"{baseId}{index}";
+                string newName = $"{namePrefix}{index}";
                 var newComp = comp with
                 {
                     Id = Guid.NewGuid().ToString(),

@@ -296,13 +296,12 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
                     messages.Add(v.Message);
                     // Violation locations are narrowed to float to match the canvas marker type.
                     markers.Add(new Vector2((float)v.Location.X, (float)v.Location.Y));
-                    var components = v.InvolvedComponentIds;
                     // Only ids that match a trace in the snapshot are flagged; component ids in
                     // the list find no trace and are skipped.
-                    foreach (var pair in components)
+                    foreach (var involvedId in v.InvolvedComponentIds)
                     {
-                        var traceA = tracesSnapshot.FirstOrDefault(t => string.Equals(t.Id, pair, StringComparison.OrdinalIgnoreCase));
-                        if (traceA is not null) invalidTraceIds.Add(traceA.Id);
+                        var trace = tracesSnapshot.FirstOrDefault(t => string.Equals(t.Id, involvedId, StringComparison.OrdinalIgnoreCase));
+                        if (trace is not null) invalidTraceIds.Add(trace.Id);
                     }
                 }
 
@@ -450,7 +449,7 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
     /// Use for drag operations where DRC should run after the drag stops.
     /// </summary>
     /// <param name="delayMs">Delay in milliseconds before running DRC (default: 2000ms = 2 seconds).</param>
-    public void TriggerDelayedDrc(int delayMs = 2000)
+    public void TriggerDelayedDrc(int delayMs = DefaultDrcDebounceDelayMs)
     {
         // The token source swap is locked because drag handlers may trigger this from several
         // threads; the previous pending run is cancelled before the new one is created.

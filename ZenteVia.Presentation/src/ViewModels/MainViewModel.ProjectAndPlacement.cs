@@ -292,8 +292,8 @@ public partial class MainViewModel : ViewModelBase, IComponentEditorHost
         DrcMessages.Clear();
         
         // 50.8 is two inches in millimetres.
-        BoardWidth = 50.8f;
-        BoardHeight = 50.8f;
+        BoardWidth = Domain.Constants.PcbDefaults.DefaultBoardWidthMm;
+        BoardHeight = Domain.Constants.PcbDefaults.DefaultBoardHeightMm;
         BoardOutlinePath = null;
         
         UpdateAllPins();

@@ -133,10 +133,10 @@ namespace ZenteVia.Presentation.ViewModels
         /// A new board is 50.8 mm (2 inches) square.
         /// </summary>
         [ObservableProperty]
-        public partial float BoardWidth { get; set; } = 50.8f;
+        public partial float BoardWidth { get; set; } = Domain.Constants.PcbDefaults.DefaultBoardWidthMm;
 
         [ObservableProperty]
-        public partial float BoardHeight { get; set; } = 50.8f;
+        public partial float BoardHeight { get; set; } = Domain.Constants.PcbDefaults.DefaultBoardHeightMm;
 
         [ObservableProperty]
         public partial string? BoardOutlinePath { get; set; }

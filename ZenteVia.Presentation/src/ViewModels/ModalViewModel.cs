@@ -72,9 +72,9 @@ public partial class ModalViewModel : ViewModelBase, IRecipient<DrcStatusChanged
     [ObservableProperty]
     private double _modalHeight = 520;
 
-    private float _traceClearance = 0.2f;
-    private float _boardWidth = 50.8f;
-    private float _boardHeight = 50.8f;
+    private float _traceClearance = ZenteVia.Domain.Constants.PcbDefaults.MinClearanceMm;
+    private float _boardWidth = ZenteVia.Domain.Constants.PcbDefaults.DefaultBoardWidthMm;
+    private float _boardHeight = ZenteVia.Domain.Constants.PcbDefaults.DefaultBoardHeightMm;
     private float _gridSize = 2.54f;
     private bool _isGridVisible = true;
     private bool _isGridSnapped = true;

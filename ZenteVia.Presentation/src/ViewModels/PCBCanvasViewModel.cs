@@ -121,7 +121,7 @@ public partial class PCBCanvasViewModel : ObservableObject
         _mainViewModel.SelectItemCommand.Execute(newComponent.Id);
 
         // Trigger DRC to detect any violations with the new component
-        _mainViewModel.TriggerDelayedDrc(2000);
+        _mainViewModel.TriggerDelayedDrc(MainViewModel.DefaultDrcDebounceDelayMs);
     }
 
     private string GenerateComponentName(string footprintId)
@@ -600,7 +600,7 @@ public partial class PCBCanvasViewModel : ObservableObject
 
     public void TriggerDelayedDrc()
     {
-        _mainViewModel.TriggerDelayedDrc(2000);
+        _mainViewModel.TriggerDelayedDrc(MainViewModel.DefaultDrcDebounceDelayMs);
     }
 
     internal void NotifyMarqueeChanged()

@@ -1,5 +1,6 @@
 using System;
 using ZenteVia.Domain.ValueObjects;
+using ZenteVia.Presentation.Constants;
 
 namespace ZenteVia.Presentation.Viewport;
 
@@ -7,7 +8,7 @@ public class ComponentEditorViewport : IComponentEditorViewport
 {
     private float _panX;
     private float _panY;
-    private float _zoomLevel = 40.0f;
+    private float _zoomLevel = ComponentEditorConstants.Viewport.DefaultZoom;
 
     public float PanX { 
         get => _panX; 
@@ -44,8 +45,8 @@ public class ComponentEditorViewport : IComponentEditorViewport
             }
         } 
     }
-    public float MinZoom => 5.000f;
-    public float MaxZoom => 200.0f;
+    public float MinZoom => ComponentEditorConstants.Viewport.MinZoom;
+    public float MaxZoom => ComponentEditorConstants.Viewport.MaxZoom;
 
     public event EventHandler? ViewportChanged;
 
@@ -115,13 +116,13 @@ public class ComponentEditorViewport : IComponentEditorViewport
     {
         _panX = 0.0f;
         _panY = 0.0f;
-        _zoomLevel = 40.0f;
+        _zoomLevel = ComponentEditorConstants.Viewport.DefaultZoom;
         ViewportChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public void ResetZoom()
     {
-        _zoomLevel = 40.0f;
+        _zoomLevel = ComponentEditorConstants.Viewport.DefaultZoom;
         ViewportChanged?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -29,8 +29,7 @@ public sealed class ComponentSymbolPainterRegistry : IComponentSymbolPainterRegi
 
     public ComponentSymbolPainterRegistry(IEnumerable<IComponentSymbolPainter>? painters = null)
     {
-        var pList = TypeDiscovery.ResolveOrDiscover(painters, typeof(ComponentSymbolPainterRegistry).Assembly);
-        foreach (var painter in pList)
+        foreach (var painter in TypeDiscovery.ResolveOrDiscover(painters, typeof(ComponentSymbolPainterRegistry).Assembly))
         {
             Register(painter);
         }

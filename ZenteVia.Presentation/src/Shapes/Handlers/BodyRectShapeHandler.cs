@@ -50,11 +50,11 @@ public sealed class BodyRectShapeHandler : ComponentEditorShapeHandlerBase
         string label = GetCanvasLabel(shape);
         if (string.IsNullOrWhiteSpace(label)) return;
         // The label shows the body centre position, not its size, formatted to three decimals.
-        string factorText = $"{label}{ComponentEditorStrings.CanvasLabelRectSizeSeparator}{shape.X:F3}{ComponentEditorStrings.CanvasLabelRectSizeDimensions}{shape.Y:F3}{ComponentEditorStrings.CanvasLabelRectSizeEnd}";
+        string labelText = $"{label}{ComponentEditorStrings.CanvasLabelRectSizeSeparator}{shape.X:F3}{ComponentEditorStrings.CanvasLabelRectSizeDimensions}{shape.Y:F3}{ComponentEditorStrings.CanvasLabelRectSizeEnd}";
         // A zero or negative height falls back to 4 so the label still sits 2 units above the
         // centre.
         float verticalOffset = (shape.Height > 0 ? shape.Height : 4f) / 2f;
-        context.Canvas.DrawText(factorText, shape.X, shape.Y - verticalOffset - 0.8f, SKTextAlign.Center, context.TextFont, context.TextPaint);
+        context.Canvas.DrawText(labelText, shape.X, shape.Y - verticalOffset - 0.8f, SKTextAlign.Center, context.TextFont, context.TextPaint);
     }
 
     public override void DrawCreationPreview(ShapeRenderContext context, Vector2 start, Vector2 end, Vector2 mid, float dx, float dy, float dist, ComponentEditorViewModel viewModel)

@@ -58,11 +58,11 @@ public sealed class CurveShapeHandler : ComponentEditorShapeHandlerBase
         if (!isSelected) return;
         string label = GetCanvasLabel(shape);
         if (string.IsNullOrWhiteSpace(label)) return;
-        string factorText = $"{label}{ComponentEditorStrings.CanvasLabelRectSizeSeparator}{shape.X:F3}{ComponentEditorStrings.CanvasLabelRectSizeDimensions}{shape.Y:F3}{ComponentEditorStrings.CanvasLabelRectSizeEnd}";
+        string labelText = $"{label}{ComponentEditorStrings.CanvasLabelRectSizeSeparator}{shape.X:F3}{ComponentEditorStrings.CanvasLabelRectSizeDimensions}{shape.Y:F3}{ComponentEditorStrings.CanvasLabelRectSizeEnd}";
         // The label sits above the midpoint of the two endpoints, not above the curve itself.
-        float factorCX = (shape.X + shape.LineEndX) / 2f;
-        float factorCY = (shape.Y + shape.LineEndY) / 2f;
-        context.Canvas.DrawText(factorText, factorCX, factorCY - 0.8f, SKTextAlign.Center, context.TextFont, context.TextPaint);
+        float labelX = (shape.X + shape.LineEndX) / 2f;
+        float labelY = (shape.Y + shape.LineEndY) / 2f;
+        context.Canvas.DrawText(labelText, labelX, labelY - 0.8f, SKTextAlign.Center, context.TextFont, context.TextPaint);
     }
 
     public override void DrawSelectionHighlight(ShapeRenderContext context, ComponentEditorShape shape)

@@ -179,7 +179,7 @@ public sealed class ThroughHolePinShapeHandler : ComponentEditorShapeHandlerBase
         var holeDia = (float)(viewModel.HoleDiameter > 0 ? viewModel.HoleDiameter : 0.8f);
         // The ghost pad is twice the hole, with 1.6 as the minimum. A hole of 1.0 gives a 2.0 pad,
         // and the default 0.8 hole gives 1.6.
-        var padDia = (float)Math.Max(holeDia * 2f, 1.6f);
+        var padDia = Math.Max(holeDia * 2f, 1.6f);
         var padRadius = padDia / 2f;
         context.Canvas.DrawCircle(x, y, padRadius, context.GhostFillPaint);
         context.Canvas.DrawCircle(x, y, holeDia / 2f, context.GhostPadPaint);

@@ -16,8 +16,8 @@ public sealed class PotentialSplitCanvasDragStrategy : CanvasDragStrategyBase
         CanvasDragState dragState,
         Vector2 worldPoint)
     {
-        var deltaSinceStart = dragState.StartWorld;
-        var distance = Vector2.Distance(ref deltaSinceStart, ref worldPoint);
+        var startWorld = dragState.StartWorld;
+        var distance = Vector2.Distance(ref startWorld, ref worldPoint);
         // Pointer travel of 0.8 world units or less from the start is treated as a click, so the
         // trace is not split; a missing trace Id also skips splitting.
         if (distance <= 0.8f || dragState.Id is null)
