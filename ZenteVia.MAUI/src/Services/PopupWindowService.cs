@@ -123,8 +123,7 @@ namespace ZenteVia.MAUI.Services
         {
             // The close item is found by its AutomationId, so calling this again on the same page
             // adds no second item.
-            var existingCloseItem = page.ToolbarItems.Any(ti => ti.AutomationId == CloseText);
-            if (existingCloseItem)
+            if (page.ToolbarItems.Any(ti => ti.AutomationId == CloseText))
             {
                 return;
             }

@@ -1610,22 +1610,22 @@ public partial class MainViewModel : ObservableObject
 
         if (data.Traces != null)
         {
-            foreach (var tracData in data.Traces)
+            foreach (var traceData in data.Traces)
             {
                 // An offset exists only when its X was saved; a missing Y then reads as 0.
                 var trace = new Trace
                 {
-                    Id = tracData.Id,
-                    FromPinId = tracData.FromPinId,
-                    ToPinId = tracData.ToPinId,
-                    Width = tracData.Width,
-                    Color = tracData.Color,
-                    NetName = tracData.NetName,
-                    C1Offset = tracData.C1OffsetX.HasValue
-                        ? new Vector2(tracData.C1OffsetX.Value, tracData.C1OffsetY ?? 0f)
+                    Id = traceData.Id,
+                    FromPinId = traceData.FromPinId,
+                    ToPinId = traceData.ToPinId,
+                    Width = traceData.Width,
+                    Color = traceData.Color,
+                    NetName = traceData.NetName,
+                    C1Offset = traceData.C1OffsetX.HasValue
+                        ? new Vector2(traceData.C1OffsetX.Value, traceData.C1OffsetY ?? 0f)
                         : null,
-                    C2Offset = tracData.C2OffsetX.HasValue
-                        ? new Vector2(tracData.C2OffsetX.Value, tracData.C2OffsetY ?? 0f)
+                    C2Offset = traceData.C2OffsetX.HasValue
+                        ? new Vector2(traceData.C2OffsetX.Value, traceData.C2OffsetY ?? 0f)
                         : null
                 };
                 Traces.Add(trace);

@@ -35,7 +35,7 @@ public partial class ComponentEditorPage : ContentPage, IDisposable
         BindableLayout.SetItemTemplate(buttons, new DataTemplate(CreateEditorButton));
 
         // Order matters: title, then buttons, then the separator line underneath.
-        var section = new VerticalStackLayout
+        return new VerticalStackLayout
         {
             Spacing = 0,
             HorizontalOptions = LayoutOptions.Center,
@@ -52,7 +52,5 @@ public partial class ComponentEditorPage : ContentPage, IDisposable
                 },
             },
         };
-
-        return section;
     }
 }

@@ -104,16 +104,16 @@ public sealed class MacMainPagePlatformHelper : DefaultMainPagePlatformHelper
 			else
 			{
 				var prop = args.GetType().GetProperty("NativeEvent");
-				if (prop?.GetValue(args) is Foundation.NSObject npanObj)
+				if (prop?.GetValue(args) is Foundation.NSObject nativeEvent)
 				{
-					handle = npanObj.Handle;
+					handle = nativeEvent.Handle;
 				}
 				else
 				{
 					var prop2 = args.GetType().GetProperty("nativeEvent");
-					if (prop2?.GetValue(args) is Foundation.NSObject ncamObj)
+					if (prop2?.GetValue(args) is Foundation.NSObject lowerCaseNativeEvent)
 					{
-						handle = ncamObj.Handle;
+						handle = lowerCaseNativeEvent.Handle;
 					}
 				}
 			}

@@ -189,8 +189,8 @@ public sealed class WindowsComponentEditorInput : NullComponentEditorPlatformInp
                 {
                     if (focusedElement is WindowsPlatform.Controls.TextBox || PropertyInputFocusTracker.IsAnyInputFocused)
                     {
-                        var text = (int)e.Key;
-                        if (text == 0xBB || text == 0x6B) 
+                        var key = (int)e.Key;
+                        if (key == 0xBB || key == 0x6B) 
                         {
                             if (PropertyInputFocusTracker.IsNumericInputFocused)
                             {
@@ -199,7 +199,7 @@ public sealed class WindowsComponentEditorInput : NullComponentEditorPlatformInp
                                 return;
                             }
                         }
-                        else if (text == 0xBD || text == 0x6D) 
+                        else if (key == 0xBD || key == 0x6D) 
                         {
                             if (PropertyInputFocusTracker.IsNumericInputFocused)
                             {
