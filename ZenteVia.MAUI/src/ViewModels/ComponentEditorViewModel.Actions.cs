@@ -451,16 +451,7 @@ public partial class ComponentEditorViewModel
             })
             .ToArray();
 
-        // Pad shapes in the editor take priority over the stored pins below.
-        if (pins.Length > 0)
-            return pins;
-
-        // Fallback: canvases opened from older files store pads in CurrentPins, not in the
-        // drawing shape list. Keep saving those pads when no pad drawing shapes exist.
-        if (MountType == MountType.SMD && _currentPins.Count > 0)
-            return _currentPins;
-
-        return System.Array.Empty<Pin>();    
+        return pins;
     }
 
     private void Cancel()
@@ -511,8 +502,6 @@ public partial class ComponentEditorViewModel
         // Cleared first so the inspector does not keep editing a shape from the previous
         // footprint.
         SelectedShape = null;
-        // Every pin is loaded as a shape below, so no stored pins are kept for DerivePins.
-        _currentPins = System.Array.Empty<Pin>();
         Shapes.Clear();
         LoadOutlineBody(definition);
 

@@ -395,11 +395,6 @@ public partial class ComponentEditorViewModel : ObservableObject
         OptionSMD
     };
 
-    /// <summary>
-    /// Pins of the loaded definition, kept for the DerivePins fallback.
-    /// </summary>
-    private IReadOnlyList<Pin> _currentPins = Array.Empty<Pin>();
-
     public ComponentEditorViewModel(IFootprintFactory footprintFactory, MainViewModel mainViewModel)
     {
         _footprintFactory = footprintFactory;
