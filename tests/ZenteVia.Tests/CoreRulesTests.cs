@@ -124,6 +124,27 @@ public sealed class CoreRulesTests : IDisposable
     }
 
     [Fact]
+    public void Outline_parser_bounds_circles_follows_relative_quadratic_curves_and_reads_negative_exponents()
+    {
+        var parser = new BoardOutlineParser();
+
+        // A circle is written as two half arcs, so its top and bottom lie between the arc ends.
+        var circle = parser.Parse("""<svg xmlns="http://www.w3.org/2000/svg"><circle cx="5" cy="5" r="2"/></svg>""");
+        Assert.Equal((4f, 4f), (circle.WidthMm, circle.HeightMm));
+        Assert.StartsWith("M 0 2 A", circle.NormalizedSvgPath);
+
+        // Relative q and t steps move on from the current point, and the lines after them too.
+        var curves = parser.Parse("""<svg xmlns="http://www.w3.org/2000/svg"><path d="M10 20 q5 -5 10 0 t10 0 v-10 h-20 z"/></svg>""");
+        Assert.Equal((20f, 10f), (curves.WidthMm, curves.HeightMm));
+        Assert.Equal("M 0 10 Q 5 5 10 10 T 20 10 V 0 H 0 Z", curves.NormalizedSvgPath);
+
+        // 5e-1 is one number, not "5e" and "-1".
+        var exponent = parser.Parse("""<svg xmlns="http://www.w3.org/2000/svg"><path d="M0 0 H1e1 V5e-1 H0 Z"/></svg>""");
+        Assert.Equal((10f, 0.5f), (exponent.WidthMm, exponent.HeightMm));
+        Assert.Equal(new Vector2(10f, 0.5f), parser.LinearizePath("M0 0 L1e1 5e-1")[0][1]);
+    }
+
+    [Fact]
     public void Outline_parser_fails_without_a_path()
     {
         var result = new BoardOutlineParser().Parse("""<svg xmlns="http://www.w3.org/2000/svg" width="10mm" height="10mm"></svg>""");

@@ -17,7 +17,8 @@ namespace ZenteVia.Tests;
 [Collection(StartedProgramCollection.Name)]
 public sealed class DrcExportOutlineTests : IDisposable
 {
-    private const string Outline = "M0 0 L80 0 L0 60 Z";
+    // The last edge is a relative step, as SVG editors often write it.
+    private const string Outline = "M0 0 L80 0 l-80 60 Z";
 
     private readonly EditorSession _editor = new();
     private readonly string? _documentsBefore = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
@@ -249,6 +250,7 @@ public sealed class DrcExportOutlineTests : IDisposable
 
         var outline = GerberOutline(Export(_editor.Sidebar.ExportGerberCommand, "zip"));
         Assert.Contains("X80000000Y0D01*", outline);
+        Assert.Contains("X0Y60000000D01*", outline);
         Assert.DoesNotContain("X80000000Y60000000", outline);
 
         Modal.ClearBoardOutlineCommand.Execute(null);

@@ -26,10 +26,12 @@ public partial class BoardOutlineParser
 
         foreach (Match m in cmdMatches)
         {
-            // The case is folded, so every value is read as absolute, matching the uppercase path
-            // that Normalize emits. S, Q and T produce no points.
+            // The case is folded and a lowercase command adds the current point to its values, so
+            // an uploaded path with relative steps lines up as Normalize's absolute output does.
+            // S, Q and T produce no points.
             char cmdChar = char.ToUpperInvariant(m.Groups[1].Value[0]);
-            string paramStr = m.Groups[2].Value.Replace("-", " -").Replace(",", " ");
+            bool isRelative = char.IsLower(m.Groups[1].Value[0]);
+            string paramStr = Regex.Replace(m.Groups[2].Value, "(?<![eE])-", " -").Replace(",", " ");
             string[] tokens = paramStr.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             List<float> nums = new List<float>();
@@ -50,14 +52,14 @@ public partial class BoardOutlineParser
                 }
                 activeContour = new List<Vector2>();
 
-                current = new Vector2(nums[0], nums[1]);
+                current = (isRelative ? current : Vector2.Zero) + new Vector2(nums[0], nums[1]);
                 subpathStart = current;
                 activeContour.Add(current);
 
                 // Extra pairs after M are implicit line-tos in the same contour.
                 for (int i = 2; i < nums.Count - 1; i += 2)
                 {
-                    current = new Vector2(nums[i], nums[i + 1]);
+                    current = (isRelative ? current : Vector2.Zero) + new Vector2(nums[i], nums[i + 1]);
                     activeContour.Add(current);
                 }
             }
@@ -65,7 +67,7 @@ public partial class BoardOutlineParser
             {
                 for (int i = 0; i < nums.Count - 1; i += 2)
                 {
-                    current = new Vector2(nums[i], nums[i + 1]);
+                    current = (isRelative ? current : Vector2.Zero) + new Vector2(nums[i], nums[i + 1]);
                     activeContour.Add(current);
                 }
             }
@@ -73,7 +75,7 @@ public partial class BoardOutlineParser
             {
                 for (int i = 0; i < nums.Count; i++)
                 {
-                    current = new Vector2(nums[i], current.Y);
+                    current = new Vector2((isRelative ? current.X : 0f) + nums[i], current.Y);
                     activeContour.Add(current);
                 }
             }
@@ -81,7 +83,7 @@ public partial class BoardOutlineParser
             {
                 for (int i = 0; i < nums.Count; i++)
                 {
-                    current = new Vector2(current.X, nums[i]);
+                    current = new Vector2(current.X, (isRelative ? current.Y : 0f) + nums[i]);
                     activeContour.Add(current);
                 }
             }
@@ -97,7 +99,7 @@ public partial class BoardOutlineParser
                     // Flags are read with a 0.5 threshold, so any value above it counts as set.
                     bool largeArcFlag = nums[i + 3] > 0.5f;
                     bool sweepFlag = nums[i + 4] > 0.5f;
-                    Vector2 end = new Vector2(nums[i + 5], nums[i + 6]);
+                    Vector2 end = (isRelative ? current : Vector2.Zero) + new Vector2(nums[i + 5], nums[i + 6]);
 
                     var arcPoints = LinearizeArc(current, end, rx, ry, xAxisRotation, largeArcFlag, sweepFlag, chordTolerance);
                     foreach (var p in arcPoints)
@@ -113,9 +115,10 @@ public partial class BoardOutlineParser
             {
                 for (int i = 0; i <= nums.Count - 6; i += 6)
                 {
-                    var c1 = new Vector2(nums[i], nums[i + 1]);
-                    var c2 = new Vector2(nums[i + 2], nums[i + 3]);
-                    var end = new Vector2(nums[i + 4], nums[i + 5]);
+                    var origin = isRelative ? current : Vector2.Zero;
+                    var c1 = origin + new Vector2(nums[i], nums[i + 1]);
+                    var c2 = origin + new Vector2(nums[i + 2], nums[i + 3]);
+                    var end = origin + new Vector2(nums[i + 4], nums[i + 5]);
 
                     // Every cubic uses 16 points regardless of size. The start point is skipped
                     // because it is already in the contour.

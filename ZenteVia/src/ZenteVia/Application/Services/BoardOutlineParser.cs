@@ -294,8 +294,8 @@ public partial class BoardOutlineParser : IBoardOutlineParser
         {
             char cmdChar = match.Groups[1].Value[0];
             // A space is inserted before '-' so that packed numbers such as "10-5" split into two
-            // values.
-            string paramStr = match.Groups[2].Value.Replace("-", " -").Replace(",", " ");
+            // values. A '-' after an exponent mark, as in "5e-1", stays in its number.
+            string paramStr = Regex.Replace(match.Groups[2].Value, "(?<![eE])-", " -").Replace(",", " ");
             string[] tokens = paramStr.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<float> nums = new List<float>();
             foreach (string token in tokens)
@@ -381,6 +381,10 @@ public partial class BoardOutlineParser : IBoardOutlineParser
                     float ex = (isRelative ? absX : 0f) + nums[i + 5] * userToMmScale;
                     float ey = (isRelative ? absY : 0f) + nums[i + 6] * userToMmScale;
 
+                    // The arc can bulge past both ends, as each half of a circle does, so its
+                    // sampled points widen the bounds too.
+                    foreach (var p in LinearizeArc(new Vector2(absX, absY), new Vector2(ex, ey), Math.Abs(rx), Math.Abs(ry), xAxisRotation * MathF.PI / 180f, largeArcFlag > 0.5f, sweepFlag > 0.5f, 0.05f))
+                        UpdateBounds(p.X, p.Y, ref minX, ref maxX, ref minY, ref maxY);
                     absX = ex; absY = ey;
                     UpdateBounds(ex, ey, ref minX, ref maxX, ref minY, ref maxY);
                     pairs.AddRange(new float[] { rx, ry, xAxisRotation, largeArcFlag, sweepFlag, ex, ey });
@@ -413,11 +417,20 @@ public partial class BoardOutlineParser : IBoardOutlineParser
             }
             else
             {
-                foreach (float n in nums)
+                // Q and S take a control point and an end point, T an end point alone. Relative
+                // values count from the current point before each group, and the group's end
+                // point becomes the current point and widens the bounds, as for C.
+                int group = absChar == 'T' ? 2 : 4;
+                for (int i = 0; i <= nums.Count - group; i += group)
                 {
-                    // Values for these commands are only scaled. They move neither the current
-                    // point nor the bounds.
-                    pairs.Add(n * userToMmScale);
+                    float baseX = isRelative ? absX : 0f, baseY = isRelative ? absY : 0f;
+                    for (int k = i; k < i + group; k += 2)
+                    {
+                        absX = baseX + nums[k] * userToMmScale;
+                        absY = baseY + nums[k + 1] * userToMmScale;
+                        pairs.Add(absX); pairs.Add(absY);
+                    }
+                    UpdateBounds(absX, absY, ref minX, ref maxX, ref minY, ref maxY);
                 }
                 commands.Add(new PathSegment(absChar, pairs));
             }

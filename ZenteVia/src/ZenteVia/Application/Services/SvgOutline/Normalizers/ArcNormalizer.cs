@@ -120,7 +120,7 @@ public sealed class MoveAndLineNormalizer : ISvgPathCommandNormalizer
         }
     }
 
-    private readonly IReadOnlyCollection<char> _supportedCommands = ['M', 'L'];
+    private readonly IReadOnlyCollection<char> _supportedCommands = ['M', 'L', 'Q', 'S', 'T'];
 }
 
 public sealed class VerticalLineNormalizer : ISvgPathCommandNormalizer
