@@ -15,20 +15,20 @@ namespace ZenteVia.Presentation.Helpers
     public static class FootprintSvgPreviewHelper
     {
         /// <summary>
-        /// Keyed by footprint Id, ignoring case. Nothing here evicts entries, so an edited
-        /// footprint that keeps its Id still gets its old preview. This is a plain Dictionary with
-        /// no locking.
+        /// Keyed by footprint Id, ignoring case. Each entry keeps the definition it was made from,
+        /// so an edited footprint that keeps its Id gets a fresh preview. This is a plain
+        /// Dictionary with no locking.
         /// </summary>
-        private static readonly Dictionary<string, string> _cache = new(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, (ComponentDefinition Source, string Svg)> _cache = new(StringComparer.OrdinalIgnoreCase);
 
         public static string GetFootprintPreviewSvg(ComponentDefinition fp)
         {
             if (fp == null) return string.Empty;
             // A null Id makes the dictionary lookup throw.
-            if (_cache.TryGetValue(fp.Id, out var cached)) return cached;
+            if (_cache.TryGetValue(fp.Id, out var cached) && cached.Source == fp) return cached.Svg;
 
             var svg = GenerateFootprintSvgPreview(fp);
-            _cache[fp.Id] = svg;
+            _cache[fp.Id] = (fp, svg);
             return svg;
         }
 
