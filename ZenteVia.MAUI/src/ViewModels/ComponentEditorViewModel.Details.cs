@@ -10,7 +10,7 @@ public partial class ComponentEditorViewModel
     /// <summary>
     /// Picker lists in display order. PlaceShape switches on these same tool constants.
     /// </summary>
-    public ObservableCollection<string> ToolOptions { get; } = [ToolBodyRect, ToolBodyCircle, ToolBodyCutCircle, ToolThtHole, ToolLine, ToolCurve, ToolIcNotch, ToolNamePlaceholder];
+    public ObservableCollection<string> ToolOptions { get; } = [ToolBodyRect, ToolBodyCircle, ToolBodyCutCircle, ToolSmdPad, ToolThtHole, ToolLine, ToolCurve, ToolIcNotch, ToolNamePlaceholder];
     public ObservableCollection<string> OutlineOptions { get; } = [OutlineModel.Rectangle, OutlineModel.Circle, OutlineModel.CutCircle, OutlineModel.IcNotch];
     public ObservableCollection<string> MountTypeOptions { get; } = [OptionTH, OptionSMD];
 }
