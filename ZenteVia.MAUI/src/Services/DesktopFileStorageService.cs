@@ -26,7 +26,9 @@ public class DesktopFileStorageService : IFileStorageService
     {
         // First, try to use the platform-specific save file prompt
         string? path = await _storageHelper.SaveFilePromptAsync(defaultFileName, content, filter, defaultExtension);
-        
+
+        // An empty path means the user cancelled the dialog, so nothing is written.
+        if (path == string.Empty) return false;
         if (path != null)
         {
             // Only write if file doesn't exist or is empty (SaveFilePromptAsync may have already created it)
@@ -37,8 +39,7 @@ public class DesktopFileStorageService : IFileStorageService
             return true;
         }
         
-        // If no path returned (e.g., user cancelled or no dialog available),
-        // fall back to saving in Documents folder
+        // If no path returned (no dialog available), fall back to saving in Documents folder
         // Create: where the Documents folder does not exist yet (e.g. on Linux) the lookup would
         // give "" and the file would land in the working directory.
         string documentsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), defaultFileName);

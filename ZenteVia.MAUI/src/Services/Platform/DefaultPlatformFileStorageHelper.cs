@@ -7,7 +7,7 @@ namespace ZenteVia.MAUI.Services.Platform;
 public sealed class DefaultPlatformFileStorageHelper : IPlatformFileStorageHelper
 {
     /// <summary>
-    /// Always completes with null, so callers treat the save as not done.
+    /// Always completes with null: no dialog is available, so the caller saves to Documents.
     /// </summary>
     public Task<string?> SaveFilePromptAsync(string defaultFileName, byte[] content, string filter, string defaultExtension)
         => Task.FromResult<string?>(null);

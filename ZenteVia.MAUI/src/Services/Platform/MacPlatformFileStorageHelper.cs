@@ -37,8 +37,9 @@ public sealed class MacPlatformFileStorageHelper : IPlatformFileStorageHelper
 
         vc.PresentViewController(picker, true, null);
 
+        // A cancelled dialog gives an empty path, so the caller writes no fallback copy.
         bool result = await tcs.Task;
-        return result ? tempPath : null;
+        return result ? tempPath : string.Empty;
     }
 
     public void PopulatePlatformFileTypes(Dictionary<DevicePlatform, IEnumerable<string>> dict, string[] fileExtensions, string[] mimeTypes)
