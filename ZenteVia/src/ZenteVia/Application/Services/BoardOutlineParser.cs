@@ -415,7 +415,7 @@ public partial class BoardOutlineParser : IBoardOutlineParser
                 absY = startY;
                 commands.Add(new PathSegment('Z', pairs));
             }
-            else
+            else if (absChar is 'Q' or 'S' or 'T')
             {
                 // Q and S take a control point and an end point, T an end point alone. Relative
                 // values count from the current point before each group, and the group's end
@@ -431,6 +431,16 @@ public partial class BoardOutlineParser : IBoardOutlineParser
                         pairs.Add(absX); pairs.Add(absY);
                     }
                     UpdateBounds(absX, absY, ref minX, ref maxX, ref minY, ref maxY);
+                }
+                commands.Add(new PathSegment(absChar, pairs));
+            }
+            else
+            {
+                foreach (float n in nums)
+                {
+                    // Values of a command given too few numbers are only scaled. They move neither
+                    // the current point nor the bounds.
+                    pairs.Add(n * userToMmScale);
                 }
                 commands.Add(new PathSegment(absChar, pairs));
             }
